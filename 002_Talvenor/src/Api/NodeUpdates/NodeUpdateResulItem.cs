@@ -1,0 +1,25 @@
+using Talvenor.Api.Helpers;
+using Talvenor.Node;
+using MessagePack;
+
+namespace Talvenor.Api.NodeUpdates
+{
+    [MessagePackObject]
+    public class NodeUpdateResulItem
+    {
+        /// <summary>
+        /// Pairs a node with the outcome of the update that was requested for it.
+        /// </summary>
+        public NodeUpdateResulItem(NodeId nodeId, DeviceNodeUpdateResult result)
+        {
+            NodeId = nodeId;
+            Result = result;
+        }
+
+        [Key(0)]
+        public NodeId NodeId { get; }
+
+        [Key(1)]
+        public DeviceNodeUpdateResult Result { get; }
+    }
+}

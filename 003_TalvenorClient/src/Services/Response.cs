@@ -1,0 +1,37 @@
+using AsyncMqtt.Mqtt;
+
+namespace Talvenor.Client.Services
+{
+    /// <summary>
+    /// Holds either a Result with Type Ok or an error Type with a null Result.
+    /// </summary>
+    public class Response<T> where T : class
+    {
+        public Response(T result)
+        {
+            Result = result;
+            Type = MqttResultType.Ok;
+        }
+
+        /// <summary>
+        /// Only non-Ok types are accepted, so an Ok response always goes through the result
+        /// constructor.
+        /// </summary>
+        public Response(MqttResultType error)
+        {
+            if (error == MqttResultType.Ok)
+            {
+                throw new System.ArgumentException();
+            }
+
+            Type = error;
+        }
+
+        public MqttResultType Type { get; private set; }
+        public T Result { get; private set; }
+
+        public static Response<T> Success(T result) => new Response<T>(result);
+        public static Response<T> Timeout() => new Response<T>(MqttResultType.Timeout);
+        public static Response<T> Cancelled() => new Response<T>(MqttResultType.Cancelled);
+    }
+}

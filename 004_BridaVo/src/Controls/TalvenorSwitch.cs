@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace BridaVo.Controls
+{
+    /// <summary>
+    /// Subclass with no members of its own, kept as a distinct type.
+    /// </summary>
+    public class TalvenorSwitch
+        : Switch
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace BridaVo.Services
+{
+    /// <summary>
+    /// Native dialogs that IPlatformDialogs may be able to open.
+    /// </summary>
+    public enum PlatformDialogType
+    {
+        DisableBatteryOptimization
+    }
+}
