@@ -32,21 +32,29 @@ namespace Talvenor.Client
                                                          bool failOnNetworkError = true,
                                                          CancellationToken cancellationToken = default)
         {
-            var user = new TalvenorUser(userConfiguration.HardwareId,
-                                     userConfiguration.Credential,
-                                     new IPEndPoint(IPAddress.Loopback, 0), // Use loopback as dummy
-                                     userConfiguration.ConnectionString,
-                                     _hardwareConfiguration,
-                                     InternalTalvenorClient);
+            var user = new TalvenorUser(userConfiguration);
 
             SubscribeToEvents(user);
 
-            InternalTalvenorClient.RegisterUser(user);
+            string sessionToken = null;
+
+            // Captures the session token from the acknowledgement; it must be subscribed before
+            // Start so an early acknowledgement is not missed.
+            void OnPacketReceived(object sender, IPacket packet)
+            {
+                if (packet is UserSessionCreateAckPacket createAckPacket)
+                {
+                    sessionToken = createAckPacket.SessionToken;
+                }
+            }
+
+            user.OnPacketReceived += OnPacketReceived;
 
             // A non-connected result is returned as the failure reason; the user is only
             // unregistered when failOnNetworkError is true.
-            var clientConnectionResult = await _clientConnectionHandler.ConnectAsync(userConfiguration.ConnectionString, cancellationToken);
-            if (clientConnectionResult != TalvenorConnectionResultType.Connected)
+            var clientConnectionResult = await user.Start(cancellationToken);
+            user.OnPacketReceived -= OnPacketReceived;
+            if (clientConnectionResult != TalvenorConnectionResultType.Success)
             {
                 if (failOnNetworkError)
                 {
@@ -56,50 +64,7 @@ namespace Talvenor.Client
                 return UserCreationResult.Failure(clientConnectionResult);
             }
 
-            string sessionToken = null;
-
-            // Captures the session token from the acknowledgement; it must be subscribed before
-            // CreateUserOnServer so an early acknowledgement is not missed.
-            void OnPacketReceived(object sender, IPacket packet)
-            {
-                if (packet is UserSessionCreateAckPacket createAckPacket)
-                {
-                    sessionToken = createAckPacket.SessionToken;
-                }
-            }
-
-            _clientConnectionHandler.PacketReceived += OnPacketReceived;
-
-            var createUserResult = await CreateUserOnServer(userConfiguration.Credential);
-
-            switch (createUserResult)
-            {
-                case CreateSessionResult.Success:
-                    // The session token doubles as the user id.
-                    user.UserId = sessionToken;
-                    user.SessionToken = sessionToken;
-                    break;
-
-                case CreateSessionResult.NetworkError:
-                    if (failOnNetworkError)
-                    {
-                        UnregisterUser(user);
-                    }
-
-                    return UserCreationResult.Failure(UserCreationResultType.NetworkError);
-
-                case CreateSessionResult.UserNotFound:
-                    return UserCreationResult.Failure(UserCreationResultType.UserNotFound);
-
-                case CreateSessionResult.WrongPassword:
-                    return UserCreationResult.Failure(UserCreationResultType.WrongPassword);
-            }
-
-            // Reached only on success; every failure branch returns before this line, leaving the
-            // handler subscribed.
-            _clientConnectionHandler.PacketReceived -= OnPacketReceived;
-
-            return UserCreationResult.Success(user);
+            return UserCreationResult.Success(user, sessionToken);
         }
 
         /// <summary>

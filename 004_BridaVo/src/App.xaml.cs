@@ -4,7 +4,6 @@ using BridaVo.Converters;
 using BridaVo.Helpers.Logging;
 using BridaVo.Navigation;
 using BridaVo.Services;
-using BridaVo.Utility;
 using BridaVo.ViewModel.Common;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
@@ -92,7 +91,7 @@ namespace BridaVo
                 return;
             }
 
-            await _userService.Resume(noChargingWarnings: false);
+            await _userService.Resume(useResumingState: false);
         }
 
         public void Dispose()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Acr.UserDialogs;
 using BridaVo.Navigation;
 using BridaVo.Preferences;
-using BridaVo.Resources;
 using BridaVo.Services;
 using BridaVo.Services.Login;
 using BridaVo.ViewModel;
@@ -66,13 +65,13 @@ namespace BridaVo
 			var appNotificationService = new AppNotificationsService(notificationService, userPreferencesService, userStateProvider);
 			// Each factory delegate builds a fresh view model per call while sharing the
 			// singletons created above, so pages get new state but common services.
-			var userViewFactory = new UserViewFactory(deviceViewModelFactory: () => new DeviceListPageViewModel(userStateProvider, dispatcherService, alertProvider, nodeViewModelFactory, new ThingViewModel.Factory(
+			var userViewFactory = new UserViewFactory(deviceListPageViewModel: () => new DeviceListPageViewModel(userStateProvider, dispatcherService, alertProvider, nodeViewModelFactory, new ThingViewModel.Factory(
 				thing => new ThingViewModel(thing, popupNavigationManager, new ViewModel.ModalDialogs.ThingMore.ThingMoreViewModel.Factory(
 					t => new ViewModel.ModalDialogs.ThingMore.ThingMoreViewModel(t, popupNavigationManager, userStateProvider, userService, nodeViewModelFactory, dispatcherService))))), 
-				connectionDetailsViewModelFactory: () => new ConnectionDetailsViewModel(alertProvider, userStateProvider, dispatcherService),
-				settingVieWaWodelFactory: () => new SettingsViewModel(platformDialogs, platformMethods, userNavigationManager, 
+				connectionDetailsViewModel: () => new ConnectionDetailsViewModel(alertProvider, userStateProvider, dispatcherService),
+				settingsViewModel: () => new SettingsViewModel(platformDialogs, platformMethods, userNavigationManager, 
 					appNotificationService, userPreferencesService, alertProvider, new ViewModel.Logs.LogsViewModel.Factory(() => new ViewModel.Logs.LogsViewModel(dispatcherService, logGrabber))),
-				thingManagementViewModelFactory: () => new ThingManagementViewModel(userStateProvider, userDialogs, platformMethods, alertProvider, 
+				thingManagementViewModel: () => new ThingManagementViewModel(userStateProvider, userDialogs, platformMethods, alertProvider, 
 					popupNavigationManager, new ViewModel.ModalDialogs.ThingMore.ThingMoreViewModel.Factory(t => new ViewModel.ModalDialogs.ThingMore.ThingMoreViewModel(t, popupNavigationManager, userStateProvider, 
 						userService, nodeViewModelFactory, dispatcherService)), new ViewModel.ModalDialogs.AddThing.AddThingViewModel.Factory(thingAddedAction => new ViewModel.ModalDialogs.AddThing.AddThingViewModel(
 							thingAddedAction, new ViewModel.ModalDialogs.AddThing.PairingMethodChoiceViewModel.Factory((addThingAction, navigator) => 
@@ -80,14 +79,14 @@ namespace BridaVo
 									new ViewModel.ModalDialogs.AddThing.WifiPairingConfigurationViewModel(nav, new ViewModel.ModalDialogs.AddThing.WifiPairingViewModel.Factory((navigator1, configuration) => 
 										new ViewModel.ModalDialogs.AddThing.WifiPairingViewModel(navigator1, popupNavigationManager, configuration, smartConfigService, userStateProvider)), userPreferencesService, 
 									permissionService, platformMethods)), new ViewModel.ModalDialogs.AddThing.GenerateTokenViewModel.Factory(at => new ViewModel.ModalDialogs.AddThing.GenerateTokenViewModel(userStateProvider, at, popupNavigationManager))))))),
-				aboutViewModelFactory: () => new AboutViewModel(alertProvider, diagnosticsService, platformMethods));
+				aboutViewModel: () => new AboutViewModel(alertProvider, diagnosticsService, platformMethods));
 
 			var userNavigationExecutor = new UserNavigationExecutor(userViewFactory, userNavigationManager);
 			var masterPageViewModel = new MasterPageViewModel(userService, userNavigationExecutor);
 			// The sign-in view model is built per call, while the main page reuses the single
 			// masterPageViewModel and userNavigationExecutor.
-			var mainViewFactory = new MainViewFactory(signInViewModelFactory: () => new SignInViewModel(notificationService, userService, mainNavigationManager, platformMethods, googleManager, facebookManager), 
-				mainPageViewModelFactory: () => new MainPageViewModel(masterPageViewModel, userViewFactory, userNavigationExecutor), userNavigationExecutor);
+			var mainViewFactory = new MainViewFactory(signInViewModel: () => new SignInViewModel(notificationService, userService, mainNavigationManager, platformMethods, googleManager, facebookManager), 
+				mainPageViewModel: () => new MainPageViewModel(masterPageViewModel, userViewFactory, userNavigationExecutor), userNavigationExecutor);
 
 			var mainNavigationExecutor = new MainNavigationExecutor(mainNavigationManager, userNavigationExecutor, dispatcherService, mainViewFactory);
 

@@ -47,7 +47,7 @@ namespace AsyncMqtt.Mqtt.M2MMqtt
             var result = await _mqttClient
                .Connect(configuration.Hostname, configuration.Port, configuration.CleanSession,
                   configuration.KeepAlive, configuration.ClientId, configuration.LastWill?.Topic,
-                  configuration.LastWill?.Message, configuration.LastWill?.Qos ?? MqttQos.MostOnce, configuration.LastWill?.Retain ?? false,
+                  configuration.LastWill?.Message, (byte)(configuration.LastWill?.Qos ?? MqttQos.MostOnce), configuration.LastWill?.Retain ?? false,
                   configuration.Credential?.Username, configuration.Credential?.Password)
                .ThrowOnCancel(cancellationToken);
             _logger.Info($"Connected with result {result}");

@@ -34,6 +34,10 @@ namespace Talvenor.Value
 
         public static TalvenorLocation Null => new TalvenorLocation();
 
+        public double Latitude => _latitude;
+
+        public double Longitude => _longitude;
+
         public TalvenorType Type => TalvenorType.Location;
 
         public bool HasValue => !_isNull;

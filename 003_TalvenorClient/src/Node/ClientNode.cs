@@ -205,7 +205,7 @@ namespace Talvenor.Client.Node
 		{
 			// Only Output nodes are executable functions. Any other node type throws before a
 			// request is sent.
-			if (Type != NodeType.Output)
+			if (Type != NodeType.Function)
 			{
 				throw new InvalidOperationException($"Execute called on non function node");
 			}

@@ -44,7 +44,7 @@ namespace Talvenor.Client.Services
         {
             // The thing's current "uptime" value is read before uploading; a later smaller uptime
             // is taken as proof of a restart. If no such node exists, the restart wait is skipped.
-            var currentUptime       = _nodeService.All.FirstOrDefault(n => n.Name == "uptime" && n.Kind == NodeKind.Value && n.Thing.Token == token)?.Value as TalvenorTimeSpan;
+            var currentUptime       = _nodeService.All.FirstOrDefault(n => n.Name == "uptime" && n.Kind == NodeKind.Statistics && n.Thing.Token == token)?.Value as TalvenorTimeSpan;
             var uptimeBefore        = currentUptime?.Value;
             var chunkSize           = DefaultChunkSize;
             var updateFirmwareBegin = new UpdateFirmwareBeginFromUserPacket
@@ -120,7 +120,7 @@ namespace Talvenor.Client.Services
             var startTime = DateTime.Now;
             while (DateTime.Now - startTime < timeout)
             {
-                if (_nodeService.All.FirstOrDefault(n => n.Name == "uptime" && n.Kind == NodeKind.Value && n.Thing.Token == token)?.Value is TalvenorTimeSpan currentUptimeValue)
+                if (_nodeService.All.FirstOrDefault(n => n.Name == "uptime" && n.Kind == NodeKind.Statistics && n.Thing.Token == token)?.Value is TalvenorTimeSpan currentUptimeValue)
                 {
                     if (currentUptimeValue.Value < uptimeBefore)
                         return true;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Talvenor.Api;
-using Talvenor.Api.Requests;
-using Talvenor.Api.Responses;
 
 namespace Talvenor.Client.Services
 {

@@ -147,7 +147,7 @@ namespace Talvenor.Client.Services
 
                 switch (result.ResultType)
                 {
-                    case DeviceNodeUpdateResultType.Error:
+                    case DeviceNodeUpdateResultType.Failure:
                         updateNode.OnNodeError();
                         break;
                     case DeviceNodeUpdateResultType.Success:

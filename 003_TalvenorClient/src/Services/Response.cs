@@ -10,7 +10,7 @@ namespace Talvenor.Client.Services
         public Response(T result)
         {
             Result = result;
-            Type = MqttResultType.Ok;
+            Type = MqttResultType.Success;
         }
 
         /// <summary>
@@ -19,7 +19,7 @@ namespace Talvenor.Client.Services
         /// </summary>
         public Response(MqttResultType error)
         {
-            if (error == MqttResultType.Ok)
+            if (error == MqttResultType.Success)
             {
                 throw new System.ArgumentException();
             }

@@ -8,7 +8,6 @@ using Talvenor.Api.Login.Credentials;
 using Talvenor.Common;
 using Talvenor.Connection;
 using Talvenor.Connection.DomainObjects;
-using Talvenor.Connection.StreamProcessing;
 using Talvenor.Helpers;
 using CommonLib.Logging;
 
@@ -156,7 +155,7 @@ namespace Talvenor.Client.Services
                 Heartbeat.SafeRaiseEvent(this, EventArgs.Empty);
             }
 
-            if (talvenorPacket.PacketType == TalvenorPacketType.UserSessionCreateAck)
+            if (talvenorPacket.PacketType == TalvenorPacketType.ClientSessionCreateAck)
             {
                 // The cast relies on the packet type matching the concrete class.
                 var userSessionCreateAck = (UserSessionCreateAckPacket) talvenorPacket;
@@ -172,9 +171,9 @@ namespace Talvenor.Client.Services
 
                     Authenticated.SafeRaiseEvent(this, new UserAuthenticatedArgs(userSessionCreateAck.SessionToken));
                 }
-                else if (userSessionCreateAck.Type == LoginResponseType.Failed)
+                else if (userSessionCreateAck.Type == LoginResponseType.InvalidCredentials)
                 {
-                    AuthenticationFailed.SafeRaiseEvent(this, TalvenorConnectionResultType.AuthenticationFailed);
+                    AuthenticationFailed.SafeRaiseEvent(this, TalvenorConnectionResultType.InvalidCredentials);
                 }
             }
 
@@ -183,7 +182,7 @@ namespace Talvenor.Client.Services
                 _nodeService.ProcessUpdatePacket((UpdateNodesFromThingPacket) talvenorPacket);
             }
 
-            if (talvenorPacket.PacketType == TalvenorPacketType.UpdateNodesFromUserAck)
+            if (talvenorPacket.PacketType == TalvenorPacketType.AckToClient)
             {
                 _nodeService.ProcessUpdateAck((UpdateNodesFromUserAck) talvenorPacket);
             }
@@ -254,7 +253,7 @@ namespace Talvenor.Client.Services
             }
 
             State = userState;
-            if (State == ClientConnectionState.ConnectedAndAuthenticated)
+            if (State == ClientConnectionState.Connected)
             {
                 // This counts every transition into ConnectedAndAuthenticated, including
                 // reconnects, in addition to the report made when Start succeeds.

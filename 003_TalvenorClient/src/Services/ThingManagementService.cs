@@ -6,7 +6,6 @@ using Talvenor.Client.Services;
 using Talvenor.Connection;
 using System.Collections.Generic;
 using System.Linq;
-using Talvenor.Client.Exceptions;
 
 namespace Talvenor.Client.Services
 {

@@ -162,7 +162,7 @@ namespace Talvenor.Client.Services
             // Measured only for reconnects after an unknown disconnect. _connectingStart is taken
             // from the most recent Connecting state.
             if (clientConnectionStatus.CurrentState == ClientConnectionState.Connected &&
-                clientConnectionStatus.PreviousState == ClientConnectionState.DisconnectedDueToUnknownReason)
+                clientConnectionStatus.PreviousState == ClientConnectionState.Disconnected)
             {
                 var connectingTime = DateTime.Now - _connectingStart;
                 LastConnectingTime = connectingTime;

@@ -3,12 +3,10 @@ using AsyncMqtt;
 using AsyncMqtt.Mqtt;
 using Talvenor.Api;
 using Talvenor.Api.Login;
-using Talvenor.Client.Exceptions;
 using Talvenor.Client.Helpers;
 using Talvenor.Connection;
 using Talvenor.Connection.DomainObjects;
 using CommonLib.Logging;
-using Talvenor.Connection.Exceptions;
 using Talvenor.Helpers;
 
 namespace Talvenor.Client.Services

@@ -1,5 +1,4 @@
 using BridaVo.Helpers;
-using BridaVo.Validation;
 using System;
 using Xamarin.Forms;
 

@@ -15,15 +15,15 @@ namespace BridaVo.Converters
             // NoState is transparent, so the indicator is invisible without being hidden.
             switch (state)
             {
-                case ClientNodeState.NoState:
+                case ClientNodeState.Idle:
                     return Color.Transparent;
-                case ClientNodeState.GettingNodeStateTimedOut:
+                case ClientNodeState.Requesting:
                     return Color.MediumBlue;
-                case ClientNodeState.GettingNodeState:
+                case ClientNodeState.ChangingValue:
                     return Color.Yellow;
                 case ClientNodeState.Error:
                     return Color.Red;
-                case ClientNodeState.Disconnected:
+                case ClientNodeState.Offline:
                     return Color.LightGray;
                 default:
                     // A state with no case here throws, so new ClientNodeState members need a

@@ -12,13 +12,13 @@ namespace BridaVo.Converters
             if (!(value is ClientNodeState state))
                 return null;
 
-            if (state == ClientNodeState.NoState)
+            if (state == ClientNodeState.Idle)
                 return false;
 
             // Depends on the enum order: every member from GettingNodeStateTimedOut to
             // Disconnected counts as visible. Reordering or inserting members changes the result.
             // Anything outside that range throws.
-            if (state >= ClientNodeState.GettingNodeStateTimedOut && state <= ClientNodeState.Disconnected)
+            if (state >= ClientNodeState.Requesting && state <= ClientNodeState.Offline)
                 return true;
 
             throw new ArgumentOutOfRangeException();

@@ -1,10 +1,6 @@
 using System.ComponentModel;
 using Talvenor.Client.Services;
-using Talvenor.Connection.Discovery;
-using Talvenor.Connection.Security;
 using CommonLib;
-using BridaVo.Helpers.Permissions;
-using BridaVo.Interfaces;
 using BridaVo.Preferences;
 using BridaVo.ViewModel;
 using BridaVo.Views.Main;

@@ -103,7 +103,7 @@ namespace BridaVo.Navigation
         /// A page popped by the back button leaves the tracked stack and its view model is
         /// disposed.
         /// </summary>
-        private void NavigationPagePopped(object sender, NavigationEventArgs e)
+        private void NavigationPagePopped(object sender, Xamarin.Forms.NavigationEventArgs e)
         {
             var poppedPage = e.Page;
             _navigationStack.Remove(poppedPage);

@@ -131,7 +131,7 @@ namespace BridaVo.Services
 
             switch (_currentUserState.Value)
             {
-                case ClientConnectionState.Established:
+                case ClientConnectionState.Connected:
                     if (_currentPreferences.InfoNotificationEnabled)
                     {
                         string onlineTime = _user.Statistics.OnlineTime.ToCanonicString();

@@ -1,13 +1,10 @@
 using System;
-using APIClient;
 using Talvenor.Client.Services;
 using Talvenor.Connection.DomainObjects;
 using BridaVo.Navigation;
 using BridaVo.Services.Login;
-using BridaVo.Ui.Views;
 using BridaVo.ViewModel;
 using CommonLib.Logging;
-using Talvenor.CrossPlatform.Mqtt;
 
 namespace BridaVo.Services
 {

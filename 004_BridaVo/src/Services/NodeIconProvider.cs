@@ -1,5 +1,4 @@
 using System;
-using Talvenor.CrossPlatform.Helpers;
 using Talvenor.Node;
 using Talvenor.Value;
 using BridaVo.Helpers;
@@ -31,9 +30,9 @@ namespace BridaVo.Services
         /// </summary>
         private IconChar GetIconChar(ITalvenorNode node)
         {
-            if (node.Type == NodeType.Property)
+            if (node.Type == NodeType.BasicValue)
             {
-                if (node.Value.Type == TalvenorType.Boolean)
+                if (node.Value.Type == TalvenorType.Bool)
                 {
                     // Case-insensitive, so "StatusLED" and "Lamp1" both give the lamp icon.
                     if (node.Name.IndexOf("led", StringComparison.InvariantCultureIgnoreCase) != -1 
@@ -45,7 +44,7 @@ namespace BridaVo.Services
                 }
             }
 
-            if (node.Value.Type == TalvenorType.RGBW)
+            if (node.Value.Type == TalvenorType.Color)
             {
                 return IconChar.Palette;
             }
@@ -63,20 +62,20 @@ namespace BridaVo.Services
             }
             switch (node.UnitType)
             {
-                case TalvenorUnit.CelsiusDegrees:
-                case TalvenorUnit.FahrenheitDegrees:
+                case TalvenorUnit.Celsius:
+                case TalvenorUnit.Fahrenheit:
                     return IconChar.ThermometerFull;
                 case TalvenorUnit.Pascal:
                 case TalvenorUnit.Hectopascal:
                 case TalvenorUnit.Megapascal:
                 case TalvenorUnit.Psi:
                     return IconChar.TachometerAlt;
-                case TalvenorUnit.Lux:
+                case TalvenorUnit.Lx:
                     return IconChar.Sun;
 
-                case TalvenorUnit.PartsPerMillion:
-                case TalvenorUnit.PartsPerBillion:
-                case TalvenorUnit.MilligramPerMeterCubed:
+                case TalvenorUnit.Ppm:
+                case TalvenorUnit.Ppb:
+                case TalvenorUnit.UgPerM3:
                     return IconChar.Smog;
             }
 

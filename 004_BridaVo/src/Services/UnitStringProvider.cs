@@ -16,17 +16,17 @@ namespace BridaVo.Services
                     return string.Empty;
                 case TalvenorUnit.Percent:
                     return "%";
-                case TalvenorUnit.Promile:
+                case TalvenorUnit.Permille:
                     return "‰";
-                case TalvenorUnit.CelsiusDegrees:
+                case TalvenorUnit.Celsius:
                     return "°C";
-                case TalvenorUnit.FahrenheitDegrees:
+                case TalvenorUnit.Fahrenheit:
                     return "°F";
-                case TalvenorUnit.KelvinDegrees:
+                case TalvenorUnit.Kelvin:
                     return "K";
-                case TalvenorUnit.Milimeter:
+                case TalvenorUnit.Millimetre:
                     return "mm";
-                case TalvenorUnit.Centimeter:
+                case TalvenorUnit.Centimetre:
                     return "cm";
                 case TalvenorUnit.Meter:
                     // Upper-case "M" for meter, not "m".
@@ -52,10 +52,10 @@ namespace BridaVo.Services
                     return "MHz";
                 case TalvenorUnit.Gigahertz:
                     return "GHz";
-                case TalvenorUnit.MeterPerSecond:
-                    // Speed units are labelled "m" and "h", not "m/s" and "km/h".
+                case TalvenorUnit.Minute:
+                    // Minute and hour are labelled "m" and "h".
                     return "m";
-                case TalvenorUnit.KilometerPerHour:
+                case TalvenorUnit.Hour:
                     return "h";
                 case TalvenorUnit.Second:
                     return "s";
@@ -65,11 +65,11 @@ namespace BridaVo.Services
                     return "Year";
                 case TalvenorUnit.Kilogram:
                     return "Kg";
-                case TalvenorUnit.Tonne:
+                case TalvenorUnit.Tone:
                     return "t";
                 case TalvenorUnit.Pound:
                     return "lbs";
-                case TalvenorUnit.StandardAtmosphere:
+                case TalvenorUnit.Atmosphere:
                     return "atm";
                 case TalvenorUnit.Bar:
                     return "bar";
@@ -93,18 +93,18 @@ namespace BridaVo.Services
                     return "kV";
                 case TalvenorUnit.Megavolt:
                     return "MV";
-                case TalvenorUnit.Lux:
+                case TalvenorUnit.Lx:
                     return "Lx";
-                case TalvenorUnit.PartsPerMillion:
+                case TalvenorUnit.Ppm:
                     return "Ppm";
-                case TalvenorUnit.PartsPerBillion:
+                case TalvenorUnit.Ppb:
                     return "Ppb";
-                case TalvenorUnit.MilligramPerMeterCubed:
-                    // MilligramPerMeterCubed is labelled with the micro sign, "µg/m³".
+                case TalvenorUnit.UgPerM3:
+                    // Micrograms per cubic metre, with the micro sign.
                     return "µg/m³";
                 case TalvenorUnit.Rssi:
                     return "RSSI";
-                case TalvenorUnit.Dbm:
+                case TalvenorUnit.dBm:
                     return "dBm";
             }
             return string.Empty;

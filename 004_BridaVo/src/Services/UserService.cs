@@ -81,7 +81,7 @@ namespace BridaVo.Services
 
             var config = new UserConfiguration()
             {
-                ConnectionString = "mqtt://broker.example:1883",
+                ConnectionString = Environment.GetEnvironmentVariable("TALVENOR_BROKER") ?? "mqtt://broker.example:1883",
                 Credential       = credential,
                 HardwareId       = CrossDeviceInfo.Current.Id
             };
@@ -144,7 +144,7 @@ namespace BridaVo.Services
         }
         
 
-        public async Task Resume(bool useResumingState)
+        public async Task Resume(bool useResumingState = true)
         {
             _logger.MethodName();
 
@@ -191,7 +191,7 @@ namespace BridaVo.Services
 
         private async Task StopInternal(TalvenorUser user)
         {
-            if (user.State != ClientConnectionState.NotConnected)
+            if (user.State != ClientConnectionState.Stopped)
             {
                  await user.Stop();
             }

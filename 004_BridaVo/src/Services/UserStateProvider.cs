@@ -3,7 +3,6 @@ using Talvenor.Client;
 using Talvenor.Client.Services;
 using Talvenor.Connection.DomainObjects;
 using Talvenor.Helpers;
-using CommonLib.Interface;
 using CommonLib.Logging;
 
 namespace BridaVo.Services

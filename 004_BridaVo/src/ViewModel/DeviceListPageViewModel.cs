@@ -321,7 +321,7 @@ namespace BridaVo.ViewModel
         private IReadOnlyList<ClientNode> FilterNodes(IReadOnlyList<ClientNode> nodes)
         {
             // Only nodes of kind Device are shown; all other kinds are dropped before grouping.
-            var filteredNodes = nodes.Where(n => n.Kind == NodeKind.Device).ToList();
+            var filteredNodes = nodes.Where(n => n.Kind == NodeKind.Normal).ToList();
 
             return filteredNodes;
         }

@@ -8,8 +8,8 @@ namespace BridaVo.Views
     {
         public SigningInPage()
         {
-            // Builds the XAML layout; the progress row shows only while the BindingContext's
-            // IsProgress is true.
+            // Builds the XAML layout; the page is shown only while signing in, so its progress row
+            // is always visible.
             InitializeComponent();
         }
     }

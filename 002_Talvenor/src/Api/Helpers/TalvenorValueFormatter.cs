@@ -91,6 +91,15 @@ namespace Talvenor.Api.Helpers
                     // Example: a header of 1 byte plus four single-byte fixints comes to 5; higher
                     // channel values take more bytes each.
                     return totalBytes;
+
+                // Two doubles in an array, latitude then longitude; like a color it starts with an
+                // array header.
+                case TalvenorType.Location:
+                    var valueAsLocation = value.As<TalvenorLocation>();
+                    var locationBytes = MessagePackBinary.WriteArrayHeader(ref bytes, offset, 2);
+                    locationBytes += MessagePackBinary.WriteDouble(ref bytes, offset + locationBytes, valueAsLocation.Latitude);
+                    locationBytes += MessagePackBinary.WriteDouble(ref bytes, offset + locationBytes, valueAsLocation.Longitude);
+                    return locationBytes;
                 default:
                     throw new ArgumentOutOfRangeException();
             }
@@ -112,8 +121,8 @@ namespace Talvenor.Api.Helpers
 
             offset += readSize;
 
-            // Only the empty array means null; a four-element array belongs to a color and falls
-            // through to the switch below.
+            // Only the empty array means null; a four-element array belongs to a color (a two-element
+            // one to a location) and falls through to the switch below.
             if (MessagePackBinary.GetMessagePackType(bytes, offset) == MessagePackType.Array)
             {
                 var arraySize = MessagePackBinary.ReadArrayHeader(bytes, offset, out readSize);
@@ -137,6 +146,10 @@ namespace Talvenor.Api.Helpers
                             return TalvenorString.Null;
                         case TalvenorType.Color:
                             return TalvenorColor.Null;
+                        case TalvenorType.TimeSpan:
+                            return TalvenorTimeSpan.Null;
+                        case TalvenorType.Location:
+                            return TalvenorLocation.Null;
                     }
                 }
             }
@@ -202,6 +215,23 @@ namespace Talvenor.Api.Helpers
                     offset += readSize;
 
                     result = new TalvenorColor(r, g, b, a);
+                    break;
+
+                case TalvenorType.Location:
+                    var locationSize = MessagePackBinary.ReadArrayHeader(bytes, offset, out readSize);
+                    offset += readSize;
+
+                    if (locationSize != 2)
+                    {
+                        throw new Exception("Location has invalid array size");
+                    }
+
+                    var latitude = MessagePackBinary.ReadDouble(bytes, offset, out readSize);
+                    offset += readSize;
+                    var longitude = MessagePackBinary.ReadDouble(bytes, offset, out readSize);
+                    offset += readSize;
+
+                    result = TalvenorLocation.Create(latitude, longitude);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();

@@ -23,7 +23,7 @@ namespace Talvenor.Api.NodeUpdates
         public override string ToString()
         {
             // On Ok the message is left out of the text.
-            if (ResultType == DeviceNodeUpdateResultType.Ok)
+            if (ResultType == DeviceNodeUpdateResultType.Success)
                 return ResultType.ToString();
 
             return $"{ResultType}: {ErrorMessage}";

@@ -31,8 +31,8 @@ namespace Talvenor.Connection.Helpers
                 var status = Encoding.UTF8.GetString(args.Payload, 0, args.Payload.Length);
                 taskCompletionSource.TrySetResult(
                     status == "1"
-                        ? TalvenorConnectionResultType.Ok
-                        : TalvenorConnectionResultType.CloudConnectionError);
+                        ? TalvenorConnectionResultType.Success
+                        : TalvenorConnectionResultType.ServiceUnavailable);
             }
 
             // The handler is attached before subscribing so that a retained status sent right
@@ -41,7 +41,7 @@ namespace Talvenor.Connection.Helpers
             var result = await mqttClient.Subscribe(CommonConstants.ServerStatusTopic, MqttQos.ExactlyOnce, timeout, cancellationToken);
             // A failed subscribe is only logged; the wait below still ends through the timeout or
             // the token.
-            if (result != MqttResultType.Ok)
+            if (result != MqttResultType.Success)
                 logger.Warn("Suscribe to status topic failed: {0}", result);
 
             var res = await taskCompletionSource.Task;

@@ -15,14 +15,14 @@ namespace Talvenor.Connection.Helpers
         public Response(T result)
         {
             Result = result;
-            Type = MqttResultType.Ok;
+            Type = MqttResultType.Success;
         }
 
         public Response(MqttResultType error)
         {
             // An error response can never carry Ok; Ok is reserved for the constructor that takes
             // a result.
-            if(error == MqttResultType.Ok)
+            if(error == MqttResultType.Success)
                 throw new System.ArgumentException();
 
             Type = error;

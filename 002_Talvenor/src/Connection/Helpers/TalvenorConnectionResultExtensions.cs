@@ -16,10 +16,8 @@ namespace Talvenor.Connection.Helpers
                 case MqttResultType.Success:
                     throw new InvalidOperationException();
 
-                // Both timeout kinds collapse into one Timeout category, but ConnectTimeout stays
-                // separate.
+                // An operation timeout is the Timeout category, but ConnectTimeout stays separate.
                 case MqttResultType.Timeout:
-                case MqttResultType.MqttOperationTimeout:
                     return DomainObjects.TalvenorConnectionResultType.Timeout;
 
                 case MqttResultType.Cancelled:
@@ -28,12 +26,12 @@ namespace Talvenor.Connection.Helpers
                 case MqttResultType.NetworkProblem:
                     return DomainObjects.TalvenorConnectionResultType.NetworkProblem;
 
-                case MqttResultType.PermissionProblem:
+                case MqttResultType.AccessDenied:
                     return DomainObjects.TalvenorConnectionResultType.PermissionProblem;
 
                 // An exception inside the library has no specific category and is reported as
                 // Other.
-                case MqttResultType.UnhandledException:
+                case MqttResultType.Other:
                     return DomainObjects.TalvenorConnectionResultType.Other;
 
                 case MqttResultType.NotConnected:
@@ -42,13 +40,15 @@ namespace Talvenor.Connection.Helpers
                 case MqttResultType.ConnectTimeout:
                     return DomainObjects.TalvenorConnectionResultType.ConnectTimeout;
 
+                // A name lookup that timed out is reported as a DNS failure too.
                 case MqttResultType.DnsError:
+                case MqttResultType.DnsResolveTimeout:
                     return DomainObjects.TalvenorConnectionResultType.DnsError;
 
-                case MqttResultType.ConnectionReject:
+                case MqttResultType.ConnectionRefused:
                     return DomainObjects.TalvenorConnectionResultType.ConnectionRefused;
 
-                case MqttResultType.ConnectionFailure:
+                case MqttResultType.ConnectionFailed:
                     return DomainObjects.TalvenorConnectionResultType.ConnectionFailed;
 
                 // A result value with no case here throws, so any new library result value needs

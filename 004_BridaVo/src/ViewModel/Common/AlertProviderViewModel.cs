@@ -40,12 +40,12 @@ namespace BridaVo.ViewModel.Common
             switch (userState)
             {
                 case null:
-                case ClientConnectionState.Reconnecting:
-                case ClientConnectionState.ConnectingFailed:
+                case ClientConnectionState.Connecting:
+                case ClientConnectionState.ServiceUnavailable:
                 case ClientConnectionState.Disconnected:
-                case ClientConnectionState.AuthenticationFailed:
+                case ClientConnectionState.ShuttingDown:
                     return new FileImageSource { File = "alert.png" };
-                case ClientConnectionState.Syncing:
+                case ClientConnectionState.Authenticating:
                 case ClientConnectionState.Connected:
                     return new FileImageSource { File = "sync.png" };
                 default:

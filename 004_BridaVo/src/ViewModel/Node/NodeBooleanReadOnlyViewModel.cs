@@ -42,6 +42,6 @@ namespace BridaVo.ViewModel.Node
             RaisePropertyChanged(nameof(ValueStr));
         }
 
-        public string ValueStr => _valueStr;
+        public override string ValueStr => _valueStr;
     }
 }

@@ -1,4 +1,3 @@
-using CommonLib.HAL;
 using Talvenor;
 using BridaVo.Services;
 using Xamarin.Forms;

@@ -1,0 +1,40 @@
+// Stands in for android.view.Window and WindowManagerFlags: the activity window's flags and status bar colour.
+using System;
+
+namespace Android.Views
+{
+    [Flags]
+    public enum WindowManagerFlags
+    {
+        KeepScreenOn = 0x00000080,
+        TranslucentStatus = 0x04000000,
+        TranslucentNavigation = 0x08000000,
+        DrawsSystemBarBackgrounds = unchecked((int)0x80000000),
+    }
+
+    public sealed class Window : Java.Lang.Object
+    {
+        internal Window()
+        {
+        }
+
+        public WindowManagerFlags Flags { get; private set; }
+
+        internal Android.Graphics.Color StatusBarColor { get; private set; }
+
+        public void AddFlags(WindowManagerFlags flags)
+        {
+            Flags |= flags;
+        }
+
+        public void ClearFlags(WindowManagerFlags flags)
+        {
+            Flags &= ~flags;
+        }
+
+        public void SetStatusBarColor(Android.Graphics.Color color)
+        {
+            StatusBarColor = color;
+        }
+    }
+}

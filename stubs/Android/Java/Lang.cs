@@ -1,0 +1,52 @@
+// Stands in for the Java.Lang bindings of Xamarin.Android (java.lang.Object, Class, Throwable) as 005 uses them.
+using System;
+
+namespace Java.Lang
+{
+    /// <summary>
+    /// Base of every bound Java type; here a plain disposable .NET object.
+    /// </summary>
+    public class Object : IDisposable
+    {
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A Java class object; Name is the Java name a managed type is registered under
+    /// (lower-case package from the namespace, then the type name).
+    /// </summary>
+    public sealed class Class : Object
+    {
+        private Class(Type type)
+        {
+            Type = type;
+            Name = string.IsNullOrEmpty(type.Namespace) ? type.Name : type.Namespace.ToLowerInvariant() + "." + type.Name;
+        }
+
+        public static Class FromType(Type type)
+        {
+            return new Class(type);
+        }
+
+        public string Name { get; }
+
+        internal Type Type { get; }
+    }
+
+    public class Throwable : System.Exception
+    {
+        public Throwable(string message) : base(message)
+        {
+        }
+
+        public virtual string LocalizedMessage => Message;
+    }
+}

@@ -1,0 +1,32 @@
+// Stands in for Xamarin.Essentials (the served package throws on net10.0): Preferences, kept in preferences.json in the data folder. 004/005 call nothing else of it.
+using System.Collections.Generic;
+using PluginStandIns;
+
+namespace Xamarin.Essentials
+{
+    public static class Preferences
+    {
+        private const string FileName = "preferences.json";
+
+        public static string Get(string key, string defaultValue)
+        {
+            return StandInData.Read<Dictionary<string, string>, string>(FileName,
+                values => values.TryGetValue(key, out var value) ? value : defaultValue);
+        }
+
+        /// <summary>A null value removes the key.</summary>
+        public static void Set(string key, string value)
+        {
+            StandInData.Update<Dictionary<string, string>, bool>(FileName, values =>
+            {
+                if (value == null)
+                {
+                    return (values.Remove(key), true);
+                }
+                var changed = !values.TryGetValue(key, out var old) || old != value;
+                values[key] = value;
+                return (changed, true);
+            });
+        }
+    }
+}
