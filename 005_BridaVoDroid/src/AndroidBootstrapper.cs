@@ -22,6 +22,7 @@ namespace BridaVo.Droid
             // Common
             DependencyService.Register<IPlatformDialogs, AndroidPlatformDialogs>();
             DependencyService.Register<IPlatformMethods, AndroidPlatformMethods>();
+            DependencyService.Register<IEspSmartConfig, EspSmartConfig>();
 
             // Login 
             DependencyService.Register<IGoogleManager, GoogleManager>();

@@ -61,7 +61,7 @@ namespace BridaVo.Droid
             
             // Opens the overall startup timing that ElapsedLogger.End closes at the end of
             // OnCreate; the nested blocks time the individual steps.
-            ElapsedLogger.Begin(OperationType.AppStartup);
+            ElapsedLogger.Begin(OperationType.MainActivityOnCreate);
 
             // Layout resources must be assigned before base.OnCreate so FormsAppCompatActivity
             // inflates them.
@@ -72,7 +72,7 @@ namespace BridaVo.Droid
             // and used.
             FacebookManager.Activity = this;
 
-            using (ElapsedLogger.Begin(OperationType.AppStartup_Bootstrapper))
+            using (ElapsedLogger.Begin(OperationType.AndroidBootstrapper))
             {
                 AndroidBootstrapper.Initialize();
             }
@@ -83,12 +83,12 @@ namespace BridaVo.Droid
             // Flags must be set before Forms.Init or they have no effect.
             FormsApplication.SetFlags("FastRenderers_Experimental", "CollectionView_Experimental");
 
-            using (ElapsedLogger.Begin(OperationType.AppStartup_Forms_Init))
+            using (ElapsedLogger.Begin(OperationType.FormsInit))
             {
                 Xamarin.Forms.Forms.Init(this, savedInstanceState);
             }
 
-            using (ElapsedLogger.Begin(OperationType.AppStartup_Forms_InitMaterial))
+            using (ElapsedLogger.Begin(OperationType.MaterialInit))
             {
                 Xamarin.Forms.FormsMaterial.Init(this, savedInstanceState);
             }
@@ -96,7 +96,7 @@ namespace BridaVo.Droid
             // Called after Forms init so plugins that ask for the current activity get this one.
             CurrentActivityPlugin.Current.Init(this, savedInstanceState);
 
-            using (ElapsedLogger.Begin(OperationType.AppStartup_Addons))
+            using (ElapsedLogger.Begin(OperationType.InitLibraries))
             {
                 Rg.Plugins.Popup.Popup.Init(this, savedInstanceState);
                 UserDialogs.Init(this);
@@ -108,12 +108,12 @@ namespace BridaVo.Droid
             var app = (BridaVoApplication)ApplicationContext;
 
             App formsApp;
-            using (ElapsedLogger.Begin(OperationType.AppStartup_AppBootstrapper))
+            using (ElapsedLogger.Begin(OperationType.Bootstrapper))
             {
                 formsApp = BridaVoBootstrapper.CreateApp(app.TalvenorUserService);
             }
 
-            using (ElapsedLogger.Begin(OperationType.AppStartup_LoadApplication))
+            using (ElapsedLogger.Begin(OperationType.LoadApplication))
             {
                 // Fired right before LoadApplication, after the Forms app was built from the same
                 // user service.
@@ -122,13 +122,13 @@ namespace BridaVo.Droid
                 LoadApplication(formsApp);
             }
 
-            ElapsedLogger.End(OperationType.AppStartup);
+            ElapsedLogger.End(OperationType.MainActivityOnCreate);
 
             DiagnosticsService.ReportEventInternal("MainActivity OnCreate (finished)");
         }
 
         /// <summary>
-        /// If State is NotLoggedIn, RequireOs or ResumeNeeded the user is resumed; in any other
+        /// If State is Stopped, Pausing or Paused the user is resumed; in any other
         /// state nothing happens.
         /// </summary>
         private async void ResumeUserIfNeeded()
@@ -138,9 +138,9 @@ namespace BridaVo.Droid
             var userState = app.TalvenorUserService.State;
 
             bool resumeUser = userState.IsOneOf(
-                UserServiceState.NotLoggedIn,
-                UserServiceState.RequireOs,
-                UserServiceState.ResumeNeeded
+                UserServiceState.Stopped,
+                UserServiceState.Pausing,
+                UserServiceState.Paused
             );
             
             if (resumeUser)
@@ -247,7 +247,7 @@ namespace BridaVo.Droid
 
             // Every result reaches the Facebook callback manager, which ignores codes it did not
             // start; the cast yields null if another implementation is registered.
-            var facebookManager = DependencyService.Get<Services.Login.IFacebookManager>() as FacebookManager;
+            var facebookManager = DependencyService.Get<BridaVo.Services.Login.IFacebookManager>() as FacebookManager;
             facebookManager?.CallbackManager.OnActivityResult(requestCode, (int)resultCode, data);
         }
     }

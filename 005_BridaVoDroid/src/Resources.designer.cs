@@ -3,7 +3,56 @@ namespace BridaVo.Droid {
     // automatically generates the constants and .designer.cs file below.
     // Please do not change anything in this file!
     public partial class Resource {
+        public partial class Drawable {
+            // aapt resource value: 0x7f020000
+            public const int CommonButtonBackground = 2130837504;
+            // aapt resource value: 0x7f020001
+            public const int CommonEntryBackground = 2130837505;
+            // aapt resource value: 0x7f020002
+            public const int Icon = 2130837506;
+            // aapt resource value: 0x7f020003
+            public const int ThumbDesign = 2130837507;
+            // aapt resource value: 0x7f020004
+            public const int abc_switch_thumb_material = 2130837508;
+            // aapt resource value: 0x7f020005
+            public const int abc_switch_track_mtrl_alpha = 2130837509;
+            static Drawable() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            private Drawable() {
+            }
+        }
+        public partial class Layout {
+            // aapt resource value: 0x7f030000
+            public const int BoolWidgetLayout = 2130903040;
+            // aapt resource value: 0x7f030001
+            public const int Tabbar = 2130903041;
+            // aapt resource value: 0x7f030002
+            public const int Toolbar = 2130903042;
+            static Layout() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            private Layout() {
+            }
+        }
+        public partial class Id {
+            // aapt resource value: 0x7f080000
+            public const int objectNameText = 2131230720;
+            // aapt resource value: 0x7f080001
+            public const int objectValueText = 2131230721;
+            // aapt resource value: 0x7f080002
+            public const int widgetLayout = 2131230722;
+            static Id() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            private Id() {
+            }
+        }
         public partial class Style {
+            // aapt resource value: 0x7f090000
+            public const int MyTheme = 2131296256;
+            // aapt resource value: 0x7f090001
+            public const int switch_text_style = 2131296257;
             static Style() {
                 global::Android.Runtime.ResourceIdManager.UpdateIdValues();
             }

@@ -2,6 +2,7 @@
 // The data folder is the environment variable BRIDAVO_DATA_DIR, else ~/.bridavo; it is read on every access, so a test can point it elsewhere.
 using System;
 using System.IO;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using Xamarin.Forms;
 
@@ -75,7 +76,7 @@ namespace PluginStandIns
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             var temp = path + ".tmp";
-            File.WriteAllText(temp, JsonSerializer.Serialize(data, new JsonSerializerOptions { WriteIndented = true }));
+            File.WriteAllText(temp, JsonSerializer.Serialize(data, new JsonSerializerOptions { WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }));
             if (!OperatingSystem.IsWindows())
             {
                 File.SetUnixFileMode(temp, UnixFileMode.UserRead | UnixFileMode.UserWrite);
@@ -86,13 +87,29 @@ namespace PluginStandIns
 
     internal static class UiThread
     {
+        /// <summary>Forms' platform services are set (Forms.Init has run); the getter throws until then.</summary>
+        private static bool FormsReady
+        {
+            get
+            {
+                try
+                {
+                    return Device.PlatformServices != null;
+                }
+                catch (InvalidOperationException)
+                {
+                    return false;
+                }
+            }
+        }
+
         /// <summary>
         /// Runs the action on the Forms main thread, as the libraries do with their callbacks; before
         /// Forms is initialised (no platform services) it runs at once on the caller's thread.
         /// </summary>
         public static void Post(Action action)
         {
-            if (Device.PlatformServices == null)
+            if (!FormsReady)
             {
                 action();
                 return;
@@ -106,7 +123,7 @@ namespace PluginStandIns
         /// </summary>
         public static void Run(Action action)
         {
-            if (Device.PlatformServices == null || !Device.IsInvokeRequired)
+            if (!FormsReady || !Device.IsInvokeRequired)
             {
                 action();
                 return;

@@ -37,6 +37,11 @@ namespace Talvenor.Server
     {
         public const string ServiceClientId = "talvenor-service";
 
+        /// <summary>
+        /// User clients write and read every packet in the serializer's LZ4 form.
+        /// </summary>
+        private const bool UserPacketsCompressed = true;
+
         private readonly MqttServer _broker;
         private readonly NewPacketSerializer _serializer = new NewPacketSerializer();
         private readonly Channel<Func<Task>> _work = Channel.CreateUnbounded<Func<Task>>(new UnboundedChannelOptions { SingleReader = true });
@@ -56,7 +61,8 @@ namespace Talvenor.Server
                 .WithDefaultEndpointBoundIPAddress(IPAddress.Loopback).WithDefaultEndpointPort(port).Build();
             _broker = new MqttServerFactory().CreateMqttServer(options);
             _broker.InterceptingPublishAsync += OnPublish;
-            _broker.ClientDisconnectedAsync += args => Post(() => DropSessions(args.ClientId));
+            // A takeover hands the client id to the client's new connection, which keeps its session.
+            _broker.ClientDisconnectedAsync += args => args.DisconnectType == MqttClientDisconnectType.Takeover ? Task.CompletedTask : Post(() => DropSessions(args.ClientId));
         }
 
         public int Port { get; }
@@ -142,23 +148,23 @@ namespace Talvenor.Server
         {
             if (topic.StartsWith(CommonConstants.UserRequestTopic))
             {
-                if (_serializer.DeserializePacket(payload) is UserSessionCreatePacket create)
-                    await CreateSession(clientId, topic, create);
+                if (_serializer.DeserializePacket(payload, UserPacketsCompressed) is UserSessionCreatePacket create)
+                    await CreateSession(clientId, create);
                 return;
             }
 
             if (!_sessions.TryGetValue(topic, out var session))
                 return;
 
-            var packet = _serializer.DeserializePacket(payload);
+            var packet = _serializer.DeserializePacket(payload, UserPacketsCompressed);
             Log?.Invoke($"{session.User.Username} -> {packet?.ToString() ?? "undecodable packet"}");
             switch (packet)
             {
                 case ClientReceivedSessionCreateAckPacket _:
                     session.Confirmed = true;
                     break;
-                case HeartbeatPacket heartbeat:
-                    await SendAsync(session, new HeartbeatPacket(heartbeat.HeartbeatNumber));
+                case HeartbeatPacket _:
+                    // The client's answer to the service's heartbeat; answering it back would loop.
                     break;
                 case UpdateClientNodeSubscriptionPacket subscription:
                     session.SubscriptionEnabled = subscription.SubscriptionsEnabled;
@@ -196,14 +202,16 @@ namespace Talvenor.Server
 
         #region Sessions
 
-        private async Task CreateSession(string clientId, string requestTopic, UserSessionCreatePacket create)
+        private async Task CreateSession(string clientId, UserSessionCreatePacket create)
         {
-            var responseTopic = CommonConstants.UserResponseTopic + requestTopic.Substring(CommonConstants.UserRequestTopic.Length);
+            // The client asks on the request topic plus its client id and reads the answer from the
+            // response topic plus the packet's login token.
+            var responseTopic = CommonConstants.UserResponseTopic + create.LoginToken;
             var user = Authenticate(create.Credential, out var failure);
             Log?.Invoke($"session create from {clientId}: {create.Credential?.Type} -> {(user == null ? failure.ToString() : user.Username)}");
             if (user == null)
             {
-                await PublishAsync(responseTopic, _serializer.SerializePacket(new UserSessionCreateAckPacket(failure)));
+                await PublishAsync(responseTopic, _serializer.SerializePacket(new UserSessionCreateAckPacket(failure), UserPacketsCompressed));
                 return;
             }
 
@@ -220,7 +228,7 @@ namespace Talvenor.Server
 
             var ack = new UserSessionCreateAckPacket(LoginResponseType.Success, session.OutTopic, session.InTopic, NodeGroupsOf(user.Things),
                 DateTime.UtcNow, Data.IssueSessionToken(user), user.Username, user.DisplayName);
-            await PublishAsync(responseTopic, _serializer.SerializePacket(ack));
+            await PublishAsync(responseTopic, _serializer.SerializePacket(ack, UserPacketsCompressed));
         }
 
         private ServerUser Authenticate(ITalvenorCredential credential, out LoginResponseType failure)
@@ -450,7 +458,7 @@ namespace Talvenor.Server
         private Task SendAsync(ServerSession session, IPacket packet)
         {
             Log?.Invoke($"{session.User.Username} <- {packet}");
-            return PublishAsync(session.OutTopic, _serializer.SerializePacket(packet));
+            return PublishAsync(session.OutTopic, _serializer.SerializePacket(packet, UserPacketsCompressed));
         }
 
         private Task PublishAsync(string topic, byte[] payload, bool retain = false)
@@ -463,6 +471,7 @@ namespace Talvenor.Server
         public void Dispose()
         {
             _heartbeatTimer?.Dispose();
+            _work.Writer.TryComplete();
             _cts.Cancel();
             Task.Run(() => _broker.StopAsync(new MqttServerStopOptions())).Wait(TimeSpan.FromSeconds(5));
             _broker.Dispose();

@@ -18,7 +18,7 @@ namespace BridaVo.Services
 {
     public class UserService: IDisposable
     {
-        private readonly Logger _logger = Logger.Get<UserService>("");
+        private readonly ILogger _logger = Logger.Get<UserService>("");
         
         private Task?               _stopUserTask;
         private CancellationTokenSource? _ctsStartUser;

@@ -1,10 +1,10 @@
 using BridaVo.Droid.Effects;
-using BridaVo.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Button = Android.Widget.Button;
 using ResolutionGroupName = BridaVo.Effects.ResolutionGroupName;
 
+[assembly: Xamarin.Forms.ResolutionGroupName(ResolutionGroupName.Name)]
 [assembly: ExportEffect(typeof(ButtonEffect), nameof(ButtonEffect))]
 namespace BridaVo.Droid.Effects
 {

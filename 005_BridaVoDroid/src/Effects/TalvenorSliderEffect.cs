@@ -1,5 +1,4 @@
 using BridaVo.Droid.Effects;
-using BridaVo.Effects;
 using SeekBar = Android.Widget.SeekBar;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

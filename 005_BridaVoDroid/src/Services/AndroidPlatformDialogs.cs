@@ -19,13 +19,13 @@ namespace BridaVo.Droid.Services
     {
         public AndroidPlatformDialogs()
         {
-            SupportedDialogs = new[] { PlatformDialogType.DozeMode };
+            SupportedDialogs = new[] { PlatformDialogType.DisableBatteryOptimization };
         }
 
         public void OpenDialog(PlatformDialogType dialogType)
         {
             // Any type not in SupportedDialogs throws, so callers can check that list first.
-            if (dialogType == PlatformDialogType.DozeMode)
+            if (dialogType == PlatformDialogType.DisableBatteryOptimization)
             {
                 OpenBatteryOptinizationDialog();
             }

@@ -64,6 +64,13 @@ namespace BridaVo.ViewModel.Node
             get => _value;
             set
             {
+                // A binding writes the shown value back when it attaches; that must send nothing,
+                // even when the node's value is off the step.
+                if (value == _value)
+                {
+                    return;
+                }
+
                 var snapped = Snap(value);
                 if (snapped == _value)
                 {

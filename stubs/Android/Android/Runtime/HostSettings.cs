@@ -41,14 +41,14 @@ namespace Android.Runtime
 
         /// <summary>
         /// The folder of the application's private files (/data/data/&lt;package&gt; on a device):
-        /// BRIDAVO_DATA_DIR, or a folder named after the package under the user's local data.
+        /// BRIDAVO_DATA_DIR, else ~/.bridavo (the same folder the plugin stand-ins keep their files in).
         /// </summary>
         internal static string DataDirectory
         {
             get
             {
                 var dir = Get("BRIDAVO_DATA_DIR")
-                          ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), PackageName);
+                          ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".bridavo");
                 Directory.CreateDirectory(dir);
                 return dir;
             }

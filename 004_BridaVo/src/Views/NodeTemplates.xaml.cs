@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace BridaVo.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class NodeTemplates : ResourceDictionary
+    {
+        public NodeTemplates()
+        {
+            InitializeComponent();
+        }
+    }
+}

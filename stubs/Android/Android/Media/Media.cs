@@ -1,0 +1,27 @@
+// Stands in for android.media RingtoneManager (default sound URIs) and AudioAttributes.
+namespace Android.Media
+{
+    public enum RingtoneType
+    {
+        Ringtone = 1,
+        Notification = 2,
+        Alarm = 4,
+    }
+
+    public static class RingtoneManager
+    {
+        public static Android.Net.Uri GetDefaultUri(RingtoneType type)
+        {
+            switch (type)
+            {
+                case RingtoneType.Notification: return Android.Net.Uri.Parse("content://settings/system/notification_sound");
+                case RingtoneType.Alarm: return Android.Net.Uri.Parse("content://settings/system/alarm_alert");
+                default: return Android.Net.Uri.Parse("content://settings/system/ringtone");
+            }
+        }
+    }
+
+    public class AudioAttributes : Java.Lang.Object
+    {
+    }
+}
