@@ -15,6 +15,7 @@ using CommonLib.Logging;
 using BridaVo.Helpers.Logging;
 using BridaVo.Droid.Services;
 using BridaVo.Droid.Services.Login;
+using BridaVo.Services;
 using Rg.Plugins.Popup;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -50,6 +50,7 @@ namespace Talvenor.Server
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
         private Task _worker;
         private Timer _heartbeatTimer;
+        private ThingPairing _pairing;
         private int _packetId;
         private int _heartbeatNumber;
 
@@ -58,7 +59,8 @@ namespace Talvenor.Server
             Port = port;
             Data = data;
             var options = new MqttServerOptionsBuilder().WithDefaultEndpoint()
-                .WithDefaultEndpointBoundIPAddress(IPAddress.Loopback).WithDefaultEndpointPort(port).Build();
+                .WithDefaultEndpointBoundIPAddress(IPAddress.Loopback).WithDefaultEndpointBoundIPV6Address(IPAddress.IPv6Loopback)
+                .WithDefaultEndpointPort(port).Build();
             _broker = new MqttServerFactory().CreateMqttServer(options);
             _broker.InterceptingPublishAsync += OnPublish;
             // A takeover hands the client id to the client's new connection, which keeps its session.
@@ -102,6 +104,12 @@ namespace Talvenor.Server
             server._heartbeatTimer = new Timer(_ => server.Post(server.SendHeartbeats), null, server.HeartbeatInterval, server.HeartbeatInterval);
             return server;
         }
+
+        /// <summary>
+        /// Starts the things' side of pairing on loopback (port 0: a free one); until then no pairing port is bound.
+        /// </summary>
+        public ThingPairing StartPairing(int zeroConfigurationPort = ThingPairing.DefaultZeroConfigurationPort, int? smartConfigPort = null) =>
+            _pairing = new ThingPairing(this, zeroConfigurationPort, smartConfigPort);
 
         /// <summary>
         /// Queues work for the service worker.
@@ -393,6 +401,19 @@ namespace Talvenor.Server
             }
         }
 
+        /// <summary>
+        /// A thing comes online (after pairing): its owners' sessions receive its nodes.
+        /// </summary>
+        internal async Task ThingOnline(ServerThing thing)
+        {
+            thing.BootTime = DateTime.UtcNow;
+            thing.LastOnlineTime = DateTime.UtcNow;
+            thing.IsOnline = true;
+            var nodes = NodeGroupsOf(new[] { thing });
+            foreach (var session in _sessions.Values.Where(s => s.User.Things.Contains(thing) && s.Confirmed).ToList())
+                await SendAsync(session, new UpdateNodesFromThingPacket(++_packetId, nodes));
+        }
+
         #endregion
 
         #region Firmware
@@ -471,6 +492,7 @@ namespace Talvenor.Server
         public void Dispose()
         {
             _heartbeatTimer?.Dispose();
+            _pairing?.Dispose();
             _work.Writer.TryComplete();
             _cts.Cancel();
             Task.Run(() => _broker.StopAsync(new MqttServerStopOptions())).Wait(TimeSpan.FromSeconds(5));
