@@ -1,6 +1,7 @@
 // Stands in for android.app.Instrumentation: the seam between the app and the system. Activity starts the app asks for are recorded here for the host, and the host calls the app's lifecycle and result callbacks through it.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using Android.Content;
 using Android.OS;
 
@@ -12,6 +13,11 @@ namespace Android.App
     public static class Instrumentation
     {
         private static readonly ConcurrentQueue<ActivityStartRequest> PendingStarts = new ConcurrentQueue<ActivityStartRequest>();
+
+        /// <summary>
+        /// Activities created and not yet destroyed (main thread only).
+        /// </summary>
+        private static readonly List<Activity> Running = new List<Activity>();
 
         /// <summary>
         /// An activity start the app asked for: who asked, the intent, and the request code
@@ -32,7 +38,7 @@ namespace Android.App
 
             /// <summary>
             /// True when the intent names an activity class of this process that
-            /// <see cref="StartActivitySync"/> can run (such as the sign-in stand-ins).
+            /// <see cref="StartActivitySync"/> can run (such as the sign-in stand-ins' screens).
             /// </summary>
             public bool CanStartInProcess => typeof(Activity).IsAssignableFrom(Intent.Component?.ComponentType);
         }
@@ -63,13 +69,19 @@ namespace Android.App
         /// <summary>
         /// Starts the activity class the request's intent names: creates it and runs OnCreate,
         /// OnStart and OnResume. When it finishes (at once or later) its result goes back to the
-        /// activity that asked, through OnActivityResult. Null when the intent names no activity
-        /// class of this process.
+        /// activity that asked, through OnActivityResult. An activity of that class already running
+        /// (created through CallActivityOnCreate and not destroyed) is returned as it is. Null when
+        /// the intent names no activity class of this process.
         /// </summary>
         public static Activity StartActivitySync(ActivityStartRequest request)
         {
             if (!request.CanStartInProcess)
                 return null;
+
+            // One instance per activity class (single task): a running one is brought back as it is.
+            var running = Running.Find(a => a.GetType() == request.Intent.Component.ComponentType);
+            if (running != null)
+                return running;
 
             var activity = (Activity)Activator.CreateInstance(request.Intent.Component.ComponentType);
             activity.Intent = request.Intent;
@@ -77,7 +89,7 @@ namespace Android.App
             activity.Starting = true;
             try
             {
-                activity.OnCreate(null);
+                CallActivityOnCreate(activity, null);
             }
             finally
             {
@@ -101,7 +113,7 @@ namespace Android.App
             var request = activity.StartedFor;
             if (request != null)
             {
-                activity.OnDestroy();
+                CallActivityOnDestroy(activity);
                 if (request.RequestCode >= 0 && request.Source is Activity caller)
                     caller.OnActivityResult(request.RequestCode, activity.ResultCode, activity.ResultData);
             }
@@ -115,6 +127,8 @@ namespace Android.App
 
         public static void CallActivityOnCreate(Activity activity, Bundle icicle)
         {
+            if (!Running.Contains(activity))
+                Running.Add(activity);
             activity.OnCreate(icicle);
         }
 
@@ -145,6 +159,7 @@ namespace Android.App
 
         public static void CallActivityOnDestroy(Activity activity)
         {
+            Running.Remove(activity);
             activity.OnDestroy();
         }
 

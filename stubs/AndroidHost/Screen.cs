@@ -1,0 +1,401 @@
+// Stands in for the phone's display and touch screen: draws the Forms pages, the top popup, dialogs, toasts and notifications as numbered text lines, and keeps for each number what a touch on it does.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using PluginStandIns;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Application = Xamarin.Forms.Application;
+
+namespace AndroidHost
+{
+    /// <summary>
+    /// What a numbered line takes: tap, type text, toggle, set a value, pick an item. Each runs on
+    /// the main thread; null where the line doesn't take it.
+    /// </summary>
+    internal sealed class Target
+    {
+        public Action Tap;
+        public Action<string> Type;
+        public Action Toggle;
+        public Action<string> Set;
+        public Action<string> Pick;
+    }
+
+    /// <summary>
+    /// One look at the screen. Build on the main thread only.
+    /// </summary>
+    internal sealed class Screen
+    {
+        private const int MaxLineLength = 160;
+        private static Type _iconNames;
+        private readonly List<string> _lines = new List<string>();
+        private string _indent = string.Empty;
+
+        public Dictionary<int, Target> Targets { get; } = new Dictionary<int, Target>();
+
+        public string Text => string.Join(Environment.NewLine, _lines);
+
+        public static Screen Build(NotificationManager notifications)
+        {
+            var screen = new Screen();
+            var page = Application.Current?.MainPage;
+            if (page == null)
+                screen._lines.Add("(nothing on screen yet)");
+            else
+                screen.Page(page);
+
+            var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
+            if (popup != null)
+            {
+                screen._lines.Add($"-- popup {popup.GetType().Name} {popup.Title} --");
+                screen.Page(popup);
+            }
+
+            foreach (var dialog in HostDialogs.Pending)
+            {
+                var buttons = dialog.CancelText == null ? $"[{dialog.OkText}]" : $"[{dialog.OkText}] [{dialog.CancelText}]";
+                var input = dialog.Kind == DialogKind.Prompt ? " (answer ok TEXT / answer cancel)" : " (answer ok / answer cancel)";
+                screen._lines.Add(Cut($"-- {dialog.Kind.ToString().ToLowerInvariant()} #{dialog.Id}: {dialog.Title} {dialog.Message} {buttons}{input} --"));
+            }
+            if (HostDialogs.LoadingTitle != null)
+                screen._lines.Add($"-- loading: {HostDialogs.LoadingTitle} --");
+            if (HostDialogs.LastToast != null)
+                screen._lines.Add($"   toast: {HostDialogs.LastToast}");
+
+            foreach (var posted in notifications?.GetActiveNotifications() ?? Array.Empty<Android.Service.Notification.StatusBarNotification>())
+            {
+                var content = posted.Notification.ContentIntent;
+                screen.Line("notice", $"{posted.Notification.ContentTitle} — {posted.Notification.ContentText}").Tap = content == null ? null : content.Send;
+            }
+            return screen;
+        }
+
+        private void Page(Page page)
+        {
+            switch (page)
+            {
+                case MasterDetailPage masterDetail:
+                    Line("menu", masterDetail.IsPresented ? "≡ (open)" : "≡").Tap = () => masterDetail.IsPresented = !masterDetail.IsPresented;
+                    ToolbarItems(page);
+                    if (masterDetail.IsPresented && masterDetail.Master != null)
+                    {
+                        _lines.Add("-- menu --");
+                        Page(masterDetail.Master);
+                        _lines.Add("-- under the menu --");
+                    }
+                    if (masterDetail.Detail != null)
+                        Page(masterDetail.Detail);
+                    break;
+                case FlyoutPage flyout:
+                    Line("menu", flyout.IsPresented ? "≡ (open)" : "≡").Tap = () => flyout.IsPresented = !flyout.IsPresented;
+                    ToolbarItems(page);
+                    if (flyout.IsPresented && flyout.Flyout != null)
+                    {
+                        _lines.Add("-- menu --");
+                        Page(flyout.Flyout);
+                        _lines.Add("-- under the menu --");
+                    }
+                    if (flyout.Detail != null)
+                        Page(flyout.Detail);
+                    break;
+                case NavigationPage navigation:
+                    ToolbarItems(page);
+                    if (navigation.CurrentPage != null)
+                        Page(navigation.CurrentPage);
+                    break;
+                default:
+                    var title = string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ";
+                    var back = page.Parent is NavigationPage parent && parent.Navigation.NavigationStack.Count > 1 ? "← " : "";
+                    _lines.Add($"== {back}{title}({page.GetType().Name}){(page.IsBusy ? " busy" : "")} ==");
+                    ToolbarItems(page);
+                    if (page is ContentPage content)
+                        Walk(content.Content);
+                    break;
+            }
+        }
+
+        private void ToolbarItems(Page page)
+        {
+            foreach (var item in page.ToolbarItems)
+            {
+                var text = !string.IsNullOrEmpty(item.Text) ? item.Text : Describe(item.IconImageSource);
+                if (string.IsNullOrEmpty(text))
+                    continue;
+                MenuItemLine("toolbar", item, text);
+            }
+        }
+
+        private void MenuItemLine(string kind, MenuItem item, string text)
+        {
+            Line(kind, text + Disabled(((IMenuItemController)item).IsEnabled)).Tap = ((IMenuItemController)item).Activate;
+        }
+
+        private void Walk(Element element)
+        {
+            if (element == null || element is VisualElement visual && !visual.IsVisible)
+                return;
+
+            var view = element as View;
+            var tapGesture = view?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+            Action tap = tapGesture == null ? null : () => tapGesture.SendTapped(view);
+            var enabled = Disabled(!(element is VisualElement v) || v.IsEnabled);
+
+            switch (element)
+            {
+                case Label label:
+                    var text = label.FormattedText?.ToString() ?? label.Text;
+                    if (!string.IsNullOrWhiteSpace(text) || tap != null)
+                        Line("label", Glyphs(text) + Tappable(tap)).Tap = tap;
+                    return;
+                case Button button:
+                    Line("button", $"[{Name(button.Text, button.ImageSource, button)}]{enabled}").Tap = ((IButtonController)button).SendClicked;
+                    return;
+                case ImageButton imageButton:
+                    Line("button", $"[{Name(null, imageButton.Source, imageButton)}]{enabled}").Tap = ((IButtonController)imageButton).SendClicked;
+                    return;
+                case InputView input when input is Entry || input is Editor:
+                    var placeholder = (input as Entry)?.Placeholder ?? (input as Editor)?.Placeholder;
+                    var shown = string.IsNullOrEmpty(input.Text) ? $"({placeholder})"
+                        : input is Entry entry && entry.IsPassword ? $"\"{new string('*', input.Text.Length)}\"" : $"\"{input.Text}\"";
+                    var inputTarget = Line(input is Entry ? "entry" : "editor", shown + enabled + (input.IsReadOnly ? " (read-only)" : ""));
+                    inputTarget.Type = typed => input.Text = typed;
+                    return;
+                case Switch toggle:
+                    var switchTarget = Line("switch", (toggle.IsToggled ? "on" : "off") + enabled);
+                    switchTarget.Toggle = switchTarget.Tap = () => toggle.IsToggled = !toggle.IsToggled;
+                    return;
+                case Slider slider:
+                    Line("slider", $"{slider.Value:0.##} (min {slider.Minimum:0.##}, max {slider.Maximum:0.##}){enabled}").Set = value => slider.Value = double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+                    return;
+                case Stepper stepper:
+                    Line("stepper", $"{stepper.Value:0.##} (min {stepper.Minimum:0.##}, max {stepper.Maximum:0.##}){enabled}").Set = value => stepper.Value = double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+                    return;
+                case Picker picker:
+                    var items = string.Join(" | ", picker.Items.Select((item, i) => $"{i + 1}:{item}"));
+                    var selected = picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : $"({picker.Title})";
+                    Line("picker", $"{selected}{enabled}  items {items}").Pick = choice => picker.SelectedIndex = PickIndex(picker.Items, choice);
+                    return;
+                case ActivityIndicator indicator:
+                    if (indicator.IsRunning)
+                        Line("busy", "…");
+                    return;
+                case ProgressBar progress:
+                    Line("progress", $"{progress.Progress:0%}");
+                    return;
+                case Image image:
+                    if (tap != null)
+                        Line("image", Describe(image.Source) + Tappable(tap)).Tap = tap;
+                    return;
+                case ListView list:
+                    ListRows(list);
+                    return;
+                case TableView table:
+                    TableRows(table);
+                    return;
+                case ItemsView itemsView:
+                    ItemsRows(itemsView);
+                    return;
+            }
+
+            if (tap != null)
+                Line("area", "[tap]").Tap = tap;
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                Walk(child);
+        }
+
+        /// <summary>
+        /// Rows as the platform's list adapter makes them: the list's own cells (TemplatedItems,
+        /// built from ItemTemplate or a DataTemplateSelector with the item as BindingContext).
+        /// </summary>
+        private void ListRows(ListView list)
+        {
+            Walk(list.HeaderElement);
+            var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            if (list.IsGroupingEnabled)
+            {
+                for (var g = 0; g < rows.Count; g++)
+                {
+                    var group = rows.GetGroup(g);
+                    Cell(group.HeaderContent, "group", null, false);
+                    for (var i = 0; i < group.Count; i++)
+                    {
+                        var (groupIndex, inGroupIndex, cell) = (g, i, group[i]);
+                        Cell(cell, "row", () => list.NotifyRowTapped(groupIndex, inGroupIndex, cell), Equals(list.SelectedItem, cell.BindingContext));
+                    }
+                }
+            }
+            else
+            {
+                for (var i = 0; i < rows.Count; i++)
+                {
+                    var (index, cell) = (i, rows[i]);
+                    Cell(cell, "row", () => list.NotifyRowTapped(index, cell), list.SelectedItem != null && Equals(list.SelectedItem, cell.BindingContext));
+                }
+            }
+            if (list.IsRefreshing)
+                Line("busy", "refreshing…");
+            Walk(list.FooterElement);
+        }
+
+        private void TableRows(TableView table)
+        {
+            var model = ((ITableViewController)table).Model;
+            var sectionIndex = 0;
+            foreach (var section in table.Root)
+            {
+                if (!string.IsNullOrEmpty(section.Title))
+                    _lines.Add($"     {_indent}-- {section.Title} --");
+                var (s, row) = (sectionIndex++, 0);
+                foreach (var cell in section)
+                {
+                    var r = row++;
+                    Cell(cell, "row", () => model.RowSelected(s, r), false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// CollectionView and friends: one view per item from ItemTemplate (or its selector), kept
+        /// per list so bindings stay alive between looks.
+        /// </summary>
+        private void ItemsRows(ItemsView items)
+        {
+            if (!(items.ItemsSource is IEnumerable source))
+                return;
+            var made = MadeItems.GetOrCreateValue(items);
+            foreach (var item in source)
+            {
+                if (!made.TryGetValue(item, out var view))
+                {
+                    var template = items.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, items) : items.ItemTemplate;
+                    var content = template?.CreateContent() ?? new Label { Text = item?.ToString() };
+                    view = content is ViewCell cell ? cell.View : (View)content;
+                    view.BindingContext = item;
+                    view.Parent = items;
+                    made[item] = view;
+                }
+                var selectable = items as SelectableItemsView;
+                var target = Line("row", selectable != null && Equals(selectable.SelectedItem, item) ? "(selected)" : "");
+                if (selectable != null && selectable.SelectionMode != SelectionMode.None)
+                    target.Tap = () => selectable.SelectedItem = item;
+                Indented(() => Walk(view));
+            }
+        }
+
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ItemsView, Dictionary<object, View>> MadeItems =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
+
+        private void Cell(Cell cell, string kind, Action tap, bool selected)
+        {
+            if (cell == null)
+                return;
+            var state = (selected ? " (selected)" : "") + Disabled(cell.IsEnabled);
+            switch (cell)
+            {
+                case TextCell text:
+                    Line(kind, Glyphs(text.Text) + (string.IsNullOrEmpty(text.Detail) ? "" : " — " + text.Detail) + state).Tap = tap;
+                    break;
+                case SwitchCell switchCell:
+                    var target = Line(kind, $"{switchCell.Text}: {(switchCell.On ? "on" : "off")}{state}");
+                    target.Toggle = () => switchCell.On = !switchCell.On;
+                    target.Tap = tap;
+                    break;
+                case EntryCell entryCell:
+                    var entryTarget = Line(kind, $"{entryCell.Label} \"{entryCell.Text}\"{state}");
+                    entryTarget.Type = typed => entryCell.Text = typed;
+                    entryTarget.Tap = tap;
+                    break;
+                case ViewCell viewCell:
+                    Line(kind, state.TrimStart()).Tap = tap;
+                    Indented(() => Walk(viewCell.View));
+                    break;
+                default:
+                    Line(kind, cell.GetType().Name + state).Tap = tap;
+                    break;
+            }
+            if (cell.HasContextActions)
+                Indented(() =>
+                {
+                    foreach (var action in cell.ContextActions)
+                        MenuItemLine("action", action, action.Text);
+                });
+        }
+
+        private void Indented(Action walk)
+        {
+            var indent = _indent;
+            _indent += "  ";
+            walk();
+            _indent = indent;
+        }
+
+        private Target Line(string kind, string text)
+        {
+            var target = new Target();
+            var number = Targets.Count + 1;
+            Targets[number] = target;
+            _lines.Add(Cut($"{number,3}  {_indent}{kind,-8} {text}".TrimEnd()));
+            return target;
+        }
+
+        private static string Disabled(bool enabled)
+        {
+            return enabled ? "" : " (disabled)";
+        }
+
+        private static string Tappable(Action tap)
+        {
+            return tap == null ? "" : " [tap]";
+        }
+
+        private static string Name(string text, ImageSource image, Element element)
+        {
+            if (!string.IsNullOrWhiteSpace(text))
+                return Glyphs(text.Trim());
+            return Describe(image) ?? element.AutomationId ?? "(no text)";
+        }
+
+        private static string Describe(ImageSource source)
+        {
+            switch (source)
+            {
+                case FontImageSource font: return Glyphs(font.Glyph);
+                case FileImageSource file: return file.File;
+                case UriImageSource uri: return uri.Uri?.ToString();
+                case null: return null;
+                default: return "image";
+            }
+        }
+
+        /// <summary>
+        /// Icon-font glyphs (Unicode private use area) shown by the app's icon name, else as U+code.
+        /// </summary>
+        private static string Glyphs(string text)
+        {
+            if (string.IsNullOrEmpty(text) || !text.Any(c => c >= '\uE000' && c <= '\uF8FF'))
+                return text;
+            _iconNames ??= Application.Current?.GetType().Assembly.GetTypes().FirstOrDefault(t => t.IsEnum && t.Name == "IconChar") ?? typeof(void);
+            return string.Concat(text.Select(c => c < '\uE000' || c > '\uF8FF' ? c.ToString()
+                : "<" + (_iconNames.IsEnum && Enum.IsDefined(_iconNames, Enum.ToObject(_iconNames, (int)c)) ? Enum.GetName(_iconNames, Enum.ToObject(_iconNames, (int)c)) : $"U+{(int)c:X4}") + ">"));
+        }
+
+        private static int PickIndex(IList<string> items, string choice)
+        {
+            if (int.TryParse(choice, out var number) && number >= 1 && number <= items.Count)
+                return number - 1;
+            var index = items.IndexOf(items.FirstOrDefault(i => string.Equals(i, choice, StringComparison.OrdinalIgnoreCase)));
+            if (index < 0)
+                throw new ArgumentException($"no item \"{choice}\" (items: {string.Join(", ", items)})");
+            return index;
+        }
+
+        private static string Cut(string line)
+        {
+            line = line.Replace("\r", "").Replace("\n", " ⏎ ");
+            return line.Length > MaxLineLength ? line.Substring(0, MaxLineLength - 1) + "…" : line;
+        }
+    }
+}
