@@ -38,6 +38,7 @@ namespace AndroidHost
         private static NotificationManager _notifications;
         private static Screen _shown;
         private static string _shownText;
+        private static DateTime _shownAt;
         private static bool _stopped;
         private static volatile bool _closing;
 
@@ -240,7 +241,7 @@ namespace AndroidHost
             {
                 if (request.CanStartInProcess)
                 {
-                    Console.WriteLine($"(system: starting {request.Intent.Component})");
+                    Console.WriteLine($"(system: activity start {request.Intent.Component})");
                     Instrumentation.StartActivitySync(request);
                     continue;
                 }
@@ -356,14 +357,16 @@ namespace AndroidHost
                 return;
             _shown = screen;
             _shownText = screen.Text;
+            _shownAt = DateTime.UtcNow;
             Console.WriteLine("┌─ screen " + new string('─', 50));
             Console.WriteLine(screen.Text);
             Console.WriteLine("└" + new string('─', 59));
         }
 
         /// <summary>
-        /// Shows the screen again when it changed on its own (a page, popup, dialog, list or
-        /// value) and then stayed put for 300 ms.
+        /// Shows the screen again when it changed on its own and then stayed put for 300 ms: at
+        /// once for another page, popup, dialog or set of elements; for texts and values alone
+        /// (clocks, counters, values the things report) at most every 5 s.
         /// </summary>
         private static void Watch()
         {
@@ -375,10 +378,11 @@ namespace AndroidHost
                     continue;
                 try
                 {
-                    var text = Look().Text;
-                    if (text != _shownText && text == previous)
+                    var screen = Look();
+                    var changed = screen.Text != _shownText && screen.Text == previous;
+                    if (changed && (screen.Shape != _shown?.Shape || DateTime.UtcNow - _shownAt > TimeSpan.FromSeconds(5)))
                         Print(force: false);
-                    previous = text;
+                    previous = screen.Text;
                 }
                 catch (Exception e)
                 {

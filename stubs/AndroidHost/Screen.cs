@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.App;
 using PluginStandIns;
+using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Application = Xamarin.Forms.Application;
@@ -32,38 +33,43 @@ namespace AndroidHost
         private const int MaxLineLength = 160;
         private static Type _iconNames;
         private readonly List<string> _lines = new List<string>();
+        private readonly List<string> _shape = new List<string>();
         private string _indent = string.Empty;
+        private Action _enclosingTap;
 
         public Dictionary<int, Target> Targets { get; } = new Dictionary<int, Target>();
 
         public string Text => string.Join(Environment.NewLine, _lines);
+
+        /// <summary>
+        /// The screen without the texts and values of its numbered lines: it changes with the
+        /// page, popup, dialogs, toast and which elements are shown.
+        /// </summary>
+        public string Shape => string.Join(Environment.NewLine, _lines.Select((line, i) => _shape[i] ?? line));
 
         public static Screen Build(NotificationManager notifications)
         {
             var screen = new Screen();
             var page = Application.Current?.MainPage;
             if (page == null)
-                screen._lines.Add("(nothing on screen yet)");
+                screen.Header("(nothing on screen yet)");
             else
                 screen.Page(page);
 
             var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
             if (popup != null)
-            {
-                screen._lines.Add($"-- popup {popup.GetType().Name} {popup.Title} --");
                 screen.Page(popup);
-            }
 
             foreach (var dialog in HostDialogs.Pending)
             {
                 var buttons = dialog.CancelText == null ? $"[{dialog.OkText}]" : $"[{dialog.OkText}] [{dialog.CancelText}]";
                 var input = dialog.Kind == DialogKind.Prompt ? " (answer ok TEXT / answer cancel)" : " (answer ok / answer cancel)";
-                screen._lines.Add(Cut($"-- {dialog.Kind.ToString().ToLowerInvariant()} #{dialog.Id}: {dialog.Title} {dialog.Message} {buttons}{input} --"));
+                screen.Header(Cut($"-- {dialog.Kind.ToString().ToLowerInvariant()} #{dialog.Id}: {dialog.Title} {dialog.Message} {buttons}{input} --"));
             }
             if (HostDialogs.LoadingTitle != null)
-                screen._lines.Add($"-- loading: {HostDialogs.LoadingTitle} --");
+                screen.Header($"-- loading: {HostDialogs.LoadingTitle} --");
             if (HostDialogs.LastToast != null)
-                screen._lines.Add($"   toast: {HostDialogs.LastToast}");
+                screen.Header(Cut($"   toast: {HostDialogs.LastToast}"));
 
             foreach (var posted in notifications?.GetActiveNotifications() ?? Array.Empty<Android.Service.Notification.StatusBarNotification>())
             {
@@ -82,9 +88,9 @@ namespace AndroidHost
                     ToolbarItems(page);
                     if (masterDetail.IsPresented && masterDetail.Master != null)
                     {
-                        _lines.Add("-- menu --");
+                        Header("-- menu --");
                         Page(masterDetail.Master);
-                        _lines.Add("-- under the menu --");
+                        Header("-- under the menu --");
                     }
                     if (masterDetail.Detail != null)
                         Page(masterDetail.Detail);
@@ -94,9 +100,9 @@ namespace AndroidHost
                     ToolbarItems(page);
                     if (flyout.IsPresented && flyout.Flyout != null)
                     {
-                        _lines.Add("-- menu --");
+                        Header("-- menu --");
                         Page(flyout.Flyout);
-                        _lines.Add("-- under the menu --");
+                        Header("-- under the menu --");
                     }
                     if (flyout.Detail != null)
                         Page(flyout.Detail);
@@ -109,7 +115,7 @@ namespace AndroidHost
                 default:
                     var title = string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ";
                     var back = page.Parent is NavigationPage parent && parent.Navigation.NavigationStack.Count > 1 ? "← " : "";
-                    _lines.Add($"== {back}{title}({page.GetType().Name}){(page.IsBusy ? " busy" : "")} ==");
+                    Header($"== {(page is PopupPage ? "popup " : "")}{back}{title}({page.GetType().Name}){(page.IsBusy ? " busy" : "")} ==");
                     ToolbarItems(page);
                     if (page is ContentPage content)
                         Walk(content.Content);
@@ -148,7 +154,7 @@ namespace AndroidHost
                 case Label label:
                     var text = label.FormattedText?.ToString() ?? label.Text;
                     if (!string.IsNullOrWhiteSpace(text) || tap != null)
-                        Line("label", Glyphs(text) + Tappable(tap)).Tap = tap;
+                        Line("label", Glyphs(text) + Tappable(tap)).Tap = tap ?? _enclosingTap;
                     return;
                 case Button button:
                     Line("button", $"[{Name(button.Text, button.ImageSource, button)}]{enabled}").Tap = ((IButtonController)button).SendClicked;
@@ -200,10 +206,12 @@ namespace AndroidHost
                     return;
             }
 
+            var enclosingTap = _enclosingTap;
             if (tap != null)
-                Line("area", "[tap]").Tap = tap;
+                Line("area", "[tap]").Tap = _enclosingTap = tap;
             foreach (var child in ((IElementController)element).LogicalChildren)
                 Walk(child);
+            _enclosingTap = enclosingTap;
         }
 
         /// <summary>
@@ -247,7 +255,7 @@ namespace AndroidHost
             foreach (var section in table.Root)
             {
                 if (!string.IsNullOrEmpty(section.Title))
-                    _lines.Add($"     {_indent}-- {section.Title} --");
+                    Header($"     {_indent}-- {section.Title} --");
                 var (s, row) = (sectionIndex++, 0);
                 foreach (var cell in section)
                 {
@@ -281,7 +289,7 @@ namespace AndroidHost
                 var target = Line("row", selectable != null && Equals(selectable.SelectedItem, item) ? "(selected)" : "");
                 if (selectable != null && selectable.SelectionMode != SelectionMode.None)
                     target.Tap = () => selectable.SelectedItem = item;
-                Indented(() => Walk(view));
+                Indented(() => Walk(view), target.Tap);
             }
         }
 
@@ -310,7 +318,7 @@ namespace AndroidHost
                     break;
                 case ViewCell viewCell:
                     Line(kind, state.TrimStart()).Tap = tap;
-                    Indented(() => Walk(viewCell.View));
+                    Indented(() => Walk(viewCell.View), tap);
                     break;
                 default:
                     Line(kind, cell.GetType().Name + state).Tap = tap;
@@ -324,20 +332,32 @@ namespace AndroidHost
                 });
         }
 
-        private void Indented(Action walk)
+        /// <summary>
+        /// Walks a row's content one step in; a touch on a line there that has no action of its
+        /// own lands on the row (enclosingTap), as on a phone.
+        /// </summary>
+        private void Indented(Action walk, Action enclosingTap = null)
         {
-            var indent = _indent;
+            var (indent, tap) = (_indent, _enclosingTap);
             _indent += "  ";
+            _enclosingTap = enclosingTap ?? tap;
             walk();
-            _indent = indent;
+            (_indent, _enclosingTap) = (indent, tap);
+        }
+
+        private void Header(string text)
+        {
+            _lines.Add(text);
+            _shape.Add(null);
         }
 
         private Target Line(string kind, string text)
         {
-            var target = new Target();
+            var target = new Target { Tap = _enclosingTap };
             var number = Targets.Count + 1;
             Targets[number] = target;
             _lines.Add(Cut($"{number,3}  {_indent}{kind,-8} {text}".TrimEnd()));
+            _shape.Add($"{number} {_indent}{kind}");
             return target;
         }
 

@@ -18,9 +18,9 @@ namespace Talvenor.Server
         public string DisplayName { get; set; }
 
         /// <summary>
-        /// Tokens of third-party sign-in providers, keyed by provider name.
+        /// Tokens of third-party sign-in providers, keyed by provider name (any case: the app names them "Google", "Facebook").
         /// </summary>
-        public Dictionary<string, string> ThirdPartyTokens { get; } = new Dictionary<string, string>();
+        public Dictionary<string, string> ThirdPartyTokens { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         public List<ServerThing> Things { get; } = new List<ServerThing>();
     }
