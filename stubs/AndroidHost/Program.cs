@@ -23,11 +23,14 @@ namespace AndroidHost
   pick N item      choose a picker item by number or text
   back             the phone's back button
   answer ok [text] / answer cancel    answer the dialog on top
+  clipboard        show what the clipboard holds (as a paste would)
   widget           put the home-screen widget up (update broadcast) and show it
   widget tap [N]   tap the widget's view N (default: the last one listed)
+  setting NAME [value]   change a device setting the stand-ins read (e.g. BRIDAVO_WIFI_ENABLED 0); no value clears it
   pause / resume   the app goes to the background / comes back
   wait [seconds | text]   wait (for the text to appear on screen, up to 30 s)
   refresh          show the screen again
+  refresh N        pull the list at line N down to refresh it
   help             this list
   quit             close the app (pause, stop, destroy) and exit";
 
@@ -123,6 +126,8 @@ namespace AndroidHost
                         Console.WriteLine(Help);
                         break;
                     case "refresh":
+                        if (parts.Length > 1)
+                            Act(parts, t => t.Pull, (t, a) => a());
                         break;
                     case "tap":
                         Act(parts, t => t.Tap, (t, a) => a());
@@ -149,8 +154,14 @@ namespace AndroidHost
                         if (!Ui.Run(() => HostDialogs.Answer(ok, ok && parts.Length > 2 ? parts[2] : null)))
                             Console.WriteLine("No dialog is open.");
                         break;
+                    case "clipboard":
+                        Console.WriteLine("clipboard: " + Ui.Run(() => ((ClipboardManager)_application.GetSystemService(Context.ClipboardService)).Text));
+                        break;
                     case "widget":
                         Widget(rest);
+                        break;
+                    case "setting":
+                        Environment.SetEnvironmentVariable(parts.Length > 1 ? parts[1] : throw new ArgumentException("setting NAME [value]"), parts.Length > 2 ? parts[2] : null);
                         break;
                     case "pause":
                         Ui.Run(Pause);

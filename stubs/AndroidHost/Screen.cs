@@ -23,6 +23,7 @@ namespace AndroidHost
         public Action Toggle;
         public Action<string> Set;
         public Action<string> Pick;
+        public Action Pull;
     }
 
     /// <summary>
@@ -36,6 +37,7 @@ namespace AndroidHost
         private readonly List<string> _shape = new List<string>();
         private string _indent = string.Empty;
         private Action _enclosingTap;
+        private Action _pull;
 
         public Dictionary<int, Target> Targets { get; } = new Dictionary<int, Target>();
 
@@ -192,8 +194,12 @@ namespace AndroidHost
                     Line("progress", $"{progress.Progress:0%}");
                     return;
                 case Image image:
-                    if (tap != null)
-                        Line("image", Describe(image.Source) + Tappable(tap)).Tap = tap;
+                    // Icons (font glyphs) are shown like text; other pictures only where they take a tap.
+                    if (tap != null || image.Source is FontImageSource)
+                        Line(tap != null ? "image" : "icon", Describe(image.Source) + Tappable(tap)).Tap = tap ?? _enclosingTap;
+                    return;
+                case BoxView box when box.Color != Color.Default && box.Color.A > 0:
+                    Line("colour", box.Color.ToHex()).Tap = tap ?? _enclosingTap;
                     return;
                 case ListView list:
                     ListRows(list);
@@ -220,8 +226,14 @@ namespace AndroidHost
         /// </summary>
         private void ListRows(ListView list)
         {
+            // A pull-to-refresh list takes "refresh N" on any of its lines, as a swipe down on it.
+            var (pull, pullable) = (_pull, list.IsPullToRefreshEnabled && list.RefreshAllowed);
+            if (pullable)
+                _pull = ((IListViewController)list).SendRefreshing;
             Walk(list.HeaderElement);
             var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            if (rows.Count == 0 && pullable)
+                Line("list", "(empty)");
             if (list.IsGroupingEnabled)
             {
                 for (var g = 0; g < rows.Count; g++)
@@ -246,6 +258,7 @@ namespace AndroidHost
             if (list.IsRefreshing)
                 Line("busy", "refreshing…");
             Walk(list.FooterElement);
+            _pull = pull;
         }
 
         private void TableRows(TableView table)
@@ -353,7 +366,7 @@ namespace AndroidHost
 
         private Target Line(string kind, string text)
         {
-            var target = new Target { Tap = _enclosingTap };
+            var target = new Target { Tap = _enclosingTap, Pull = _pull };
             var number = Targets.Count + 1;
             Targets[number] = target;
             _lines.Add(Cut($"{number,3}  {_indent}{kind,-8} {text}".TrimEnd()));

@@ -16,8 +16,16 @@ namespace Talvenor.Server
 
             using var server = TalvenorServer.StartAsync(port, args[1], Console.WriteLine).GetAwaiter().GetResult();
             Console.WriteLine($"Talvenor service stand-in on mqtt://127.0.0.1:{server.Port} ({server.Data.Users.Count} users, {server.Data.Things.Count} things)");
-            var pairing = server.StartPairing();
-            Console.WriteLine($"Thing pairing: SmartConfig on udp://127.0.0.1:{pairing.SmartConfigPort}, zero configuration on tcp://127.0.0.1:{pairing.ZeroConfigurationPort}");
+            try
+            {
+                var pairing = server.StartPairing();
+                Console.WriteLine($"Thing pairing: SmartConfig on udp://127.0.0.1:{pairing.SmartConfigPort}, zero configuration on tcp://127.0.0.1:{pairing.ZeroConfigurationPort}");
+            }
+            catch (System.Net.Sockets.SocketException e)
+            {
+                // Another service stand-in on this machine already answers pairing.
+                Console.WriteLine("Thing pairing not started: " + e.Message);
+            }
 
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };

@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using Talvenor.Common;
 using Talvenor.Node;
@@ -79,10 +81,29 @@ namespace Talvenor.Server
 
         public string IssueSessionToken(ServerUser user)
         {
-            var token = _random.GetRandomString(32);
+            var token = _random.GetRandomString(32) + "." + user.Username;
+            token += "." + Sign(token);
             SessionTokens[token] = user;
             return token;
         }
+
+        /// <summary>
+        /// The user of a session token; a token signed by an earlier run of the service stays good,
+        /// as the real service's sessions outlive its restarts.
+        /// </summary>
+        public ServerUser FindSessionUser(string token)
+        {
+            if (token == null)
+                return null;
+            if (SessionTokens.TryGetValue(token, out var user))
+                return user;
+            var first = token.IndexOf('.');
+            var last = token.LastIndexOf('.');
+            return first > 0 && last > first && token.Substring(last + 1) == Sign(token.Substring(0, last)) ? FindUser(token.Substring(first + 1, last - first - 1)) : null;
+        }
+
+        private static string Sign(string text) =>
+            Convert.ToHexString(HMACSHA256.HashData(Encoding.UTF8.GetBytes("talvenor-service-session-key"), Encoding.UTF8.GetBytes(text)));
 
         /// <summary>
         /// A new thing as the service registers it before it was ever online: a fresh token and no

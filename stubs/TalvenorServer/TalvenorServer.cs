@@ -101,7 +101,7 @@ namespace Talvenor.Server
             await server._broker.StartAsync();
             server._worker = Task.Run(server.RunWorker);
             await server.PublishAsync(CommonConstants.ServerStatusTopic, new byte[] { (byte) '1' }, true);
-            server._heartbeatTimer = new Timer(_ => server.Post(server.SendHeartbeats), null, server.HeartbeatInterval, server.HeartbeatInterval);
+            server._heartbeatTimer = new Timer(_ => { server.Post(server.SendHeartbeats); server.Post(server.ReportUptimes); }, null, server.HeartbeatInterval, server.HeartbeatInterval);
             return server;
         }
 
@@ -248,7 +248,7 @@ namespace Talvenor.Server
                     var user = Data.FindUser(password.Username);
                     return user != null && user.Password == password.Password ? user : null;
                 case SessionTokenCredential session:
-                    return session.SessionToken != null && Data.SessionTokens.TryGetValue(session.SessionToken, out var sessionUser) ? sessionUser : null;
+                    return Data.FindSessionUser(session.SessionToken);
                 case ThirdPartyTokenCredential thirdParty:
                     return Data.Users.FirstOrDefault(u => thirdParty.ProviderName != null && u.ThirdPartyTokens.TryGetValue(thirdParty.ProviderName, out var token) && token == thirdParty.Token);
                 default:
@@ -271,6 +271,12 @@ namespace Talvenor.Server
             foreach (var session in _sessions.Values.Where(s => s.Confirmed).ToList())
                 await SendAsync(session, new HeartbeatPacket(number));
         }
+
+        /// <summary>
+        /// The online things report their uptime node as it counts up; subscribed sessions of their owners receive it.
+        /// </summary>
+        private Task ReportUptimes() =>
+            BroadcastValues(Data.Things.Where(t => t.IsOnline).Select(t => t.RefreshUptime()).Where(n => n != null).Select(n => new ValueUpdateItem(n.NodeId, n.Value)).ToList());
 
         #endregion
 

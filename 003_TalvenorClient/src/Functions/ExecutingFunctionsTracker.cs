@@ -79,6 +79,8 @@ namespace Talvenor.Client.Functions
 				return;
 			}
 
+			// The result ends the request: the node leaves Requesting (Error when the function failed).
+			tracker.Node.SetState(response.IsSuccess ? ClientNodeState.Idle : ClientNodeState.Error);
 			if (response.IsSuccess)
 			{
 				tracker.Finish(response.ReturnValue);

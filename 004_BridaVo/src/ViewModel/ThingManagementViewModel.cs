@@ -186,6 +186,8 @@ namespace BridaVo.ViewModel
                     { 
                         tcs.TrySetResult(true);
                     }
+                    // Wrong characters keep the thing and end the removal instead of leaving it waiting.
+                    tcs.TrySetResult(false);
                 }));
             return tcs.Task;
         }

@@ -83,7 +83,7 @@ namespace BridaVo.Droid.Widgets
                 ISharedPreferencesEditor editor = prefs.Edit();
                 editor.PutBoolean("switch.enabled", value);
                 editor.Commit();
-                var text = value ? "OFF" : "ON";
+                var text = value ? "ON" : "OFF";
                 remoteView.SetTextViewText(Resource.Id.objectValueText, text);
                 // This RemoteViews carries only the value text. The name text and the click
                 // intents are set in BuildRemoteViews.

@@ -74,6 +74,9 @@ namespace Android.Content
         }
 
         public ClipData PrimaryClip { get; set; }
+
+        /// <summary>The primary clip's text, as a paste would take it (null when empty).</summary>
+        public string Text => PrimaryClip?.Text;
     }
 
     public sealed class ClipData : Java.Lang.Object
