@@ -8,7 +8,6 @@ namespace CommonLib.Logging
 {
     public enum LogLevel
     {
-        Verbose,
         Information,
         Warning,
         Error,

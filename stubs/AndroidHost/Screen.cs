@@ -97,18 +97,6 @@ namespace AndroidHost
                     if (masterDetail.Detail != null)
                         Page(masterDetail.Detail);
                     break;
-                case FlyoutPage flyout:
-                    Line("menu", flyout.IsPresented ? "≡ (open)" : "≡").Tap = () => flyout.IsPresented = !flyout.IsPresented;
-                    ToolbarItems(page);
-                    if (flyout.IsPresented && flyout.Flyout != null)
-                    {
-                        Header("-- menu --");
-                        Page(flyout.Flyout);
-                        Header("-- under the menu --");
-                    }
-                    if (flyout.Detail != null)
-                        Page(flyout.Detail);
-                    break;
                 case NavigationPage navigation:
                     ToolbarItems(page);
                     if (navigation.CurrentPage != null)
@@ -164,11 +152,10 @@ namespace AndroidHost
                 case ImageButton imageButton:
                     Line("button", $"[{Name(null, imageButton.Source, imageButton)}]{enabled}").Tap = ((IButtonController)imageButton).SendClicked;
                     return;
-                case InputView input when input is Entry || input is Editor:
-                    var placeholder = (input as Entry)?.Placeholder ?? (input as Editor)?.Placeholder;
-                    var shown = string.IsNullOrEmpty(input.Text) ? $"({placeholder})"
-                        : input is Entry entry && entry.IsPassword ? $"\"{new string('*', input.Text.Length)}\"" : $"\"{input.Text}\"";
-                    var inputTarget = Line(input is Entry ? "entry" : "editor", shown + enabled + (input.IsReadOnly ? " (read-only)" : ""));
+                case Entry input:
+                    var shown = string.IsNullOrEmpty(input.Text) ? $"({input.Placeholder})"
+                        : input.IsPassword ? $"\"{new string('*', input.Text.Length)}\"" : $"\"{input.Text}\"";
+                    var inputTarget = Line("entry", shown + enabled + (input.IsReadOnly ? " (read-only)" : ""));
                     inputTarget.Type = typed => input.Text = typed;
                     return;
                 case Switch toggle:
@@ -177,9 +164,6 @@ namespace AndroidHost
                     return;
                 case Slider slider:
                     Line("slider", $"{slider.Value:0.##} (min {slider.Minimum:0.##}, max {slider.Maximum:0.##}){enabled}").Set = value => slider.Value = double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
-                    return;
-                case Stepper stepper:
-                    Line("stepper", $"{stepper.Value:0.##} (min {stepper.Minimum:0.##}, max {stepper.Maximum:0.##}){enabled}").Set = value => stepper.Value = double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
                     return;
                 case Picker picker:
                     var items = string.Join(" | ", picker.Items.Select((item, i) => $"{i + 1}:{item}"));
@@ -319,16 +303,6 @@ namespace AndroidHost
                 case TextCell text:
                     Line(kind, Glyphs(text.Text) + (string.IsNullOrEmpty(text.Detail) ? "" : " — " + text.Detail) + state).Tap = tap;
                     break;
-                case SwitchCell switchCell:
-                    var target = Line(kind, $"{switchCell.Text}: {(switchCell.On ? "on" : "off")}{state}");
-                    target.Toggle = () => switchCell.On = !switchCell.On;
-                    target.Tap = tap;
-                    break;
-                case EntryCell entryCell:
-                    var entryTarget = Line(kind, $"{entryCell.Label} \"{entryCell.Text}\"{state}");
-                    entryTarget.Type = typed => entryCell.Text = typed;
-                    entryTarget.Tap = tap;
-                    break;
                 case ViewCell viewCell:
                     Line(kind, state.TrimStart()).Tap = tap;
                     Indented(() => Walk(viewCell.View), tap);
@@ -397,7 +371,6 @@ namespace AndroidHost
             {
                 case FontImageSource font: return Glyphs(font.Glyph);
                 case FileImageSource file: return file.File;
-                case UriImageSource uri: return uri.Uri?.ToString();
                 case null: return null;
                 default: return "image";
             }

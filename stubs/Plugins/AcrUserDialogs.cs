@@ -7,7 +7,7 @@ namespace Acr.UserDialogs
 {
     public interface IUserDialogs
     {
-        IDisposable Alert(string message, string title = null, string okText = null);
+        IDisposable Alert(string message, string title = null);
         IDisposable Confirm(ConfirmConfig config);
         IDisposable Prompt(PromptConfig config);
         IDisposable Loading(string title = null);
@@ -20,12 +20,9 @@ namespace Acr.UserDialogs
 
         public static IUserDialogs Instance => LazyInstance.Value;
 
-        /// <summary>The activity the dialogs are shown over.</summary>
-        public static object Activity { get; private set; }
-
+        /// <summary>The dialogs show on the host's screen, so the activity is not kept.</summary>
         public static void Init(object activity)
         {
-            Activity = activity;
         }
     }
 
@@ -80,9 +77,9 @@ namespace Acr.UserDialogs
     /// </summary>
     internal class UserDialogsImpl : IUserDialogs
     {
-        public IDisposable Alert(string message, string title = null, string okText = null)
+        public IDisposable Alert(string message, string title = null)
         {
-            var dialog = HostDialogs.Open(DialogKind.Alert, title, message, okText ?? "Ok", null, null, null);
+            var dialog = HostDialogs.Open(DialogKind.Alert, title, message, "Ok", null, null, null);
             return new HostDialogs.Closer(() => HostDialogs.Withdraw(dialog));
         }
 

@@ -36,7 +36,6 @@ namespace EspTouchMultiPlatformLIbrary
         private string _password;
         private bool _isSsidHidden;
         private int _timeoutMillisecond;
-        private bool _isSet;
 
         public void SetSmartConfigTask(string ssid, string bssid, string password, bool isSsidHidden, int timeoutMillisecond)
         {
@@ -45,17 +44,11 @@ namespace EspTouchMultiPlatformLIbrary
             _password = password;
             _isSsidHidden = isSsidHidden;
             _timeoutMillisecond = timeoutMillisecond;
-            _isSet = true;
         }
 
         /// <summary>Blocks until the thing answers or the timeout passes.</summary>
         public ISmartConfigResult executeForResult()
         {
-            if (!_isSet)
-            {
-                throw new InvalidOperationException("SetSmartConfigTask must be called before executeForResult");
-            }
-
             var port = int.TryParse(Environment.GetEnvironmentVariable("BRIDAVO_SMARTCONFIG_PORT"), out var p) ? p : DefaultPort;
             var target = new IPEndPoint(IPAddress.Loopback, port);
             var deadline = DateTime.UtcNow.AddMilliseconds(_timeoutMillisecond);
@@ -143,7 +136,6 @@ namespace EspTouchMultiPlatformLIbrary
 
         private class Reply
         {
-            [JsonPropertyName("bssid")] public string Bssid { get; set; }
             [JsonPropertyName("ip")] public string Ip { get; set; }
         }
     }

@@ -1,13 +1,6 @@
 // Seam between the dialog stand-ins (Acr.UserDialogs, Plugin.Permissions) and the host stand-in's screen; no library of its own.
-// What is on screen:
-//   HostDialogs.Pending        dialogs waiting for a person, oldest first; HostDialogs.Current is the newest (the one on top).
-//   HostDialogs.LoadingTitle   title of the loading dialog on screen, null when none is shown.
-//   HostDialogs.LastToast      text of the last toast shown (kept after it fades).
-// How the host (or a test) takes part:
-//   HostDialogs.DialogRequested(PendingDialog)  raised when a dialog opens; HostDialogs.Changed raised after any change above.
-//   HostDialogs.Answer(id, ok, text)            answers a dialog: ok = OK/Allow pressed, false = Cancel/Deny; text = what was typed
-//                                               into a prompt (cut to its MaxLength as the input field would). Answer(ok, text) answers Current.
-//   An alert is answered with ok = true; it only closes. A permission request is answered with ok = allow.
+// The host reads Pending (oldest first), LoadingTitle and LastToast (kept after the toast fades), and answers the dialog on top with
+// Answer(ok, text): ok = OK/Allow pressed, false = Cancel/Deny; text = what was typed into a prompt (cut to its MaxLength as the input field would).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -66,9 +59,6 @@ namespace PluginStandIns
         private static int _lastId;
         private static string _lastToast;
 
-        public static event Action<PendingDialog> DialogRequested;
-        public static event Action Changed;
-
         public static IReadOnlyList<PendingDialog> Pending
         {
             get { lock (Sync) return PendingList.ToArray(); }
@@ -110,7 +100,6 @@ namespace PluginStandIns
                 PendingList.Remove(dialog);
             }
             dialog.Complete(ok, text);
-            Changed?.Invoke();
             return true;
         }
 
@@ -122,22 +111,15 @@ namespace PluginStandIns
                 dialog = new PendingDialog(++_lastId, kind, title, message, okText, cancelText, maxLength, onAnswer);
                 PendingList.Add(dialog);
             }
-            DialogRequested?.Invoke(dialog);
-            Changed?.Invoke();
             return dialog;
         }
 
         /// <summary>Takes a dialog off the screen without an answer (its owner closed it).</summary>
         internal static void Withdraw(PendingDialog dialog)
         {
-            bool removed;
             lock (Sync)
             {
-                removed = PendingList.Remove(dialog);
-            }
-            if (removed)
-            {
-                Changed?.Invoke();
+                PendingList.Remove(dialog);
             }
         }
 
@@ -148,14 +130,12 @@ namespace PluginStandIns
             {
                 LoadingTitles.Add(title);
             }
-            Changed?.Invoke();
             return new Closer(() =>
             {
                 lock (Sync)
                 {
                     LoadingTitles.Remove(title);
                 }
-                Changed?.Invoke();
             });
         }
 
@@ -165,7 +145,6 @@ namespace PluginStandIns
             {
                 _lastToast = text;
             }
-            Changed?.Invoke();
         }
 
         /// <summary>Runs its action on the first Dispose only.</summary>

@@ -1,11 +1,10 @@
-// Stands in for Plugin.CurrentActivity: CrossCurrentActivity.Current.Init(activity, bundle) keeps the activity that is on screen.
+// Stands in for Plugin.CurrentActivity: CrossCurrentActivity.Current.Init(activity, bundle); nothing here asks for the activity on screen, so it is not kept.
 using System;
 
 namespace Plugin.CurrentActivity
 {
     public interface ICurrentActivity
     {
-        object Activity { get; }
         void Init(object activity, object bundle);
     }
 
@@ -18,11 +17,8 @@ namespace Plugin.CurrentActivity
 
     internal class CurrentActivityImplementation : ICurrentActivity
     {
-        public object Activity { get; private set; }
-
         public void Init(object activity, object bundle)
         {
-            Activity = activity;
         }
     }
 }

@@ -11,13 +11,11 @@ namespace Plugin.FilePicker.Abstractions
     {
         public FileData(string filePath, byte[] dataArray)
         {
-            FilePath = filePath;
             FileName = Path.GetFileName(filePath);
             DataArray = dataArray;
         }
 
         public string FileName { get; }
-        public string FilePath { get; }
         public byte[] DataArray { get; }
     }
 }

@@ -12,15 +12,13 @@ namespace Plugin.Permissions.Abstractions
 {
     public enum Permission
     {
-        Unknown,
         Location
     }
 
     public enum PermissionStatus
     {
         Denied,
-        Granted,
-        Unknown
+        Granted
     }
 
     public interface IPermissions

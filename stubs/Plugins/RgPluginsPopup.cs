@@ -1,5 +1,5 @@
 // Stands in for Rg.Plugins.Popup: PopupPage, PopupNavigation.Instance (IPopupNavigation) keeping a real popup stack over the current page, and Popup.Init.
-// Host-facing: PopupNavigation.Instance.PopupStack (top popup is last), the Pushed/Popped events, and PopupPage.SendBackgroundClick() for a tap outside the popup.
+// The host shows PopupNavigation.Instance.PopupStack (top popup is last).
 // The assembly is named Rg.Plugins.Popup, since the XAML names it in clr-namespace:Rg.Plugins.Popup.Pages;assembly=Rg.Plugins.Popup.
 using System;
 using System.Collections.Generic;
@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using PluginStandIns;
 using Rg.Plugins.Popup.Contracts;
-using Rg.Plugins.Popup.Events;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -16,12 +15,9 @@ namespace Rg.Plugins.Popup
 {
     public static class Popup
     {
-        /// <summary>The context (activity) the popups are shown in.</summary>
-        public static object Context { get; private set; }
-
+        /// <summary>The popups show on the host's screen, so the context is not kept.</summary>
         public static void Init(object context, object bundle)
         {
-            Context = context;
         }
     }
 }
@@ -29,31 +25,10 @@ namespace Rg.Plugins.Popup
 namespace Rg.Plugins.Popup.Enums
 {
     /// <summary>
-    /// Where a popup's move animation starts or ends. The stand-in shows no animation; 005 only
-    /// imports this namespace.
+    /// 005 only imports this namespace, so it holds this one type and no values.
     /// </summary>
     public enum MoveAnimationOptions
     {
-        Center,
-        Left,
-        Right,
-        Top,
-        Bottom
-    }
-}
-
-namespace Rg.Plugins.Popup.Events
-{
-    public class PopupNavigationEventArgs : EventArgs
-    {
-        public PopupNavigationEventArgs(PopupPage page, bool isAnimated)
-        {
-            Page = page;
-            IsAnimated = isAnimated;
-        }
-
-        public PopupPage Page { get; }
-        public bool IsAnimated { get; }
     }
 }
 
@@ -62,16 +37,6 @@ namespace Rg.Plugins.Popup.Pages
     public class PopupPage : ContentPage
     {
         public event EventHandler BackgroundClicked;
-
-        /// <summary>
-        /// A tap outside the popup (the host delivers it): raises BackgroundClicked, then the popup
-        /// closes.
-        /// </summary>
-        public void SendBackgroundClick()
-        {
-            BackgroundClicked?.Invoke(this, EventArgs.Empty);
-            PopupNavigation.Instance.RemovePageAsync(this);
-        }
 
         /// <summary>
         /// A popup does not handle back itself, so whoever delivers the back press closes it.
@@ -87,15 +52,11 @@ namespace Rg.Plugins.Popup.Contracts
 {
     public interface IPopupNavigation
     {
-        event EventHandler<PopupNavigationEventArgs> Pushed;
-        event EventHandler<PopupNavigationEventArgs> Popped;
-
         /// <summary>Open popups, the top one last.</summary>
         IReadOnlyList<PopupPage> PopupStack { get; }
 
         Task PushAsync(PopupPage page, bool animate = true);
         Task PopAsync(bool animate = true);
-        Task RemovePageAsync(PopupPage page, bool animate = true);
     }
 }
 
@@ -118,9 +79,6 @@ namespace Rg.Plugins.Popup.Services
         private readonly object _sync = new object();
         private readonly List<PopupPage> _stack = new List<PopupPage>();
 
-        public event EventHandler<PopupNavigationEventArgs> Pushed;
-        public event EventHandler<PopupNavigationEventArgs> Popped;
-
         public IReadOnlyList<PopupPage> PopupStack
         {
             get { lock (_sync) return _stack.ToArray(); }
@@ -132,15 +90,10 @@ namespace Rg.Plugins.Popup.Services
             {
                 lock (_sync)
                 {
-                    if (_stack.Contains(page))
-                    {
-                        throw new InvalidOperationException("The page has been pushed already. Pop or remove the page before pushing it again");
-                    }
                     _stack.Add(page);
                 }
                 page.Parent = Application.Current;
                 page.SendAppearing();
-                Pushed?.Invoke(this, new PopupNavigationEventArgs(page, animate));
             });
         }
 
@@ -153,27 +106,18 @@ namespace Rg.Plugins.Popup.Services
                 {
                     page = _stack.LastOrDefault() ?? throw new InvalidOperationException("No Page in PopupStack");
                 }
-                Remove(page, animate);
+                Remove(page);
             });
         }
 
-        public Task RemovePageAsync(PopupPage page, bool animate = true)
-        {
-            return OnMainThread(() => Remove(page, animate));
-        }
-
-        private void Remove(PopupPage page, bool animate)
+        private void Remove(PopupPage page)
         {
             lock (_sync)
             {
-                if (!_stack.Remove(page))
-                {
-                    throw new InvalidOperationException("The page has not been pushed yet or has been removed already");
-                }
+                _stack.Remove(page);
             }
             page.SendDisappearing();
             page.Parent = null;
-            Popped?.Invoke(this, new PopupNavigationEventArgs(page, animate));
         }
 
         private static Task OnMainThread(Action action)

@@ -107,7 +107,7 @@ namespace Xamarin.Auth
     /// </summary>
     public class OAuth2Authenticator
     {
-        public OAuth2Authenticator(string clientId, string scope, Uri authorizeUrl, Uri redirectUrl, GetUsernameAsyncFunc getUsernameAsync = null, bool isUsingNativeUI = false)
+        public OAuth2Authenticator(string clientId, string scope, Uri authorizeUrl, Uri redirectUrl, GetUsernameAsyncFunc getUsernameAsync = null)
         {
             ClientId = clientId;
             Scope = scope;

@@ -14,15 +14,10 @@ namespace Xamarin.Essentials
                 values => values.TryGetValue(key, out var value) ? value : defaultValue);
         }
 
-        /// <summary>A null value removes the key.</summary>
         public static void Set(string key, string value)
         {
             StandInData.Update<Dictionary<string, string>, bool>(FileName, values =>
             {
-                if (value == null)
-                {
-                    return (values.Remove(key), true);
-                }
                 var changed = !values.TryGetValue(key, out var old) || old != value;
                 values[key] = value;
                 return (changed, true);

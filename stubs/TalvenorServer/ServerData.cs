@@ -41,7 +41,6 @@ namespace Talvenor.Server
         public bool IsOnline { get; set; }
         public DateTime CreationTime { get; set; }
         public DateTime? LastOnlineTime { get; set; }
-        public string FirmwareVersion { get; set; }
 
         /// <summary>
         /// The uptime node reports the time since this moment; a restart moves it to now.
@@ -132,7 +131,6 @@ namespace Talvenor.Server
                     IsOnline = (bool?) t["isOnline"] ?? true,
                     CreationTime = (DateTime?) t["created"] ?? DateTime.UtcNow,
                     LastOnlineTime = (DateTime?) t["lastOnline"],
-                    FirmwareVersion = (string) t["firmwareVersion"],
                     BootTime = DateTime.UtcNow - TimeSpan.FromSeconds((double?) t["uptimeSeconds"] ?? 0),
                 };
                 foreach (var n in (JArray) t["nodes"] ?? new JArray())

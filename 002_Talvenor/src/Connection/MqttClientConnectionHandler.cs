@@ -86,9 +86,6 @@ namespace Talvenor.Connection
 
         public IMqttClient MqttClient { get; }
 
-        /// <summary>
-        /// Null until the first session is created; afterwards the topics of the latest session.
-        /// </summary>
         public string ClientInServerOutTopic { get; private set; }
 
         public string ClientOutServerInTopic { get; private set; }
@@ -173,10 +170,6 @@ namespace Talvenor.Connection
             }
         }
 
-        /// <summary>
-        /// Ends any retry or reconnect, tells the service the session is over when it is still
-        /// connected, and disconnects from the broker.
-        /// </summary>
         public async Task Stop()
         {
             _logger.MethodName(new { State });
@@ -206,9 +199,6 @@ namespace Talvenor.Connection
             }
         }
 
-        /// <summary>
-        /// Only sends while a session is up; otherwise returns false without sending.
-        /// </summary>
         public async Task<bool> SendPacketAsync(IPacket packet, CancellationToken token = default)
         {
             var topic = ClientOutServerInTopic;
@@ -243,10 +233,6 @@ namespace Talvenor.Connection
             ChangeState(ClientConnectionState.Stopped);
         }
 
-        /// <summary>
-        /// One attempt: broker connect, service status, session, then the session's topics. Any
-        /// failure leaves the broker disconnected.
-        /// </summary>
         private async Task<TalvenorConnectionResultType> ConnectAndCreateSession(CancellationToken cancellationToken)
         {
             try
@@ -452,11 +438,6 @@ namespace Talvenor.Connection
             return await MqttClient.Publish(topic, data, MqttQos.AtLeastOnce, false, cancellationToken);
         }
 
-        /// <summary>
-        /// Packets on the session's server-out topic go to OnIncomingPacket. A heartbeat from the
-        /// service is answered with the same number; a logout from the service ends reconnecting and
-        /// waits for Stop.
-        /// </summary>
         private void MqttClientOnPublishReceived(object sender, MqttPublishReceivedArgs args)
         {
             var inTopic = ClientInServerOutTopic;
@@ -511,10 +492,6 @@ namespace Talvenor.Connection
             }
         }
 
-        /// <summary>
-        /// Fire and forget: runs until a session is up again, the credentials are refused or Stop
-        /// cancels the token.
-        /// </summary>
         private async void Reconnect(CancellationToken cancellationToken)
         {
             var retryDelay = MinRetryDelay;

@@ -8,32 +8,14 @@ namespace BridaVo.Controls
     /// </summary>
     public class TopShadow : BoxView
     {
-        public static readonly BindableProperty ShadowColorProperty = BindableProperty.Create(
-            nameof(ShadowColor),
-            typeof(Color),
-            typeof(TopShadow),
-            Color.FromRgba(0, 0, 0, 0x30),
-            propertyChanged: (bindable, oldValue, newValue) => ((TopShadow)bindable).UpdateBackground());
-
         public TopShadow()
         {
             Color = Color.Transparent;
             InputTransparent = true;
-            UpdateBackground();
-        }
-
-        public Color ShadowColor
-        {
-            get => (Color)GetValue(ShadowColorProperty);
-            set => SetValue(ShadowColorProperty, value);
-        }
-
-        private void UpdateBackground()
-        {
             Background = new LinearGradientBrush(
                 new GradientStopCollection
                 {
-                    new GradientStop(ShadowColor, 0f),
+                    new GradientStop(Color.FromRgba(0, 0, 0, 0x30), 0f),
                     new GradientStop(Color.Transparent, 1f)
                 },
                 new Point(0, 0),

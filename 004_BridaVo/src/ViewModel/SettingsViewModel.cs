@@ -11,9 +11,7 @@ using BridaVo.Views;
 namespace BridaVo.ViewModel
 {
     /// <summary>
-    /// Notification preferences, the battery optimisation state with a way to turn it off, and
-    /// the entry to the live log. Each preference change is stored at once and the notification
-    /// is refreshed from it.
+    /// Each preference change is stored at once and the notification is refreshed from it.
     /// </summary>
     public class SettingsViewModel : ViewModelBase
     {

@@ -40,8 +40,6 @@ namespace BridaVo.ViewModel
 
         private readonly INotificationService _notificationService;
         private readonly UserService _userService;
-        private readonly MainNavigationManager _mainNavigationManager;
-        private readonly IPlatformMethods _platformMethods;
         private readonly IGoogleManager _googleManager;
         private readonly IFacebookManager _facebookManager;
         private readonly ILogger _logger = Logger.Get<SignInViewModel>();
@@ -62,8 +60,6 @@ namespace BridaVo.ViewModel
         {
             _notificationService = notificationService;
             _userService = userService;
-            _mainNavigationManager = mainNavigationManager;
-            _platformMethods = platformMethods;
             _googleManager = googleManager;
             _facebookManager = facebookManager;
 

@@ -27,7 +27,6 @@ namespace Java.Lang
     {
         private Class(Type type)
         {
-            Type = type;
             Name = string.IsNullOrEmpty(type.Namespace) ? type.Name : type.Namespace.ToLowerInvariant() + "." + type.Name;
         }
 
@@ -37,8 +36,6 @@ namespace Java.Lang
         }
 
         public string Name { get; }
-
-        internal Type Type { get; }
     }
 
     public class Throwable : System.Exception

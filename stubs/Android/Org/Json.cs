@@ -1,5 +1,4 @@
 // Stands in for org.json.JSONObject (read side), over System.Text.Json.
-using System.Collections.Generic;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 

@@ -7,9 +7,7 @@ using MessagePack.Formatters;
 namespace Talvenor.Api.Helpers
 {
     /// <summary>
-    /// Writes a node-id-to-value dictionary (as a ChangeSet holds it) as a MessagePack map: each
-    /// key is a NodeId and each value goes through the value formatter. A missing dictionary is
-    /// written as nil.
+    /// A ChangeSet's node-id-to-value dictionary as a MessagePack map.
     /// </summary>
     public class TalvenorDictionaryFormatter : IMessagePackFormatter<IReadOnlyDictionary<NodeId, ITalvenorValue>>
     {

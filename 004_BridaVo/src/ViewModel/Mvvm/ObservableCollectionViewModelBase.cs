@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -7,8 +6,7 @@ using System.Runtime.CompilerServices;
 namespace BridaVo.ViewModel.Mvvm
 {
     /// <summary>
-    /// An observable collection that is also a view model: its own properties set through Set
-    /// raise PropertyChanged like ViewModelBase's.
+    /// An observable collection whose own properties set through Set raise PropertyChanged.
     /// </summary>
     public class ObservableCollectionViewModelBase<T> : ObservableCollection<T>
     {
@@ -20,24 +18,8 @@ namespace BridaVo.ViewModel.Mvvm
             }
 
             field = value;
-            RaisePropertyChanged(propertyName);
-            return true;
-        }
-
-        protected bool Set<TValue>(ref TValue field, TValue value, Action onChanged, [CallerMemberName] string propertyName = null)
-        {
-            if (!Set(ref field, value, propertyName))
-            {
-                return false;
-            }
-
-            onChanged?.Invoke();
-            return true;
-        }
-
-        public void RaisePropertyChanged([CallerMemberName] string propertyName = null)
-        {
             OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+            return true;
         }
     }
 }

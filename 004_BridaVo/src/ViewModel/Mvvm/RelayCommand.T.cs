@@ -5,72 +5,31 @@ using System.Windows.Input;
 namespace BridaVo.ViewModel.Mvvm
 {
     /// <summary>
-    /// A command that runs an action with the command parameter as T, optionally guarded by a
-    /// can-execute function. A parameter of another type is converted; a null parameter for a
-    /// value type T does not execute.
+    /// A command that runs an action with the command parameter as T. A parameter of another type
+    /// is converted; a null parameter for a value type T does not execute.
     /// </summary>
-    public class RelayCommand<T> : ICommand, IExecuteWithObject
+    public class RelayCommand<T> : ICommand
     {
-        private Action<T> _execute;
-        private readonly Func<T, bool> _canExecute;
+        private readonly Action<T> _execute;
 
         public RelayCommand(Action<T> execute)
-            : this(execute, null)
-        {
-        }
-
-        public RelayCommand(Action<T> execute, Func<T, bool> canExecute)
         {
             _execute = execute ?? throw new ArgumentNullException(nameof(execute));
-            _canExecute = canExecute;
         }
 
         public event EventHandler CanExecuteChanged;
 
-        public object Target => _execute?.Target;
-
-        public void RaiseCanExecuteChanged()
-        {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-        }
-
         public bool CanExecute(object parameter)
         {
-            if (_execute == null)
-            {
-                return false;
-            }
-
-            if (_canExecute == null)
-            {
-                return true;
-            }
-
-            return TryConvert(parameter, out var value) && _canExecute(value);
+            return true;
         }
 
         public void Execute(object parameter)
         {
-            if (_execute == null || !TryConvert(parameter, out var value))
-            {
-                return;
-            }
-
-            if (_canExecute == null || _canExecute(value))
+            if (TryConvert(parameter, out var value))
             {
                 _execute(value);
             }
-        }
-
-        public void ExecuteWithObject(object parameter)
-        {
-            Execute(parameter);
-        }
-
-        public void MarkForDeletion()
-        {
-            _execute = null;
-            RaiseCanExecuteChanged();
         }
 
         private static bool TryConvert(object parameter, out T value)

@@ -7,9 +7,9 @@ namespace BridaVo.ViewModel.Mvvm
     /// A command that runs an action, optionally guarded by a can-execute function. The command
     /// parameter is ignored.
     /// </summary>
-    public class RelayCommand : ICommand, IExecuteWithObject
+    public class RelayCommand : ICommand
     {
-        private Action _execute;
+        private readonly Action _execute;
         private readonly Func<bool> _canExecute;
 
         public RelayCommand(Action execute)
@@ -25,11 +25,6 @@ namespace BridaVo.ViewModel.Mvvm
 
         public event EventHandler CanExecuteChanged;
 
-        public object Target => _execute?.Target;
-
-        /// <summary>
-        /// Tells the bound controls to query CanExecute again.
-        /// </summary>
         public void RaiseCanExecuteChanged()
         {
             CanExecuteChanged?.Invoke(this, EventArgs.Empty);
@@ -37,7 +32,7 @@ namespace BridaVo.ViewModel.Mvvm
 
         public bool CanExecute(object parameter)
         {
-            return _execute != null && (_canExecute == null || _canExecute());
+            return _canExecute == null || _canExecute();
         }
 
         public void Execute(object parameter)
@@ -46,20 +41,6 @@ namespace BridaVo.ViewModel.Mvvm
             {
                 _execute();
             }
-        }
-
-        public void ExecuteWithObject(object parameter)
-        {
-            Execute(parameter);
-        }
-
-        /// <summary>
-        /// Drops the action; the command does nothing and can no longer execute afterwards.
-        /// </summary>
-        public void MarkForDeletion()
-        {
-            _execute = null;
-            RaiseCanExecuteChanged();
         }
     }
 }

@@ -9,9 +9,7 @@ using Xamarin.Forms;
 namespace BridaVo.ViewModel.Node
 {
     /// <summary>
-    /// Common part of every node row: the node, its thing, name, icon and request state. Value
-    /// updates from the server arrive through UpdateValue; values the user requests through the
-    /// node arrive through NewValueRequested. Dispose must be called to release the node's events.
+    /// Common part of every node row. Dispose must be called to release the node's events.
     /// </summary>
     internal abstract class NodeBaseViewModel : ViewModelBase, IDisposable
     {
@@ -22,7 +20,6 @@ namespace BridaVo.ViewModel.Node
         protected NodeBaseViewModel(ClientNode node, IThing thing, NodeIconProvider nodeIconProvider)
         {
             Node = node ?? throw new ArgumentNullException(nameof(node));
-            Thing = thing;
             _nodeIconProvider = nodeIconProvider;
 
             Node.NodeStateChanged += NodeOnNodeStateChanged;
@@ -31,25 +28,19 @@ namespace BridaVo.ViewModel.Node
 
         public ClientNode Node { get; }
 
-        public IThing Thing { get; }
-
         public string Name => Node.Name;
-
-        public bool IsReadOnly => Node.IsReadOnly;
 
         /// <summary>
         /// Built on first use, since the icon reads the application's colour resources.
         /// </summary>
         public ImageSource Icon => _icon ?? (_icon = _nodeIconProvider?.GetNodeIcon(Node));
 
-        public ClientNodeState NodeState => Node.NodeState;
-
         /// <summary>
         /// True while a requested value is on its way to the thing.
         /// </summary>
-        public bool IsBusy => NodeState == ClientNodeState.Requesting
-                              || NodeState == ClientNodeState.ChangingValue
-                              || NodeState == ClientNodeState.DeviceProcessing;
+        public bool IsBusy => Node.NodeState == ClientNodeState.Requesting
+                              || Node.NodeState == ClientNodeState.ChangingValue
+                              || Node.NodeState == ClientNodeState.DeviceProcessing;
 
         public abstract string ValueStr { get; }
 
@@ -82,7 +73,6 @@ namespace BridaVo.ViewModel.Node
 
         private void NodeOnNodeStateChanged(object sender, ClientNodeState state)
         {
-            RaisePropertyChanged(nameof(NodeState));
             RaisePropertyChanged(nameof(IsBusy));
         }
 

@@ -1,5 +1,4 @@
 // Stands in for android.app.Activity: lifecycle callbacks the system (the host, through Instrumentation) calls, activity results, window and back handling.
-using System;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
@@ -121,6 +120,5 @@ namespace Android.App
     {
         Canceled = 0,
         Ok = -1,
-        FirstUser = 1,
     }
 }

@@ -13,22 +13,17 @@ namespace Android.App
         public bool MainLauncher { get; set; }
         public LaunchMode LaunchMode { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
-        public string Name { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ApplicationAttribute : Attribute
     {
         public string Theme { get; set; }
-        public string Label { get; set; }
-        public string Icon { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ServiceAttribute : Attribute
     {
-        public string Name { get; set; }
-        public bool Exported { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -36,11 +31,7 @@ namespace Android.App
     {
         public IntentFilterAttribute(string[] actions)
         {
-            Actions = actions;
         }
-
-        public string[] Actions { get; }
-        public string[] Categories { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly, AllowMultiple = true)]
@@ -48,11 +39,8 @@ namespace Android.App
     {
         public MetaDataAttribute(string name)
         {
-            Name = name;
         }
 
-        public string Name { get; }
         public string Resource { get; set; }
-        public string Value { get; set; }
     }
 }

@@ -1,8 +1,5 @@
-// Stands in for android.app NotificationManager, NotificationChannel and Notification: posted notifications are kept (GetActiveNotifications) and announced (Changed) so the host can show them.
-using System;
+// Stands in for android.app NotificationManager, NotificationChannel and Notification: posted notifications are kept (GetActiveNotifications) so the host can show them.
 using System.Collections.Generic;
-using System.Linq;
-using Android.Graphics;
 using Android.Media;
 using Android.Service.Notification;
 
@@ -10,12 +7,7 @@ namespace Android.App
 {
     public enum NotificationImportance
     {
-        None = 0,
-        Min = 1,
-        Low = 2,
         Default = 3,
-        High = 4,
-        Max = 5,
     }
 
     public class NotificationChannel : Java.Lang.Object
@@ -24,20 +16,14 @@ namespace Android.App
         {
             Id = id;
             Name = name;
-            Importance = importance;
         }
 
         public string Id { get; }
         public string Name { get; internal set; }
-        public NotificationImportance Importance { get; }
         public int LightColor { get; set; }
-        public Android.Net.Uri Sound { get; private set; }
-        public AudioAttributes AudioAttributes { get; private set; }
 
         public void SetSound(Android.Net.Uri sound, AudioAttributes audioAttributes)
         {
-            Sound = sound;
-            AudioAttributes = audioAttributes;
         }
     }
 
@@ -50,16 +36,9 @@ namespace Android.App
         {
         }
 
-        public string ChannelId { get; internal set; }
         public string ContentTitle { get; internal set; }
         public string ContentText { get; internal set; }
         public PendingIntent ContentIntent { get; internal set; }
-        public int Color { get; internal set; }
-        public bool Colorized { get; internal set; }
-        public int SmallIcon { get; internal set; }
-        public Bitmap LargeIcon { get; internal set; }
-        public int Visibility { get; internal set; }
-        public long When { get; internal set; }
     }
 
     public sealed class NotificationManager : Java.Lang.Object
@@ -72,11 +51,6 @@ namespace Android.App
         {
         }
 
-        /// <summary>
-        /// Raised after a notification is posted, replaced or cancelled.
-        /// </summary>
-        public static event EventHandler Changed;
-
         public NotificationChannel GetNotificationChannel(string channelId)
         {
             lock (_sync)
@@ -84,8 +58,7 @@ namespace Android.App
         }
 
         /// <summary>
-        /// For an id that exists already only the name is updated; sound and importance stay as
-        /// first created.
+        /// For an id that exists already only the name is updated.
         /// </summary>
         public void CreateNotificationChannel(NotificationChannel channel)
         {
@@ -106,16 +79,14 @@ namespace Android.App
             lock (_sync)
             {
                 _active.RemoveAll(n => n.Id == id);
-                _active.Add(new StatusBarNotification(id, Android.Runtime.HostSettings.PackageName, notification, DateTimeOffset.Now.ToUnixTimeMilliseconds()));
+                _active.Add(new StatusBarNotification(id, notification));
             }
-            Changed?.Invoke(this, EventArgs.Empty);
         }
 
         public void CancelAll()
         {
             lock (_sync)
                 _active.Clear();
-            Changed?.Invoke(this, EventArgs.Empty);
         }
 
         public StatusBarNotification[] GetActiveNotifications()
@@ -133,17 +104,13 @@ namespace Android.Service.Notification
     /// </summary>
     public sealed class StatusBarNotification : Java.Lang.Object
     {
-        internal StatusBarNotification(int id, string packageName, Android.App.Notification notification, long postTime)
+        internal StatusBarNotification(int id, Android.App.Notification notification)
         {
             Id = id;
-            PackageName = packageName;
             Notification = notification;
-            PostTime = postTime;
         }
 
         public int Id { get; }
-        public string PackageName { get; }
         public Android.App.Notification Notification { get; }
-        public long PostTime { get; }
     }
 }

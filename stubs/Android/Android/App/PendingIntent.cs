@@ -8,9 +8,6 @@ namespace Android.App
     [Flags]
     public enum PendingIntentFlags
     {
-        OneShot = 0x40000000,
-        NoCreate = 0x20000000,
-        CancelCurrent = 0x10000000,
         UpdateCurrent = 0x08000000,
     }
 
@@ -68,23 +65,19 @@ namespace Android.App
 
         /// <summary>
         /// A pending intent equal in kind, request code and intent (extras aside) to one issued
-        /// before is that same one: UpdateCurrent gives it the new extras, CancelCurrent replaces it.
+        /// before is that same one: UpdateCurrent gives it the new extras.
         /// </summary>
         private static PendingIntent Get(Kind kind, int requestCode, Intent intent, PendingIntentFlags flags)
         {
             lock (Issued)
             {
                 var existing = Issued.Find(p => p._kind == kind && p._requestCode == requestCode && p.Intent.FilterEquals(intent));
-                if (existing != null && !flags.HasFlag(PendingIntentFlags.CancelCurrent))
+                if (existing != null)
                 {
                     if (flags.HasFlag(PendingIntentFlags.UpdateCurrent))
                         existing.Intent.CopyExtrasFrom(intent);
                     return existing;
                 }
-                if (existing != null)
-                    Issued.Remove(existing);
-                if (flags.HasFlag(PendingIntentFlags.NoCreate))
-                    return null;
 
                 var created = new PendingIntent(kind, requestCode, intent.CloneIntent());
                 Issued.Add(created);

@@ -1,5 +1,4 @@
 // Stands in for android.appwidget AppWidgetManager and AppWidgetProvider: the home screen's widgets, whose current views (RemoteViews per provider) the host shows and taps.
-using System;
 using System.Collections.Generic;
 using Android.Content;
 using Android.Widget;
@@ -17,11 +16,6 @@ namespace Android.Appwidget
         private AppWidgetManager()
         {
         }
-
-        /// <summary>
-        /// Raised after a provider's widgets got new views.
-        /// </summary>
-        public static event EventHandler<ComponentName> Updated;
 
         public static AppWidgetManager GetInstance(Context context)
         {
@@ -51,7 +45,6 @@ namespace Android.Appwidget
                 else
                     _shown[provider] = views.Copy();
             }
-            Updated?.Invoke(this, provider);
         }
     }
 

@@ -81,18 +81,15 @@ namespace Android.Content
 
     public sealed class ClipData : Java.Lang.Object
     {
-        private ClipData(string label, string text)
+        private ClipData(string text)
         {
-            Label = label;
             Text = text;
         }
 
         public static ClipData NewPlainText(string label, string text)
         {
-            return new ClipData(label, text);
+            return new ClipData(text);
         }
-
-        internal string Label { get; }
 
         internal string Text { get; }
     }

@@ -40,8 +40,6 @@ namespace Android.Content
 
         public ActivityFlags Flags { get; set; }
 
-        public ICollection<string> Categories => _categories;
-
         public Intent SetAction(string action)
         {
             Action = action;

@@ -1,5 +1,4 @@
 // Stands in for Google sign-in (Android.Gms.Auth.Api, Android.Gms.Auth.Api.SignIn). The account picker is SignInHubActivity, whose signed-in account comes from the host setting BRIDAVO_GOOGLE_ACCOUNT: "email[;display name[;id token]]" (unset: the user cancels).
-using System;
 using System.Linq;
 using Android.App;
 using Android.Content;
@@ -12,7 +11,7 @@ namespace Android.Gms.Auth.Api
 {
     public static class Auth
     {
-        public static readonly Common.Apis.Api GOOGLE_SIGN_IN_API = new Common.Apis.Api("Auth.GOOGLE_SIGN_IN_API");
+        public static readonly Common.Apis.Api GOOGLE_SIGN_IN_API = new Common.Apis.Api();
 
         public static readonly IGoogleSignInApi GoogleSignInApi = new GoogleSignInApiImpl();
 
@@ -35,7 +34,7 @@ namespace Android.Gms.Auth.Api
                 if (accountId == null)
                     return new GoogleSignInResult(null, new Status(12501, "Sign-in cancelled"));
 
-                var account = new GoogleSignInAccount(accountId,
+                var account = new GoogleSignInAccount(
                     data.GetStringExtra(SignInHubActivity.ExtraDisplayName),
                     data.GetStringExtra(SignInHubActivity.ExtraEmail),
                     data.GetStringExtra(SignInHubActivity.ExtraIdToken));
@@ -114,15 +113,13 @@ namespace Android.Gms.Auth.Api.SignIn
 
     public sealed class GoogleSignInAccount : Java.Lang.Object
     {
-        internal GoogleSignInAccount(string id, string displayName, string email, string idToken)
+        internal GoogleSignInAccount(string displayName, string email, string idToken)
         {
-            Id = id;
             DisplayName = displayName;
             Email = email;
             IdToken = idToken;
         }
 
-        public string Id { get; }
         public string DisplayName { get; }
         public string Email { get; }
         public string IdToken { get; }

@@ -1,5 +1,4 @@
 // Stands in for Google Play services' common parts (Android.Gms.Common, Android.Gms.Common.Apis): the API client the sign-in code connects, ConnectionResult, Status, Scope and the Google sign-in button.
-using System;
 using Android.Content;
 using Android.OS;
 using Android.Views;
@@ -9,12 +8,6 @@ namespace Android.Gms.Common
 {
     public sealed class ConnectionResult : Java.Lang.Object
     {
-        internal ConnectionResult(int errorCode, string errorMessage)
-        {
-            ErrorCode = errorCode;
-            ErrorMessage = errorMessage;
-        }
-
         public int ErrorCode { get; }
 
         public string ErrorMessage { get; }
@@ -36,22 +29,16 @@ namespace Android.Gms.Common.Apis
 {
     public class Api : Java.Lang.Object
     {
-        internal Api(string name)
+        internal Api()
         {
-            Name = name;
         }
-
-        internal string Name { get; }
     }
 
     public sealed class Scope : Java.Lang.Object
     {
         public Scope(string scopeUri)
         {
-            ScopeUri = scopeUri;
         }
-
-        public string ScopeUri { get; }
     }
 
     public sealed class Status : Java.Lang.Object
@@ -76,7 +63,6 @@ namespace Android.Gms.Common.Apis
     public class GoogleApiClient : Java.Lang.Object
     {
         private IConnectionCallbacks _connectionCallbacks;
-        private IOnConnectionFailedListener _connectionFailedListener;
 
         private GoogleApiClient(Context context)
         {
@@ -141,7 +127,6 @@ namespace Android.Gms.Common.Apis
 
             public Builder AddOnConnectionFailedListener(IOnConnectionFailedListener listener)
             {
-                _client._connectionFailedListener = listener;
                 return this;
             }
 

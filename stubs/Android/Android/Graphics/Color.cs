@@ -19,7 +19,6 @@ namespace Android.Graphics
         }
 
         public static Color Transparent => new Color(0);
-        public static Color White => new Color(unchecked((int)0xFFFFFFFF));
         public static Color LightGreen => new Color(unchecked((int)0xFF90EE90));
         public static Color LightBlue => new Color(unchecked((int)0xFFADD8E6));
 

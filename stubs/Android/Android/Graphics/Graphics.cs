@@ -1,6 +1,5 @@
-// Stands in for android.graphics Bitmap, BitmapFactory, Canvas, Paint, Typeface, Rect and PorterDuff. No rasteriser exists here: a bitmap has a size and keeps the text drawn on it, and text is measured with fixed proportions of a sans-serif font.
+// Stands in for android.graphics Bitmap, BitmapFactory, Canvas, Paint, Typeface, Rect and PorterDuff. No rasteriser exists here: a bitmap has a size only, and text is measured with fixed proportions of a sans-serif font.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Android.Content.Res;
 
@@ -8,20 +7,14 @@ namespace Android.Graphics
 {
     public sealed class Bitmap : Java.Lang.Object
     {
-        private readonly List<string> _drawnText = new List<string>();
-
-        private Bitmap(int width, int height, Config config)
+        private Bitmap(int width, int height)
         {
             Width = width;
             Height = height;
-            BitmapConfig = config;
         }
 
         public enum Config
         {
-            Alpha8,
-            Rgb565,
-            Argb4444,
             Argb8888,
         }
 
@@ -29,20 +22,11 @@ namespace Android.Graphics
 
         public int Height { get; }
 
-        internal Config BitmapConfig { get; }
-
-        internal IReadOnlyList<string> DrawnText => _drawnText;
-
         public static Bitmap CreateBitmap(int width, int height, Config config)
         {
             if (width <= 0 || height <= 0)
                 throw new ArgumentException("width and height must be > 0");
-            return new Bitmap(width, height, config);
-        }
-
-        internal void AddText(string text)
-        {
-            _drawnText.Add(text);
+            return new Bitmap(width, height);
         }
 
         /// <summary>
@@ -60,7 +44,7 @@ namespace Android.Graphics
                 return null;
             int width = (header[16] << 24) | (header[17] << 16) | (header[18] << 8) | header[19];
             int height = (header[20] << 24) | (header[21] << 16) | (header[22] << 8) | header[23];
-            return width > 0 && height > 0 ? new Bitmap(width, height, Config.Argb8888) : null;
+            return width > 0 && height > 0 ? new Bitmap(width, height) : null;
         }
     }
 
@@ -83,16 +67,12 @@ namespace Android.Graphics
 
     public class Canvas : Java.Lang.Object
     {
-        private readonly Bitmap _bitmap;
-
         public Canvas(Bitmap bitmap)
         {
-            _bitmap = bitmap;
         }
 
         public void DrawText(string text, float x, float y, Paint paint)
         {
-            _bitmap.AddText(text);
         }
     }
 
@@ -106,19 +86,15 @@ namespace Android.Graphics
         public enum Align
         {
             Left,
-            Center,
-            Right,
         }
 
         public float TextSize { get; set; } = 12f;
         public Color Color { get; set; }
         public Align TextAlign { get; set; }
         public bool AntiAlias { get; set; }
-        internal Typeface Typeface { get; private set; }
 
         public Typeface SetTypeface(Typeface typeface)
         {
-            Typeface = typeface;
             return typeface;
         }
 
@@ -188,7 +164,6 @@ namespace Android.Graphics
     {
         public enum Mode
         {
-            SrcOver,
             SrcIn,
         }
     }

@@ -3,9 +3,7 @@ namespace Android.Media
 {
     public enum RingtoneType
     {
-        Ringtone = 1,
         Notification = 2,
-        Alarm = 4,
     }
 
     public static class RingtoneManager
@@ -15,7 +13,6 @@ namespace Android.Media
             switch (type)
             {
                 case RingtoneType.Notification: return Android.Net.Uri.Parse("content://settings/system/notification_sound");
-                case RingtoneType.Alarm: return Android.Net.Uri.Parse("content://settings/system/alarm_alert");
                 default: return Android.Net.Uri.Parse("content://settings/system/ringtone");
             }
         }

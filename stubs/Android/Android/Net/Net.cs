@@ -38,7 +38,6 @@ namespace Android.Net
 
     public enum ConnectivityType
     {
-        Mobile = 0,
         Wifi = 1,
     }
 
@@ -54,19 +53,16 @@ namespace Android.Net
         /// </summary>
         public NetworkInfo GetNetworkInfo(ConnectivityType networkType)
         {
-            return new NetworkInfo(networkType, networkType == ConnectivityType.Wifi && WifiManager.IsJoined);
+            return new NetworkInfo(networkType == ConnectivityType.Wifi && WifiManager.IsJoined);
         }
     }
 
     public sealed class NetworkInfo : Java.Lang.Object
     {
-        internal NetworkInfo(ConnectivityType type, bool isConnected)
+        internal NetworkInfo(bool isConnected)
         {
-            Type = type;
             IsConnected = isConnected;
         }
-
-        public ConnectivityType Type { get; }
 
         public bool IsConnected { get; }
     }

@@ -10,9 +10,6 @@ namespace Android.OS
     {
         private static readonly Lazy<Looper> Main = new Lazy<Looper>(() => new Looper("main"));
 
-        [ThreadStatic]
-        private static Looper _current;
-
         private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
         private readonly ConcurrentDictionary<Timer, bool> _pendingDelays = new ConcurrentDictionary<Timer, bool>();
         private readonly Thread _thread;
@@ -28,18 +25,7 @@ namespace Android.OS
         /// </summary>
         public static Looper MainLooper => Main.Value;
 
-        public static Looper MyLooper()
-        {
-            return _current;
-        }
-
         public bool IsCurrentThread => Thread.CurrentThread == _thread;
-
-        /// <summary>
-        /// Raised (on the looper thread) for an exception thrown by posted work; with no handler
-        /// the exception is written to standard error and the loop goes on.
-        /// </summary>
-        public static event EventHandler<Exception> UnhandledException;
 
         /// <summary>
         /// Host entry: runs the action on this looper's thread and waits for it, rethrowing its
@@ -110,7 +96,6 @@ namespace Android.OS
 
         private void Loop()
         {
-            _current = this;
             SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
             foreach (var action in _queue.GetConsumingEnumerable())
             {
@@ -120,11 +105,8 @@ namespace Android.OS
                 }
                 catch (Exception e)
                 {
-                    var handler = UnhandledException;
-                    if (handler != null)
-                        handler(this, e);
-                    else
-                        Console.Error.WriteLine("Unhandled exception on the main thread: " + e);
+                    // An exception thrown by posted work is written to standard error and the loop goes on.
+                    Console.Error.WriteLine("Unhandled exception on the main thread: " + e);
                 }
             }
         }

@@ -21,10 +21,6 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        JellyBean = 16,
-        Lollipop = 21,
-        M = 23,
-        O = 26,
         P = 28,
     }
 

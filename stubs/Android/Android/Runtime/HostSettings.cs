@@ -63,8 +63,6 @@ namespace Android.Runtime
 
         internal static int VersionCode => int.TryParse((string)Manifest.Attribute(AndroidNs + "versionCode"), out var code) ? code : 1;
 
-        internal static string VersionName => (string)Manifest.Attribute(AndroidNs + "versionName") ?? "1.0";
-
         private static string AppAssemblyName => Android.App.Application.Context?.GetType().Assembly.GetName().Name ?? "app";
 
         private static XElement Manifest

@@ -9,44 +9,26 @@ namespace Android.Util
             HeightPixels = 1920,
             Density = 3f,
             ScaledDensity = 3f,
-            DensityDpi = 480,
-            Xdpi = 480f,
-            Ydpi = 480f,
         };
 
         public int WidthPixels { get; set; }
         public int HeightPixels { get; set; }
         public float Density { get; set; }
         public float ScaledDensity { get; set; }
-        public int DensityDpi { get; set; }
-        public float Xdpi { get; set; }
-        public float Ydpi { get; set; }
     }
 
     public enum ComplexUnitType
     {
-        Px = 0,
-        Dip = 1,
         Sp = 2,
-        Pt = 3,
-        In = 4,
-        Mm = 5,
     }
 
     public static class TypedValue
     {
-        /// <summary>
-        /// Converts a dimension in the given unit to pixels on a display with these metrics.
-        /// </summary>
         public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics)
         {
             switch (unit)
             {
-                case ComplexUnitType.Dip: return value * metrics.Density;
                 case ComplexUnitType.Sp: return value * metrics.ScaledDensity;
-                case ComplexUnitType.Pt: return value * metrics.Xdpi / 72f;
-                case ComplexUnitType.In: return value * metrics.Xdpi;
-                case ComplexUnitType.Mm: return value * metrics.Xdpi / 25.4f;
                 default: return value;
             }
         }

@@ -8,12 +8,6 @@ namespace Android.Views
 {
     public class View : Java.Lang.Object
     {
-        private IOnClickListener _clickListener;
-        private IOnTouchListener _touchListener;
-        private readonly List<IOnAttachStateChangeListener> _attachListeners = new List<IOnAttachStateChangeListener>();
-        private int _top;
-        private int _bottom;
-
         public View(Context context)
         {
             Context = context;
@@ -55,15 +49,14 @@ namespace Android.Views
 
         public Animation Animation { get; set; }
 
-        public int Height => _bottom - _top;
+        /// <summary>
+        /// Views are never laid out here, so the height stays 0.
+        /// </summary>
+        public int Height { get; }
 
         internal int MinimumWidth { get; private set; }
 
         internal int MinimumHeight { get; private set; }
-
-        internal float Elevation { get; set; }
-
-        internal (int Left, int Top, int Right, int Bottom) Padding { get; private set; }
 
         public void SetBackgroundResource(int resid)
         {
@@ -72,7 +65,6 @@ namespace Android.Views
 
         public void SetPadding(int left, int top, int right, int bottom)
         {
-            Padding = (left, top, right, bottom);
         }
 
         public void SetMinimumWidth(int minWidth)
@@ -87,17 +79,14 @@ namespace Android.Views
 
         public void SetOnClickListener(IOnClickListener l)
         {
-            _clickListener = l;
         }
 
         public void SetOnTouchListener(IOnTouchListener l)
         {
-            _touchListener = l;
         }
 
         public void AddOnAttachStateChangeListener(IOnAttachStateChangeListener listener)
         {
-            _attachListeners.Add(listener);
         }
 
         /// <summary>
@@ -129,21 +118,6 @@ namespace Android.Views
 
         public void Invalidate(int l, int t, int r, int b)
         {
-        }
-
-        /// <summary>
-        /// Places the view (the parent's layout pass) and lets it lay out its children.
-        /// </summary>
-        public void Layout(int l, int t, int r, int b)
-        {
-            _top = t;
-            _bottom = b;
-            OnLayout(true, l, t, r, b);
-        }
-
-        public void Measure(int widthMeasureSpec, int heightMeasureSpec)
-        {
-            OnMeasure(widthMeasureSpec, heightMeasureSpec);
         }
 
         protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
@@ -208,17 +182,8 @@ namespace Android.Views
             {
             }
 
-            public int LeftMargin { get; set; }
-            public int TopMargin { get; set; }
-            public int RightMargin { get; set; }
-            public int BottomMargin { get; set; }
-
             public void SetMargins(int left, int top, int right, int bottom)
             {
-                LeftMargin = left;
-                TopMargin = top;
-                RightMargin = right;
-                BottomMargin = bottom;
             }
         }
     }
@@ -227,28 +192,16 @@ namespace Android.Views
     {
         Down = 0,
         Up = 1,
-        Move = 2,
         Cancel = 3,
     }
 
     public sealed class MotionEvent : Java.Lang.Object
     {
-        private MotionEvent(MotionEventActions action)
-        {
-            Action = action;
-        }
-
         public MotionEventActions Action { get; }
     }
 
     public enum TextAlignment
     {
-        Inherit = 0,
-        Gravity = 1,
-        TextStart = 2,
-        TextEnd = 3,
         Center = 4,
-        ViewStart = 5,
-        ViewEnd = 6,
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for android.view.Window and WindowManagerFlags: the activity window's flags and status bar colour.
+// Stands in for android.view.Window and WindowManagerFlags: the activity window (nothing is shown here, so its flags and colours change nothing).
 using System;
 
 namespace Android.Views
@@ -18,23 +18,16 @@ namespace Android.Views
         {
         }
 
-        public WindowManagerFlags Flags { get; private set; }
-
-        internal Android.Graphics.Color StatusBarColor { get; private set; }
-
         public void AddFlags(WindowManagerFlags flags)
         {
-            Flags |= flags;
         }
 
         public void ClearFlags(WindowManagerFlags flags)
         {
-            Flags &= ~flags;
         }
 
         public void SetStatusBarColor(Android.Graphics.Color color)
         {
-            StatusBarColor = color;
         }
     }
 }

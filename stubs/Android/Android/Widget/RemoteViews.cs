@@ -19,9 +19,6 @@ namespace Android.Widget
 
         public int LayoutId { get; }
 
-        /// <summary>
-        /// Text set per view id.
-        /// </summary>
         public IReadOnlyDictionary<int, string> Texts => _texts;
 
         /// <summary>

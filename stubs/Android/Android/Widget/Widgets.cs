@@ -16,18 +16,12 @@ namespace Android.Widget
 
         public string Text { get; set; } = string.Empty;
 
-        internal int Width { get; private set; }
-
-        internal Color TextColor { get; private set; }
-
         public void SetWidth(int pixels)
         {
-            Width = pixels;
         }
 
         public void SetTextColor(Color color)
         {
-            TextColor = color;
         }
     }
 
@@ -66,18 +60,12 @@ namespace Android.Widget
                 if (_checked == value)
                     return;
                 _checked = value;
-                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs());
             }
         }
 
         public class CheckedChangeEventArgs : EventArgs
         {
-            public CheckedChangeEventArgs(bool isChecked)
-            {
-                IsChecked = isChecked;
-            }
-
-            public bool IsChecked { get; }
         }
     }
 
@@ -94,23 +82,16 @@ namespace Android.Widget
         public bool SplitTrack { get; set; }
         public int SwitchPadding { get; set; }
 
-        internal Drawable ThumbDrawable { get; private set; }
-        internal Drawable TrackDrawable { get; private set; }
-        internal int TextAppearance { get; private set; }
-
         public void SetThumbResource(int resId)
         {
-            ThumbDrawable = Context.Resources.GetDrawable(resId);
         }
 
         public void SetTrackResource(int resId)
         {
-            TrackDrawable = Context.Resources.GetDrawable(resId);
         }
 
         public void SetSwitchTextAppearance(Context context, int resid)
         {
-            TextAppearance = resid;
         }
     }
 

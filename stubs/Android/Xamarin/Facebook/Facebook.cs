@@ -8,7 +8,6 @@ using Android.Content;
 using Android.OS;
 using Android.Runtime;
 using Android.Widget;
-using Xamarin.Facebook.Login;
 
 namespace Xamarin.Facebook
 {
@@ -70,8 +69,6 @@ namespace Xamarin.Facebook
             Permissions = permissions;
         }
 
-        public static AccessToken CurrentAccessToken { get; internal set; }
-
         public string Token { get; }
         public string UserId { get; }
         public ICollection<string> Permissions { get; }
@@ -82,12 +79,9 @@ namespace Xamarin.Facebook
 
     public class GraphResponse : Java.Lang.Object
     {
-        internal GraphResponse(string rawResponse)
+        internal GraphResponse()
         {
-            RawResponse = rawResponse;
         }
-
-        public string RawResponse { get; }
     }
 
     /// <summary>
@@ -145,7 +139,7 @@ namespace Xamarin.Facebook
             }
 
             var json = me.ToJsonString();
-            new Handler(Looper.MainLooper).Post(() => _callback.OnCompleted(new Org.Json.JSONObject(json), new GraphResponse(json)));
+            new Handler(Looper.MainLooper).Post(() => _callback.OnCompleted(new Org.Json.JSONObject(json), new GraphResponse()));
         }
     }
 
@@ -190,10 +184,6 @@ namespace Xamarin.Facebook.Login
     public enum LoginBehavior
     {
         NativeWithFallback,
-        NativeOnly,
-        KatanaOnly,
-        WebOnly,
-        DialogOnly,
     }
 
     public sealed class LoginResult : Java.Lang.Object
@@ -213,8 +203,6 @@ namespace Xamarin.Facebook.Login
         /// </summary>
         internal const int LoginRequestCode = 0xface;
 
-        private LoginBehavior _loginBehavior = LoginBehavior.NativeWithFallback;
-
         private LoginManager()
         {
         }
@@ -228,12 +216,10 @@ namespace Xamarin.Facebook.Login
 
         public void SetLoginBehavior(LoginBehavior loginBehavior)
         {
-            _loginBehavior = loginBehavior;
         }
 
         public void LogOut()
         {
-            AccessToken.CurrentAccessToken = null;
         }
 
         /// <summary>
@@ -244,7 +230,6 @@ namespace Xamarin.Facebook.Login
         {
             var intent = new Intent(activity, typeof(FacebookActivity));
             intent.PutExtra(FacebookActivity.ExtraPermissions, string.Join(",", permissions));
-            intent.PutExtra("loginBehavior", _loginBehavior.ToString());
             activity.StartActivityForResult(intent, LoginRequestCode);
         }
 
@@ -267,7 +252,6 @@ namespace Xamarin.Facebook.Login
             var name = (data.GetStringExtra(FacebookActivity.ExtraName) ?? string.Empty).Split(new[] { ' ' }, 2);
             var permissions = data.GetStringExtra(FacebookActivity.ExtraPermissions).Split(',').Select(p => p.Trim()).ToList();
             var accessToken = new AccessToken(token, email, email, name[0], name.Length > 1 ? name[1] : string.Empty, permissions);
-            AccessToken.CurrentAccessToken = accessToken;
             callback.OnSuccess(new LoginResult(accessToken));
             return true;
         }

@@ -32,17 +32,6 @@ namespace Xamarin.Forms.Platform.Android
         public static int ToolbarResource { get; set; }
 
         /// <summary>
-        /// The pages on screen, outermost first: the main page and, through master-detail,
-        /// navigation and tabbed pages, the pages they currently show.
-        /// </summary>
-        public IReadOnlyList<Page> VisiblePages => _visiblePages;
-
-        /// <summary>
-        /// Raised on the main thread after the pages on screen changed.
-        /// </summary>
-        public event EventHandler VisiblePagesChanged;
-
-        /// <summary>
         /// Makes the application the running one (Application.Current) and shows its main page,
         /// following later changes of it.
         /// </summary>
@@ -172,8 +161,6 @@ namespace Xamarin.Forms.Platform.Android
                 page.SendDisappearing();
             foreach (var page in added)
                 page.SendAppearing();
-
-            VisiblePagesChanged?.Invoke(this, EventArgs.Empty);
         }
 
         private static void CollectVisible(Page page, List<Page> visible)

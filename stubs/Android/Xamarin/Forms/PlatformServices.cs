@@ -1,6 +1,5 @@
 // Stands in for the platform services Xamarin.Forms.Platform.Android gives Forms core: IPlatformServices on the main looper, DeviceInfo, the animation ticker, system styles and the app's isolated storage.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;

@@ -26,12 +26,6 @@ namespace Xamarin.Forms.Platform.Android
 {
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
-        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
-        {
-            OldElement = oldElement;
-            NewElement = newElement;
-        }
-
         public TElement OldElement { get; }
 
         public TElement NewElement { get; }
@@ -49,28 +43,11 @@ namespace Xamarin.Forms.Platform.Android
         {
         }
 
-        public TView Element { get; private set; }
+        public TView Element { get; }
 
         public TNativeView Control { get; private set; }
 
         protected bool AutoPackage { get; set; } = true;
-
-        /// <summary>
-        /// Attaches the renderer to an element: OnElementChanged, then the element's property
-        /// changes reach OnElementPropertyChanged.
-        /// </summary>
-        public void SetElement(TView element)
-        {
-            var oldElement = Element;
-            if (oldElement != null)
-                oldElement.PropertyChanged -= ElementPropertyChanged;
-
-            Element = element;
-            if (element != null)
-                element.PropertyChanged += ElementPropertyChanged;
-
-            OnElementChanged(new ElementChangedEventArgs<TView>(oldElement, element));
-        }
 
         public virtual SizeRequest GetDesiredSize(int widthConstraint, int heightConstraint)
         {
@@ -101,17 +78,6 @@ namespace Xamarin.Forms.Platform.Android
                 AddView(control);
         }
 
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && Element != null)
-                Element.PropertyChanged -= ElementPropertyChanged;
-            base.Dispose(disposing);
-        }
-
-        private void ElementPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            OnElementPropertyChanged(sender, e);
-        }
     }
 
     public class FormsEditText : EditText

@@ -18,9 +18,7 @@ using Plugin.FilePicker.Abstractions;
 namespace BridaVo.ViewModel.ModalDialogs.ThingMore
 {
     /// <summary>
-    /// Details popup of one thing: its name, token and statistics nodes, kept live from the
-    /// user's node list, and the firmware update. Dispose releases the node subscription and the
-    /// statistics' view models.
+    /// Details popup of one thing; its statistics are kept live from the user's node list.
     /// </summary>
     internal class ThingMoreViewModel : ViewModelBase, IDisposable
     {

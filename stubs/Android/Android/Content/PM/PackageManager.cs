@@ -9,10 +9,7 @@ namespace Android.Content.PM
 {
     public enum LaunchMode
     {
-        Multiple = 0,
-        SingleTop = 1,
         SingleTask = 2,
-        SingleInstance = 3,
     }
 
     [Flags]
@@ -52,7 +49,7 @@ namespace Android.Content.PM
             if (packageName != HostSettings.PackageName)
                 throw new NameNotFoundException(packageName);
 
-            return new PackageInfo(packageName, HostSettings.VersionCode, HostSettings.VersionName,
+            return new PackageInfo(HostSettings.VersionCode,
                 flags.HasFlag(PackageInfoFlags.Signatures) ? new[] { new Signature(SigningCertificate()) } : null);
         }
 
@@ -91,17 +88,13 @@ namespace Android.Content.PM
 
     public sealed class PackageInfo : Java.Lang.Object
     {
-        internal PackageInfo(string packageName, int versionCode, string versionName, Signature[] signatures)
+        internal PackageInfo(int versionCode, Signature[] signatures)
         {
-            PackageName = packageName;
             VersionCode = versionCode;
-            VersionName = versionName;
             Signatures = signatures;
         }
 
-        public string PackageName { get; }
         public int VersionCode { get; }
-        public string VersionName { get; }
         public Signature[] Signatures { get; }
     }
 

@@ -1,5 +1,4 @@
 // Stands in for the Android Support Library v4 parts 005 uses: NotificationCompat (builder), ContextCompat.GetDrawable and ViewCompat.SetElevation.
-using System;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -10,8 +9,6 @@ namespace Android.Support.V4.App
     public static class NotificationCompat
     {
         public const int VisibilityPublic = 1;
-        public const int VisibilityPrivate = 0;
-        public const int VisibilitySecret = -1;
 
         public class Builder : Java.Lang.Object
         {
@@ -19,12 +16,10 @@ namespace Android.Support.V4.App
 
             public Builder(Context context, string channelId)
             {
-                _notification.ChannelId = channelId;
             }
 
             public Builder SetVisibility(int visibility)
             {
-                _notification.Visibility = visibility;
                 return this;
             }
 
@@ -42,25 +37,21 @@ namespace Android.Support.V4.App
 
             public Builder SetColor(int argb)
             {
-                _notification.Color = argb;
                 return this;
             }
 
             public Builder SetColorized(bool colorize)
             {
-                _notification.Colorized = colorize;
                 return this;
             }
 
             public Builder SetSmallIcon(int icon)
             {
-                _notification.SmallIcon = icon;
                 return this;
             }
 
             public Builder SetLargeIcon(Bitmap icon)
             {
-                _notification.LargeIcon = icon;
                 return this;
             }
 
@@ -72,7 +63,6 @@ namespace Android.Support.V4.App
 
             public Notification Build()
             {
-                _notification.When = DateTimeOffset.Now.ToUnixTimeMilliseconds();
                 return _notification;
             }
         }
@@ -96,7 +86,6 @@ namespace Android.Support.V4.View
     {
         public static void SetElevation(Android.Views.View view, float elevation)
         {
-            view.Elevation = elevation;
         }
     }
 }
