@@ -1,5 +1,4 @@
 // Stands in for Google sign-in (Android.Gms.Auth.Api, Android.Gms.Auth.Api.SignIn). The account picker is SignInHubActivity, whose signed-in account comes from the host setting BRIDAVO_GOOGLE_ACCOUNT: "email[;display name[;id token]]" (unset: the user cancels).
-using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Gms.Auth.Api.SignIn;
@@ -143,18 +142,15 @@ namespace Android.Gms.Auth.Api.SignIn
         {
             base.OnCreate(savedInstanceState);
 
-            var setting = HostSettings.Get("BRIDAVO_GOOGLE_ACCOUNT");
-            if (setting == null)
+            var account = HostSettings.GetAccount("BRIDAVO_GOOGLE_ACCOUNT");
+            if (account == null)
             {
                 SetResult(Result.Canceled);
                 Finish();
                 return;
             }
 
-            var parts = setting.Split(';').Select(p => p.Trim()).ToArray();
-            var email = parts[0];
-            var displayName = parts.Length > 1 && parts[1].Length > 0 ? parts[1] : email.Split('@')[0];
-            var idToken = parts.Length > 2 && parts[2].Length > 0 ? parts[2] : email;
+            var (email, displayName, idToken) = account.Value;
 
             var data = new Intent();
             data.PutExtra(ExtraAccountId, email);

@@ -21,6 +21,21 @@ namespace Android.Runtime
             return string.IsNullOrWhiteSpace(value) ? null : value.Trim();
         }
 
+        /// <summary>
+        /// A sign-in stand-in's account, "email[;name[;token]]": the name defaults to the email's
+        /// local part and the token to the email; null when the setting is unset (sign-in cancelled).
+        /// </summary>
+        internal static (string Email, string Name, string Token)? GetAccount(string name)
+        {
+            var setting = Get(name);
+            if (setting == null)
+                return null;
+            var parts = setting.Split(';');
+            string Part(int index, string fallback) => parts.Length > index && parts[index].Trim().Length > 0 ? parts[index].Trim() : fallback;
+            var email = parts[0].Trim();
+            return (email, Part(1, email.Split('@')[0]), Part(2, email));
+        }
+
         internal static bool GetBool(string name, bool defaultValue)
         {
             var value = Get(name);

@@ -158,20 +158,18 @@ namespace Xamarin.Facebook
         {
             base.OnCreate(savedInstanceState);
 
-            var setting = HostSettings.Get("BRIDAVO_FACEBOOK_ACCOUNT");
-            if (setting == null)
+            var account = HostSettings.GetAccount("BRIDAVO_FACEBOOK_ACCOUNT");
+            if (account == null)
             {
                 SetResult(Result.Canceled);
                 Finish();
                 return;
             }
 
-            var parts = setting.Split(';').Select(p => p.Trim()).ToArray();
-            var email = parts[0];
             var data = new Intent();
-            data.PutExtra(ExtraEmail, email);
-            data.PutExtra(ExtraName, parts.Length > 1 && parts[1].Length > 0 ? parts[1] : email.Split('@')[0]);
-            data.PutExtra(ExtraToken, parts.Length > 2 && parts[2].Length > 0 ? parts[2] : email);
+            data.PutExtra(ExtraEmail, account.Value.Email);
+            data.PutExtra(ExtraName, account.Value.Name);
+            data.PutExtra(ExtraToken, account.Value.Token);
             data.PutExtra(ExtraPermissions, Intent?.GetStringExtra(ExtraPermissions) ?? "public_profile");
             SetResult(Result.Ok, data);
             Finish();
