@@ -64,6 +64,18 @@ namespace Tests
         }
 
         [Fact]
+        public async Task ThingRequestsThatGetNoReplyGiveNullAndChangeNothing()
+        {
+            var alice = await SignIn("alice");
+            var lamp = (await alice.ThingManagement.GetThings()).First();
+            await alice.Stop();
+
+            Assert.Null(await alice.ThingManagement.AddThing("plug"));
+            await alice.ThingManagement.RemoveThing(lamp);
+            Assert.Contains(lamp, alice.ThingManagement.Things);
+        }
+
+        [Fact]
         public async Task NodeValueReachesTheThingAndOutOfRangeFails()
         {
             var alice = await SignIn("alice");
@@ -77,6 +89,22 @@ namespace Tests
             var brightness = alice.Nodes["brightness"];
             brightness.SetValue(TalvenorInt.Create(150));
             await Until(() => brightness.NodeState == ClientNodeState.Error);
+        }
+
+        [Fact]
+        public async Task ManualUpdatesGoOutOneAfterAnother()
+        {
+            var alice = await SignIn("alice");
+            alice.Nodes.AutomaticUpdatesEnabled = false;
+            var target = alice.Nodes["target temperature"];
+            var onThing = _server.Data.Things.First(t => t.Token == "thermostat-0001").Find("target temperature");
+
+            target.SetValue(TalvenorFloat.Create(22.5f));
+            alice.Nodes.SendUpdates();
+            await Until(() => onThing.Value.IsEqualTo(TalvenorFloat.Create(22.5f)) && target.NodeState == ClientNodeState.Idle);
+            target.SetValue(TalvenorFloat.Create(24.5f));
+            alice.Nodes.SendUpdates();
+            await Until(() => onThing.Value.IsEqualTo(TalvenorFloat.Create(24.5f)));
         }
 
         [Fact]

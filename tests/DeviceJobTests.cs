@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using BridaVo.Services;
 using Talvenor.Node;
 using Talvenor.Server;
 using Talvenor.Value;
@@ -66,6 +67,12 @@ namespace Tests
             using var bob = SignIn("bob", alice.Server);
             bob.Do($"set {LineAfter(bob, "target temperature", "slider")} 24");
             alice.WaitFor("24.00 °C");
+        }
+
+        [Fact]
+        public void TimeUnitsAreNotLabelledAsLengths()
+        {
+            Assert.Equal("min", new UnitStringProvider().GetUnitString(TalvenorUnit.Minute));
         }
 
         [Fact]

@@ -143,7 +143,10 @@ namespace Tests
             Assert.Contains("objectNameText: Device/Switch.1", Widget("widget"));
             var prefs = Path.Combine(app.DataDir, "shared_prefs");
 
-            Assert.Contains("objectValueText: ON", Widget("widget tap"));
+            // The widget keeps its name and its taps after a tap.
+            var afterTap = Widget("widget tap");
+            Assert.Contains("objectValueText: ON", afterTap);
+            Assert.Contains("objectNameText: Device/Switch.1", afterTap);
             Assert.Contains("name=\"switch.enabled\" value=\"true\"", File.ReadAllText(Directory.GetFiles(prefs).Single()));
             Assert.Contains("objectValueText: OFF", Widget("widget tap"));
             Assert.Contains("name=\"switch.enabled\" value=\"false\"", File.ReadAllText(Directory.GetFiles(prefs).Single()));

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using EspTouchMultiPlatformLIbrary;
 using Talvenor.Api;
@@ -70,6 +71,25 @@ namespace Tests
             var response = await Configure(IPAddress.Loopback, "no-such-token");
             Assert.False(response.IsSuccess);
             Assert.Contains(nameof(ProtocolViolationPacket), response.Error);
+        }
+
+        [Fact]
+        public async Task ZeroConfigurationGivesUpOnAThingThatNeverAnswers()
+        {
+            var silentThing = new TcpListener(IPAddress.Loopback, 0);
+            silentThing.Start();
+            try
+            {
+                var configure = new ThingZeroConfigurationService().ConfigureThing(IPAddress.Loopback, ((IPEndPoint) silentThing.LocalEndpoint).Port,
+                    new ZeroConfiguration { Token = "tok", ApiAddress = "mqtt.example:1883", WifiNetworks = new List<WifiNetwork>() });
+
+                Assert.Same(configure, await Task.WhenAny(configure, Task.Delay(TimeSpan.FromSeconds(10))));
+                Assert.False(configure.Result.IsSuccess);
+            }
+            finally
+            {
+                silentThing.Stop();
+            }
         }
 
         private Task<ZeroConfigurationResponse> Configure(IPAddress ip, string token) =>

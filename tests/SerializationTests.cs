@@ -158,6 +158,23 @@ namespace Tests
             AssertSame(changeSet.ValueUpdates.OrderBy(p => p.Key.ToString()).ToList(), received.OrderBy(p => p.Key.ToString()).ToList(), "changes");
         }
 
+        [Fact]
+        public void BytesThatAreNoMessagePackGiveNull()
+        {
+            Assert.Null(Serializer.DeserializePacket(new byte[] { 0x92, 0xd9, 0x05, 0x61 }));
+        }
+
+        [Fact]
+        public void NodeTakesAFrameworkValueByItsRuntimeType()
+        {
+            var node = new TalvenorNode("count", TalvenorInt.Create(1), thing: Lamp);
+            object boxed = 7;
+
+            node.Set(boxed);
+
+            Assert.Equal(7, node.Value.AsInt());
+        }
+
         /// <summary>
         /// Compares public properties member by member; values by IsEqualTo (an empty value may come
         /// back as another class of the same type), collections item by item.

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Talvenor.Server;
 using Talvenor.Value;
 using Xunit;
@@ -102,13 +104,24 @@ namespace Tests
         public void PauseStopsTheConnectionAndResumeRestartsIt()
         {
             using var app = SignedIn();
+            Assert.DoesNotContain("toolbar", app.Do("refresh"));
             Assert.DoesNotContain("toolbar  sync.png", app.Do("pause"));
+            var log = new ConcurrentQueue<string>();
+            app.Server.Log = log.Enqueue;
             app.Do("resume");
-            app.WaitFor("toolbar  sync.png");
+            var end = DateTime.UtcNow + TimeSpan.FromSeconds(20);
+            while (!log.Any(line => line.Contains("alice -> ClientReceivedCreateSessionAck")))
+            {
+                Assert.True(DateTime.UtcNow < end, "the app did not sign in again");
+                Thread.Sleep(50);
+            }
+            app.Do("wait 1");
             var power = app.Screen.Split('\n').SkipWhile(l => !l.Contains("label    power")).First(l => l.Contains("switch"));
             app.Do("toggle " + power.Trim().Split(' ')[0]);
             app.Do("wait 1");
             Assert.False(app.Server.Data.Things.First(t => t.Token == "lamp-0001").Find("power").Value.AsBool());
+            // Connected again: no alert or sync icon is left on the toolbar.
+            Assert.DoesNotContain("toolbar", app.Do("refresh"));
         }
 
         [Fact]
@@ -129,8 +142,9 @@ namespace Tests
                 app.WaitFor("toolbar  alert.png");
                 app.WaitFor("notice   Talvenor IOT");
                 server = TalvenorServer.Start(server.Port, dataFile);
-                app.WaitFor("toolbar  sync.png");
                 app.WaitFor("notice   Online for");
+                app.Do("wait 1");
+                Assert.DoesNotContain("toolbar", app.Do("refresh"));
             }
             finally
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -102,6 +103,8 @@ namespace Tests
             // The app sends the zero configuration to TCP 8888; SmartConfig goes to a free port.
             using var server = TalvenorServer.Start(0, Path.Combine(AppContext.BaseDirectory, "TalvenorServerData.json"));
             var pairing = server.StartPairing(ThingPairing.DefaultZeroConfigurationPort, 0);
+            var log = new ConcurrentQueue<string>();
+            server.Log = log.Enqueue;
             using var app = OpenThings(server, new Dictionary<string, string>
             {
                 [ThingPairing.SmartConfigPortVariable] = pairing.SmartConfigPort.ToString(),
@@ -126,6 +129,8 @@ namespace Tests
             app.Do($"type {app.Line("(Password)")} home-pass");
             app.Do($"tap {app.Line("[Next]")}");
             app.WaitFor("Device configured");
+            // The thing is given the network the person chose and no other.
+            Assert.Contains(log, line => line.Contains("(1 networks): accepted"));
             app.Do($"tap {app.Line("[Ok]")}");
 
             app.Do($"tap {app.Line("menu")}");

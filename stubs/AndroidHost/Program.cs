@@ -275,6 +275,7 @@ namespace AndroidHost
             {
                 Ui.Run(() =>
                 {
+                    AppWidgetManager.GetInstance(_application).BindAppWidgetIdIfAllowed(1, component);
                     var update = new Intent(_application, provider).SetAction(AppWidgetManager.ActionAppwidgetUpdate);
                     update.PutExtra(AppWidgetManager.ExtraAppwidgetIds, new[] { 1 });
                     ((BroadcastReceiver)Activator.CreateInstance(provider)).OnReceive(_application, update);

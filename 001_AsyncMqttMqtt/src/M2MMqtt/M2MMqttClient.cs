@@ -39,7 +39,19 @@ namespace AsyncMqtt.Mqtt.M2MMqtt
       public async Task<MqttResultType> Connect(MqttClientConfiguration configuration, CancellationToken cancellationToken)
       {
          // Each connect creates a new underlying client and registers handlers on it; an earlier
-         // client keeps its handlers.
+         // client is let go of first, so its events no longer reach this wrapper.
+         if (_mqttClient != null)
+         {
+            UnregisterFromEvents(_mqttClient);
+            try
+            {
+               await _mqttClient.Disconnect();
+            }
+            catch (Exception)
+            {
+            }
+         }
+
          _mqttClient = new TClient();
          RegisterForEvents(_mqttClient);
          try
@@ -118,14 +130,14 @@ namespace AsyncMqtt.Mqtt.M2MMqtt
       }
 
       /// <summary>
-      /// Subscribe and publish ids are kept after a match, so these lists keep growing for the life
-      /// of the client.
+      /// Like the unsubscribe check, a matched id is removed, so an id the library hands out again
+      /// after wrapping waits for its own confirmation.
       /// </summary>
       private bool WasSubscribeReceived(uint subscribeId)
       {
          lock (_receivedSubscribeIds)
          {
-            return _receivedSubscribeIds.Contains(subscribeId);
+            return _receivedSubscribeIds.Remove(subscribeId);
          }
       }
 
@@ -133,13 +145,12 @@ namespace AsyncMqtt.Mqtt.M2MMqtt
       {
          lock (_receivedPublishIds)
          {
-            return _receivedPublishIds.Contains(publishId);
+            return _receivedPublishIds.Remove(publishId);
          }
       }
 
       /// <summary>
-      /// Unlike the other checks, a matched unsubscribe id is removed, so a later check for the
-      /// same id returns false.
+      /// A matched unsubscribe id is removed, so a later check for the same id returns false.
       /// </summary>
       private bool WasUnsubscribeReceived(ushort unsubscribeId)
       {
@@ -237,8 +248,10 @@ namespace AsyncMqtt.Mqtt.M2MMqtt
             MqttResultType.Cancelled,
             OnTimeout);
 
-         // The handler is attached before sending so a fast acknowledgement is not missed.
+         // The handler is attached before sending so a fast acknowledgement is not missed, and
+         // detached once the task ends, however it ends.
          mqttClient.MqttMsgPublished += OnMqttMsgPublished;
+         taskCompletion.Task.ContinueWith(_ => mqttClient.MqttMsgPublished -= OnMqttMsgPublished);
 
          try
          {
@@ -390,6 +403,7 @@ namespace AsyncMqtt.Mqtt.M2MMqtt
             OnTimedOut);
 
          mqtt.MqttMsgUnsubscribed += OnMqttMsgUnsubscribed;
+         taskCompletion.Task.ContinueWith(_ => mqtt.MqttMsgUnsubscribed -= OnMqttMsgUnsubscribed);
 
          try
          {
@@ -496,8 +510,8 @@ namespace AsyncMqtt.Mqtt.M2MMqtt
       }
 
       /// <summary>
-      /// Async void: callers cannot await the disconnect, and its exceptions are not returned to
-      /// them.
+      /// Async void: callers cannot await the disconnect, so an error from it is swallowed here, as
+      /// Disconnect does.
       /// </summary>
       public async void Dispose()
       {
@@ -508,7 +522,15 @@ namespace AsyncMqtt.Mqtt.M2MMqtt
             // disposal.
             UnregisterFromEvents(_mqttClient);
             if (_mqttClient.IsConnected)
-               await _mqttClient.Disconnect();
+            {
+               try
+               {
+                  await _mqttClient.Disconnect();
+               }
+               catch (Exception)
+               {
+               }
+            }
             _isConnected = false;
          }
 

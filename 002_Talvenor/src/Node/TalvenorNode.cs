@@ -129,9 +129,9 @@ namespace Talvenor.Node
                 return;
             }
 
-            // Framework values such as int or float are wrapped through NodeTypeMap, and a null
-            // argument throws.
-            ITalvenorValue asCshap = CShapTypeResolver.CreateValue(value);
+            // Framework values such as int or float are wrapped through NodeTypeMap by their runtime
+            // type, so a boxed number works too; a null argument gives an empty value of TValue.
+            ITalvenorValue asCshap = CShapTypeResolver.CreateValue(value?.GetType() ?? typeof(TValue), value);
             SetValue(asCshap);
         }
 

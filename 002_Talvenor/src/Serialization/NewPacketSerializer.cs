@@ -48,9 +48,8 @@ namespace Talvenor.Serialization
         }
 
         /// <summary>
-        /// Any failure returns null rather than throwing, so callers must check for null. The bytes
-        /// are logged as JSON, and that conversion can itself throw on data that is not
-        /// MessagePack.
+        /// Any failure returns null rather than throwing, so callers must check for null. The error
+        /// and the bytes (as hex, which any data can be written as) are logged.
         /// </summary>
         public IPacket DeserializePacket(byte[] data, bool compress = false)
         {
@@ -63,9 +62,9 @@ namespace Talvenor.Serialization
 
                 return MessagePackSerializer.Deserialize<IPacket>(data);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
-                Console.WriteLine("Failed to dserialize: " + MessagePackSerializer.ToJson(data));
+                Console.WriteLine($"Failed to deserialize ({exception.Message}): " + BitConverter.ToString(data));
                 return null;
             }
         }

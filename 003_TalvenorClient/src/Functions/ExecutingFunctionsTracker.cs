@@ -50,6 +50,15 @@ namespace Talvenor.Client.Functions
 				_executingFunctions.Add(functionId, tracker);
 			}
 
+			// A call that times out or is cancelled gets no result, so its entry goes when its Task ends.
+			tracker.Task.ContinueWith(_ =>
+			{
+				lock (_executingFunctions)
+				{
+					_executingFunctions.Remove(functionId);
+				}
+			});
+
 			// The tracker is registered before the request is sent, so a fast response always
 			// finds it.
 			_updatePacketSender.RequestFunctionExecution(node, functionId, arguments);
@@ -70,9 +79,8 @@ namespace Talvenor.Client.Functions
 				}
 			}
 
-			// Reached for unknown or duplicate ids. The entries of timed-out or cancelled calls
-			// are never removed here, so their later results still complete a finished Task
-			// harmlessly.
+			// Reached for unknown or duplicate ids, and for late results of timed-out or cancelled
+			// calls, whose entries went when their Task ended.
 			if (tracker == null)
 			{
 				_logger.Error("Server reported result for function node {0}, but execution of that function is not tracked anymore", response.NodeId);

@@ -60,8 +60,9 @@ namespace Talvenor.Client.Services
         public async Task<TalvenorThing> AddThing(string tag = "")
         {
             var addThingResponsePacket = await _clientConnectionHandler.SendReceivePacket<AddThingResponsePacket>(_logger, new AddThingPacket(tag));
-            var packetThing = addThingResponsePacket.Thing;
-            if (addThingResponsePacket.Thing == null)
+            // A null response means no reply was received; like a reply without a thing it gives null.
+            var packetThing = addThingResponsePacket?.Thing;
+            if (packetThing == null)
             {
                 return null;
             }
@@ -73,7 +74,7 @@ namespace Talvenor.Client.Services
         public async Task RemoveThing(TalvenorThing thing)
         {
             var removeThingResponsePacket = await _clientConnectionHandler.SendReceivePacket<RemoveThingResponsePacket>(_logger, new RemoveThingPacket(thing.Token));
-            var removedToken = removeThingResponsePacket.Token;
+            var removedToken = removeThingResponsePacket?.Token;
             if (removedToken == null)
             {
                 return;

@@ -57,10 +57,18 @@ namespace Talvenor.Client.ValueUpdates
         {
             if (e.CurrentState == ClientConnectionState.Disconnected)
             {
-                _status = ValueUpdateStatus.NoUpdateToSend;
-                _currentChangeSet = new ClientChangeSet();
-                _pendingUpdates.Clear();
-                _currentUpdateId = 0;
+                // Taken under both locks, as SendUpdates does, so a send or confirmation on another
+                // thread never sees the reset half done.
+                lock (_statusLock)
+                {
+                    _status = ValueUpdateStatus.NoUpdateToSend;
+                    _currentChangeSet = new ClientChangeSet();
+                    lock (_pendingUpdatesLock)
+                    {
+                        _pendingUpdates.Clear();
+                    }
+                    _currentUpdateId = 0;
+                }
             }
         }
 
@@ -144,8 +152,9 @@ namespace Talvenor.Client.ValueUpdates
         }
 
         /// <summary>
-        /// Unknown or repeated ids are ignored. Nodes are notified outside the lock. With automatic
-        /// updates off, the status stays InProgress, so later SendUpdates calls are skipped.
+        /// Unknown or repeated ids are ignored. Nodes are notified outside the lock. The in-progress
+        /// status is cleared either way; with automatic updates off, queued changes wait for the
+        /// next manual SendUpdates.
         /// </summary>
         public async void OnUpdateConfirmed(int updateId)
         {
@@ -166,11 +175,6 @@ namespace Talvenor.Client.ValueUpdates
                 updatedNode.OnServerReceivedValueRequest();
             }
 
-            if (!AutomaticUpdatesEnabled)
-            {
-                return;
-            }
-
             bool hasPendingChanges;
 
             lock (_statusLock)
@@ -179,6 +183,11 @@ namespace Talvenor.Client.ValueUpdates
                 // SendUpdates call is not rejected.
                 _status = ValueUpdateStatus.NoUpdateToSend;
                 hasPendingChanges = _currentChangeSet.IsNotEmpty;
+            }
+
+            if (!AutomaticUpdatesEnabled)
+            {
+                return;
             }
 
             if (hasPendingChanges)

@@ -9,6 +9,8 @@ namespace Talvenor.Client.ZeroConfiguration
 {
     public class ThingZeroConfigurationService
     {
+        private static readonly System.TimeSpan StepTimeout = System.TimeSpan.FromSeconds(2);
+
         /// <summary>
         /// Sends one length-prefixed packet over TCP and waits for a length-prefixed reply. Every
         /// failure, including exceptions, becomes a Failure response, so this never throws for
@@ -36,8 +38,9 @@ namespace Talvenor.Client.ZeroConfiguration
             {
                 using (var tcpClient = new TcpClient())
                 {
-                    // Two-second limits on each send and receive keep an unresponsive device from
-                    // stalling the caller.
+                    // Two-second limits on each step keep an unresponsive device from stalling the
+                    // caller; the socket timeouts cover synchronous calls only, so each awaited
+                    // step below has its own.
                     tcpClient.SendTimeout = 2000;
                     tcpClient.ReceiveTimeout = 2000;
 
@@ -45,20 +48,20 @@ namespace Talvenor.Client.ZeroConfiguration
                     // negative short, so the payload must stay under that size.
                     var lengthBytes = System.BitConverter.GetBytes(IPAddress.HostToNetworkOrder((short) serializedPacket.Length));
 
-                    await tcpClient.ConnectAsync(ip, port);
+                    await tcpClient.ConnectAsync(ip, port).WaitAsync(StepTimeout);
 
                     using NetworkStream networkStream = tcpClient.GetStream();
                     networkStream.ReadTimeout = 2000;
                     networkStream.WriteTimeout = 2000;
 
-                    await networkStream.WriteAsync(lengthBytes, 0, lengthBytes.Length);
-                    await networkStream.WriteAsync(serializedPacket, 0, serializedPacket.Length);
+                    await networkStream.WriteAsync(lengthBytes, 0, lengthBytes.Length).WaitAsync(StepTimeout);
+                    await networkStream.WriteAsync(serializedPacket, 0, serializedPacket.Length).WaitAsync(StepTimeout);
 
                     var responseLengthBytes = new byte[2];
 
-                    // A single read can return fewer bytes than asked; any short read is treated
-                    // as failure rather than retried.
-                    var readResult = await networkStream.ReadAsync(responseLengthBytes, 0, 2);
+                    // Reads until all bytes asked for are in, as a reply may come in several
+                    // segments; fewer only when the device closes the connection first.
+                    var readResult = await networkStream.ReadAtLeastAsync(responseLengthBytes, 2, false).AsTask().WaitAsync(StepTimeout);
                     if (readResult != 2)
                     {
                         return ZeroConfigurationResponse.Failure("Failed to read response header");
@@ -74,9 +77,7 @@ namespace Talvenor.Client.ZeroConfiguration
 
                     var responsePacketBytes = new byte[packetResponseLength];
 
-                    // Also a single read, so a reply split across TCP segments counts as a
-                    // failure.
-                    var readResult2 = await networkStream.ReadAsync(responsePacketBytes, 0, responsePacketBytes.Length);
+                    var readResult2 = await networkStream.ReadAtLeastAsync(responsePacketBytes, responsePacketBytes.Length, false).AsTask().WaitAsync(StepTimeout);
                     if (readResult2 != responsePacketBytes.Length)
                     {
                         return ZeroConfigurationResponse.Failure("Failed to read response packet");

@@ -97,12 +97,13 @@ namespace BridaVo.Services
         }
 
         /// <summary>
-        /// Only stores the state; the notification refreshes on the next statistics change or
-        /// preferences update.
+        /// Stores the state and refreshes the notification at once, since statistics may have
+        /// stopped changing.
         /// </summary>
         private void UserStateProviderOnUserStateChanged(object sender, ClientConnectionState? e)
         {
             _currentUserState = e;
+            UpdateNotification();
         }
 
         /// <summary>

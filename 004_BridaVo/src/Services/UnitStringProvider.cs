@@ -29,13 +29,11 @@ namespace BridaVo.Services
                 case TalvenorUnit.Centimetre:
                     return "cm";
                 case TalvenorUnit.Meter:
-                    // Upper-case "M" for meter, not "m".
-                    return "M";
+                    return "m";
                 case TalvenorUnit.Mile:
                     return "mile";
                 case TalvenorUnit.Byte:
-                    // Lower-case "b" for byte.
-                    return "b";
+                    return "B";
                 case TalvenorUnit.Kilobyte:
                     return "KB";
                 case TalvenorUnit.Megabyte:
@@ -53,8 +51,8 @@ namespace BridaVo.Services
                 case TalvenorUnit.Gigahertz:
                     return "GHz";
                 case TalvenorUnit.Minute:
-                    // Minute and hour are labelled "m" and "h".
-                    return "m";
+                    // "min", as "m" is the metre.
+                    return "min";
                 case TalvenorUnit.Hour:
                     return "h";
                 case TalvenorUnit.Second:

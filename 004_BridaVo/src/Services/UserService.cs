@@ -91,8 +91,8 @@ namespace BridaVo.Services
             LoginResult = response.ResultType;
             if (response.ResultType == TalvenorConnectionResultType.Success)
             {
-                SetState(UserServiceState.Started);
                 _user = response.User;
+                SetState(UserServiceState.Started);
                 await _tokenStorage.Set(response.SessionToken);    
                 UserCreated.SafeRaiseEvent(this, _user);
                 RegisterForEvents();
@@ -178,7 +178,8 @@ namespace BridaVo.Services
             if (_user != null)
             {
                 _ctsStartUser = new CancellationTokenSource();
-                if (await _user.Start(_ctsStartUser.Token) == TalvenorConnectionResultType.Cancelled)
+                // Only a started connection makes the service Started; the next resume tries again.
+                if (await _user.Start(_ctsStartUser.Token) != TalvenorConnectionResultType.Success)
                 {
                     return;
                 }

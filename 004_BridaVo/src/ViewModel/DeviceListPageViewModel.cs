@@ -192,13 +192,13 @@ namespace BridaVo.ViewModel
             var nodes = thingViewModel.Nodes;
             if (removeOther)
             {
-                // With removeOther, nodes absent from the new set are removed here but are not
-                // disposed.
+                // With removeOther, nodes absent from the new set are removed and disposed here.
                 var nodesToRemove = nodes.Where(vmnode => thingNodes.FirstOrDefault(n => vmnode.Node.NodeId.Equals(n.NodeId)) == null).ToList();
                 foreach (var nodeToRemove in nodesToRemove)
                 {
                     _nodeViewModelDictionary.Remove(nodeToRemove.Node.NodeId);
                     nodes.Remove(nodeToRemove);
+                    nodeToRemove.Dispose();
                 }
             }
 
@@ -338,6 +338,7 @@ namespace BridaVo.ViewModel
             }
 
             Things.Clear();
+            _nodeViewModelDictionary.Clear();
         }
 
         public void Dispose()

@@ -52,6 +52,9 @@ namespace BridaVo.ViewModel
                 // leaves it unchanged.
                 if (mainArgs.IsLeftMenuPresented.HasValue)
                     _userNavigationExecutor.HideLeftMenu();
+                // A requested view is shown; the executor builds it through the view factory.
+                if (mainArgs.UserView.HasValue)
+                    _userNavigationExecutor.SelectPage(mainArgs.UserView.Value);
             }
         }
 

@@ -20,6 +20,8 @@ namespace BridaVo.Droid.ControlRenderers
 
         protected override void OnElementChanged(ElementChangedEventArgs<FacebookSignInButton> e)
         {
+            base.OnElementChanged(e);
+
             if (Control == null)
             {
                 var button = CreateNativeControl();

@@ -30,6 +30,7 @@ namespace BridaVo.Droid.ControlRenderers {
 
             if (e.OldElement != null) {
                 Control.SetOnClickListener(null);
+                Control.RemoveOnAttachStateChangeListener(this);
             }
 
             if (e.NewElement != null) {

@@ -30,7 +30,9 @@ namespace BridaVo.Droid.ControlRenderers
 
             if (e.OldElement == null)
             {// perform initial setup
-                new ViewGroup.MarginLayoutParams(Control.LayoutParameters).SetMargins(0, 0, 0, 0);
+                var layoutParameters = new ViewGroup.MarginLayoutParams(Control.LayoutParameters);
+                layoutParameters.SetMargins(0, 0, 0, 0);
+                Control.LayoutParameters = layoutParameters;
                 this.Control.SetPadding(0, 0, 0, 0);
             }
 

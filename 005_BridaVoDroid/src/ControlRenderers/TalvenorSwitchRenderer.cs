@@ -27,6 +27,7 @@ namespace BridaVo.Droid.ControlRenderers
 
         protected override void OnElementChanged(ElementChangedEventArgs<TalvenorSwitch> e)
         {
+            base.OnElementChanged(e);
 
             // The Tag marks a switch this renderer created; any other native control is replaced
             // and restyled.

@@ -36,15 +36,16 @@ namespace BridaVo.Droid.Helpers
                     TextAlign = Paint.Align.Left,
                     AntiAlias = true,
                 };
-                var typeface = TypefaceCache.GetOrAdd(glyphsource.FontFamily, fontFamily => fontFamily.ToTypeFace(FontAttributes.None));                
+                // No font family is cached under the empty name, which gives the default typeface.
+                var typeface = TypefaceCache.GetOrAdd(glyphsource.FontFamily ?? string.Empty, fontFamily => fontFamily.ToTypeFace(FontAttributes.None));                
                 paint.SetTypeface(typeface);
-                // For example 23.4 px wide rounds to 23.
-                int width = (int)(paint.MeasureText(glyphsource.Glyph) + 0.5f); // round
+                // For example 23.4 px wide rounds to 23. An empty glyph measures 0, and CreateBitmap
+                // takes no width below 1.
+                int width = System.Math.Max(1, (int)(paint.MeasureText(glyphsource.Glyph) + 0.5f)); // round
 
                 int baseline = (int)((-paint.Ascent()) + 0.5f); // ascent() is negative
                 // With ascent -18.6 and descent 4.9: baseline 19, height 24.
                 int height = (int)(baseline + paint.Descent() + 0.5f);
-                // An empty glyph gives width 0, and CreateBitmap throws for that.
                 returnValue = Bitmap.CreateBitmap((int)width, (int)height, Bitmap.Config.Argb8888);
                 Canvas canvas = new Canvas(returnValue);
                 canvas.DrawText(glyphsource.Glyph, 0, baseline, paint);

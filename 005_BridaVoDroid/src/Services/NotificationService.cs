@@ -83,8 +83,9 @@ namespace BridaVo.Droid.Services
         {
             try
             {
-                // If no notification was ever added, the manager is null and the empty catch
-                // swallows the exception.
+                // Fetched here too, so notifications posted before this instance existed, such as
+                // before a process restart, are cancelled as well.
+                _notificationManager = (NotificationManager)_context.GetSystemService(Context.NotificationService);
                 _notificationManager.CancelAll();
             }
             catch

@@ -85,8 +85,10 @@ namespace BridaVo.Droid.Widgets
                 editor.Commit();
                 var text = value ? "ON" : "OFF";
                 remoteView.SetTextViewText(Resource.Id.objectValueText, text);
-                // This RemoteViews carries only the value text. The name text and the click
-                // intents are set in BuildRemoteViews.
+                // The update replaces the whole widget, so it carries the name text and the click
+                // intents as well.
+                SetTextViewText(remoteView);
+                RegisterClicks(context, AppWidgetManager.GetInstance(context).GetAppWidgetIds(new ComponentName(context, Class.FromType(typeof(BoolWidget)).Name)), remoteView);
                 UpdateWidget(context, remoteView);
             }
         }

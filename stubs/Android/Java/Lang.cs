@@ -8,6 +8,17 @@ namespace Java.Lang
     /// </summary>
     public class Object : IDisposable
     {
+        public Object()
+        {
+        }
+
+        /// <summary>
+        /// Wraps an existing Java object; there is no Java side here, so the handle is not kept.
+        /// </summary>
+        protected Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
+        {
+        }
+
         public void Dispose()
         {
             Dispose(true);

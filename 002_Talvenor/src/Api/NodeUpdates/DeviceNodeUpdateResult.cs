@@ -22,7 +22,7 @@ namespace Talvenor.Api.NodeUpdates
 
         public override string ToString()
         {
-            // On Ok the message is left out of the text.
+            // On Success the message is left out of the text.
             if (ResultType == DeviceNodeUpdateResultType.Success)
                 return ResultType.ToString();
 

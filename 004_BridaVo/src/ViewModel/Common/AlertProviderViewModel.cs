@@ -32,8 +32,8 @@ namespace BridaVo.ViewModel.Common
         }
 
         /// <summary>
-        /// No state yet and every failure state show alert.png. Syncing and Connected show
-        /// sync.png. Any other state clears the icon.
+        /// No state yet and every failure state show alert.png. Authenticating shows sync.png. Any
+        /// other state, Connected included, clears the icon.
         /// </summary>
         private FileImageSource GetAlertImage(ClientConnectionState? userState)
         {
@@ -46,7 +46,6 @@ namespace BridaVo.ViewModel.Common
                 case ClientConnectionState.ShuttingDown:
                     return new FileImageSource { File = "alert.png" };
                 case ClientConnectionState.Authenticating:
-                case ClientConnectionState.Connected:
                     return new FileImageSource { File = "sync.png" };
                 default:
                     return null;

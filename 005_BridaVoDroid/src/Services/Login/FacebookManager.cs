@@ -82,6 +82,14 @@ namespace BridaVo.Droid.Services.Login
 
         public void OnCompleted(Org.Json.JSONObject p0, GraphResponse p1)
         {
+            // A failed profile request gives no JSON object; the login then fails instead of
+            // waiting.
+            if (p0 == null)
+            {
+                _tcs.TrySetResult(new OAuthResult(null, "Failed to read the Facebook profile"));
+                return;
+            }
+
             // A field missing from the response stays empty, so a profile with no names gives Name
             // " ".
             string FacebookID = string.Empty;

@@ -30,7 +30,7 @@ namespace BridaVo.Droid.Services.Login
         /// <summary>
         /// Used by the runtime when it wraps an existing Java object.
         /// </summary>
-        public GoogleManager(System.IntPtr javaReference, JniHandleOwnership transfer)
+        public GoogleManager(System.IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 

@@ -1,4 +1,4 @@
-// Stands in for android.appwidget AppWidgetManager and AppWidgetProvider: the home screen's widgets, whose current views (RemoteViews per provider) the host shows and taps.
+// Stands in for android.appwidget AppWidgetManager and AppWidgetProvider: the home screen's widgets, their ids and the views (RemoteViews per provider) the host shows and taps.
 using System.Collections.Generic;
 using Android.Content;
 using Android.Widget;
@@ -12,6 +12,7 @@ namespace Android.Appwidget
 
         private static readonly AppWidgetManager Instance = new AppWidgetManager();
         private readonly Dictionary<ComponentName, RemoteViews> _shown = new Dictionary<ComponentName, RemoteViews>();
+        private readonly Dictionary<ComponentName, List<int>> _ids = new Dictionary<ComponentName, List<int>>();
 
         private AppWidgetManager()
         {
@@ -20,6 +21,27 @@ namespace Android.Appwidget
         public static AppWidgetManager GetInstance(Context context)
         {
             return Instance;
+        }
+
+        /// <summary>
+        /// The home screen puts a widget of the provider up under the id.
+        /// </summary>
+        public bool BindAppWidgetIdIfAllowed(int appWidgetId, ComponentName provider)
+        {
+            lock (_shown)
+            {
+                if (!_ids.TryGetValue(provider, out var ids))
+                    _ids[provider] = ids = new List<int>();
+                if (!ids.Contains(appWidgetId))
+                    ids.Add(appWidgetId);
+            }
+            return true;
+        }
+
+        public int[] GetAppWidgetIds(ComponentName provider)
+        {
+            lock (_shown)
+                return _ids.TryGetValue(provider, out var ids) ? ids.ToArray() : new int[0];
         }
 
         /// <summary>
@@ -32,19 +54,14 @@ namespace Android.Appwidget
         }
 
         /// <summary>
-        /// Sets the views of every widget of the provider. An update for the layout already
-        /// showing is applied over it (views it doesn't touch keep their text and click
-        /// actions); another layout replaces it.
+        /// Sets the views of every widget of the provider: they replace what was shown, as the
+        /// complete representation of the widget (views they don't touch lose their text and click
+        /// actions).
         /// </summary>
         public void UpdateAppWidget(ComponentName provider, RemoteViews views)
         {
             lock (_shown)
-            {
-                if (_shown.TryGetValue(provider, out var shown) && shown.LayoutId == views.LayoutId)
-                    views.ReapplyOnto(shown);
-                else
-                    _shown[provider] = views.Copy();
-            }
+                _shown[provider] = views.Copy();
         }
     }
 

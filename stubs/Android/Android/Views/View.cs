@@ -89,6 +89,10 @@ namespace Android.Views
         {
         }
 
+        public void RemoveOnAttachStateChangeListener(IOnAttachStateChangeListener listener)
+        {
+        }
+
         /// <summary>
         /// Pressed while a touch that started on the view lasts; an enabled view consumes touches.
         /// </summary>

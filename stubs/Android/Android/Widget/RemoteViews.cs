@@ -37,8 +37,7 @@ namespace Android.Widget
         }
 
         /// <summary>
-        /// Applies this update's actions over views already showing (what the home screen does
-        /// when an update comes for the same layout).
+        /// Applies this update's actions over other views.
         /// </summary>
         internal void ReapplyOnto(RemoteViews shown)
         {

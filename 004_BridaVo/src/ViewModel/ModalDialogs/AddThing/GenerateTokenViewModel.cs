@@ -28,7 +28,7 @@ namespace BridaVo.ViewModel.ModalDialogs.AddThing
 
         /// <summary>
         /// This is async void, so no caller can observe an exception and every failure is swallowed
-        /// here. With no user, nothing is added and the popup stays open.
+        /// here. With no user or on a failure nothing is added, and the popup closes either way.
         /// </summary>
         private async void GenerateToken()
         {
@@ -41,10 +41,13 @@ namespace BridaVo.ViewModel.ModalDialogs.AddThing
 
                 var token = await thingManagement.AddThing("");
                 _addThingAction(token);
-                await _popupNavigationManager.PopAsync(true);
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                await _popupNavigationManager.PopAsync(true);
             }
             
         }

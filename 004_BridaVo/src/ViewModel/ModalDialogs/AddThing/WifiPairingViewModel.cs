@@ -74,64 +74,72 @@ namespace BridaVo.ViewModel.ModalDialogs.AddThing
 
         public async void Configure()
         {
-            // Cleared at the start so that a retry hides the previous message. IsInProgress turns
-            // false only on success.
-            IsError = false;
-            IsInProgress = true;
-            var thingManagement = _userStateProvider?.User?.ThingManagement;
-            if (thingManagement == null)
+            // An error from any step (a network failure creating the thing, finding or configuring
+            // the device) is shown like the other failures instead of escaping this async void.
+            try
             {
-                SetError("You are offline, please try again");
-                return;
-            }
-
-            // The token is created before device discovery, so a failure in a later step leaves
-            // this thing already created.
-            var talvenorThing = await thingManagement.AddThing("");
-
-            if (talvenorThing == null)
-            {
-                SetError("Failed to create thing token");
-                return;
-            }
-
-            var ip = await _espSmartConfigService.RunSmartConfig(_pairingConfiguration.NetworkName,
-                _pairingConfiguration.Bssid, _pairingConfiguration.Password);
-
-            // A null address means smart config found no device.
-            if (ip == null)
-            {
-                SetError("Failed to find device. Make sure WiFi credentials provided in previous step are valid. Double check phone and device are close enough to WiFi router");
-                return;
-            }
-
-            IpAddress = ip.ToString();
-            IpFound = true;
-
-
-            var zeroConfiguration = new ZeroConfiguration()
-            {
-                Token = talvenorThing.Token,
-                ApiAddress = "mqtt.example:1883",
-                WifiNetworks = new List<WifiNetwork>()
+                // Cleared at the start so that a retry hides the previous message. IsInProgress turns
+                // false only on success.
+                IsError = false;
+                IsInProgress = true;
+                var thingManagement = _userStateProvider?.User?.ThingManagement;
+                if (thingManagement == null)
                 {
-                    new WifiNetwork(_pairingConfiguration.NetworkName, _pairingConfiguration.Password),
-                    new WifiNetwork("test_network", "test"),
+                    SetError("You are offline, please try again");
+                    return;
                 }
 
-            };
+                // The token is created before device discovery, so a failure in a later step leaves
+                // this thing already created.
+                var talvenorThing = await thingManagement.AddThing("");
 
-            var configurationResult = await _thingZeroConfigurationService.ConfigureThing(ip, 8888, zeroConfiguration);
+                if (talvenorThing == null)
+                {
+                    SetError("Failed to create thing token");
+                    return;
+                }
 
-            // On a failed result, its Error text is shown as the message.
-            if(!configurationResult.IsSuccess)
-            {
-                SetError(configurationResult.Error);
-                return;
+                var ip = await _espSmartConfigService.RunSmartConfig(_pairingConfiguration.NetworkName,
+                    _pairingConfiguration.Bssid, _pairingConfiguration.Password);
+
+                // A null address means smart config found no device.
+                if (ip == null)
+                {
+                    SetError("Failed to find device. Make sure WiFi credentials provided in previous step are valid. Double check phone and device are close enough to WiFi router");
+                    return;
+                }
+
+                IpAddress = ip.ToString();
+                IpFound = true;
+
+
+                var zeroConfiguration = new ZeroConfiguration()
+                {
+                    Token = talvenorThing.Token,
+                    ApiAddress = "mqtt.example:1883",
+                    WifiNetworks = new List<WifiNetwork>()
+                    {
+                        new WifiNetwork(_pairingConfiguration.NetworkName, _pairingConfiguration.Password),
+                    }
+
+                };
+
+                var configurationResult = await _thingZeroConfigurationService.ConfigureThing(ip, 8888, zeroConfiguration);
+
+                // On a failed result, its Error text is shown as the message.
+                if(!configurationResult.IsSuccess)
+                {
+                    SetError(configurationResult.Error);
+                    return;
+                }
+
+                IsInProgress = false;
+                IsThingConfigured = true;
             }
-
-            IsInProgress = false;
-            IsThingConfigured = true;
+            catch (Exception exception)
+            {
+                SetError($"Pairing failed: {exception.Message}");
+            }
         }
 
         private async void OkClicked()
