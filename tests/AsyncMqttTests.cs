@@ -34,7 +34,7 @@ namespace Tests
             Assert.True(client.IsConnected);
             Assert.Equal(MqttResultType.Success, await client.Subscribe("tests/#", MqttQos.AtLeastOnce));
 
-            foreach (var qos in new[] { MqttQos.MostOnce, MqttQos.AtLeastOnce })
+            foreach (var qos in new[] { MqttQos.AtMostOnce, MqttQos.AtLeastOnce })
             {
                 Assert.Equal(MqttResultType.Success, await client.Publish($"tests/{qos}", Encoding.UTF8.GetBytes($"hello {qos}"), qos, false));
                 Assert.True(received.TryTake(out var message, Wait), $"no message at {qos}");

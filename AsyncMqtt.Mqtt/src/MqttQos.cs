@@ -5,7 +5,7 @@ namespace AsyncMqtt.Mqtt
    /// </summary>
    public enum MqttQos
    {
-      MostOnce = 0,
+      AtMostOnce = 0,
       AtLeastOnce = 1,
       ExactlyOnce = 2
    }

@@ -21,7 +21,7 @@ namespace AsyncMqtt.Mqtt
          _type = typeof(T);
       }
 
-      public static IMqttClient Create(string subtagName = null)
+      public static IMqttClient Create(string logSubtag = null)
       {
          if (_type == null)
          {
@@ -30,8 +30,7 @@ namespace AsyncMqtt.Mqtt
 
          // The chosen type needs a constructor that takes one string argument, or CreateInstance
          // throws at runtime.
-         var client = (IMqttClient)Activator.CreateInstance(_type, subtagName);
-         return client;
+         return (IMqttClient)Activator.CreateInstance(_type, logSubtag);
       }
    }
 }

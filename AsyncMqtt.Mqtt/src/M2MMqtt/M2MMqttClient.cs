@@ -59,7 +59,7 @@ namespace AsyncMqtt.Mqtt.M2MMqtt
             var result = await _mqttClient
                .Connect(configuration.Hostname, configuration.Port, configuration.CleanSession,
                   configuration.KeepAlive, configuration.ClientId, configuration.LastWill?.Topic,
-                  configuration.LastWill?.Message, (byte)(configuration.LastWill?.Qos ?? MqttQos.MostOnce), configuration.LastWill?.Retain ?? false,
+                  configuration.LastWill?.Message, (byte)(configuration.LastWill?.Qos ?? MqttQos.AtMostOnce), configuration.LastWill?.Retain ?? false,
                   configuration.Credential?.Username, configuration.Credential?.Password)
                .ThrowOnCancel(cancellationToken);
             _logger.Info($"Connected with result {result}");
@@ -227,7 +227,7 @@ namespace AsyncMqtt.Mqtt.M2MMqtt
          var mqttClient = _mqttClient;
 
          // QoS 0 gets no broker acknowledgement, so the call returns right away with no wait.
-         if (qos == MqttQos.MostOnce)
+         if (qos == MqttQos.AtMostOnce)
          {
             return Task.FromResult(PublishForget(topic, message, qos, retain));
          }
