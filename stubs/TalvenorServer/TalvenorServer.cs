@@ -321,13 +321,13 @@ namespace Talvenor.Server
         {
             await SendAsync(session, new UpdateNodesFromUserAck { PacketId = update.PacketId });
 
-            var results = new List<NodeUpdateResulItem>();
+            var results = new List<NodeUpdateResultItem>();
             var values = new List<ValueUpdateItem>();
             foreach (var item in update.ValueUpdates ?? new ValueUpdateItem[0])
             {
                 var (thing, node) = FindNode(session.User, item.NodeId);
                 var error = ApplyValue(thing, node, item.Value);
-                results.Add(new NodeUpdateResulItem(item.NodeId, new DeviceNodeUpdateResult(error == null ? DeviceNodeUpdateResultType.Success : DeviceNodeUpdateResultType.Failure, error)));
+                results.Add(new NodeUpdateResultItem(item.NodeId, new DeviceNodeUpdateResult(error == null ? DeviceNodeUpdateResultType.Success : DeviceNodeUpdateResultType.Failure, error)));
                 if (error == null)
                     values.Add(new ValueUpdateItem(item.NodeId, node.Value));
             }

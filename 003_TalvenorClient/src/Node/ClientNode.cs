@@ -126,14 +126,14 @@ namespace Talvenor.Client.Node
 		public void Set<TValue>(TValue value)
 		{
 			// Values that are already Talvenor values pass through unchanged. Other CLR values are
-			// converted by CShapTypeResolver.
+			// converted by CSharpTypeResolver.
 			if(value is ITalvenorValue talvenorValue)
 			{
 				SetValue(talvenorValue);
 				return;
 			}
 			
-			var baseValue = CShapTypeResolver.CreateValue<TValue>(value);
+			var baseValue = CSharpTypeResolver.CreateValue<TValue>(value);
 			SetValue(baseValue);
 		}
 		

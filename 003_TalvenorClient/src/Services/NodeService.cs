@@ -128,7 +128,7 @@ namespace Talvenor.Client.Services
         /// Results for node ids that are no longer known are skipped. Any result type other than
         /// Error or Success throws and stops the remaining items in the packet.
         /// </summary>
-        private void HandleValueUpdateResults(IReadOnlyList<NodeUpdateResulItem> valueSetResults)
+        private void HandleValueUpdateResults(IReadOnlyList<NodeUpdateResultItem> valueSetResults)
         {
             foreach (var nodeUpdateResultItem in valueSetResults)
             {

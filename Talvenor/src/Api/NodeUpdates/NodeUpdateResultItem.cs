@@ -5,12 +5,12 @@ using MessagePack;
 namespace Talvenor.Api.NodeUpdates
 {
     [MessagePackObject]
-    public class NodeUpdateResulItem
+    public class NodeUpdateResultItem
     {
         /// <summary>
         /// Pairs a node with the outcome of the update that was requested for it.
         /// </summary>
-        public NodeUpdateResulItem(NodeId nodeId, DeviceNodeUpdateResult result)
+        public NodeUpdateResultItem(NodeId nodeId, DeviceNodeUpdateResult result)
         {
             NodeId = nodeId;
             Result = result;

@@ -131,8 +131,7 @@ namespace Talvenor.Node
 
             // Framework values such as int or float are wrapped through NodeTypeMap by their runtime
             // type, so a boxed number works too; a null argument gives an empty value of TValue.
-            ITalvenorValue asCshap = CShapTypeResolver.CreateValue(value?.GetType() ?? typeof(TValue), value);
-            SetValue(asCshap);
+            SetValue(CSharpTypeResolver.CreateValue(value?.GetType() ?? typeof(TValue), value));
         }
 
         protected virtual void SetValueInternal(ITalvenorValue value)

@@ -6,7 +6,7 @@ namespace Talvenor.Value
     /// Builds the value object that matches a framework type by calling its (value, hasValue)
     /// constructor through reflection.
     /// </summary>
-    public static class CShapTypeResolver
+    public static class CSharpTypeResolver
     {
         public static ITalvenorValue CreateValue<TValueType>(TValueType initialValue)
         {
@@ -21,24 +21,24 @@ namespace Talvenor.Value
             return (ITalvenorValue) Activator.CreateInstance(type, initialValue, true);
         }
 
-        public static ITalvenorValue CreateValue(object initalValue)
+        public static ITalvenorValue CreateValue(object initialValue)
         {
             // Null is rejected here because the runtime type, and so the target type, cannot be
             // known.
-            if (initalValue == null)
+            if (initialValue == null)
             {
-                throw new ArgumentNullException(nameof(initalValue));
+                throw new ArgumentNullException(nameof(initialValue));
             }
             
-            var frameworkType = initalValue.GetType();
+            var frameworkType = initialValue.GetType();
 
-            return (ITalvenorValue) Activator.CreateInstance(NodeTypeMap.GetTalvenorObjectTypeFromFrameworkType(frameworkType), initalValue, true);
+            return (ITalvenorValue) Activator.CreateInstance(NodeTypeMap.GetTalvenorObjectTypeFromFrameworkType(frameworkType), initialValue, true);
         }
 
-        public static ITalvenorValue CreateValue(Type frameworkType, object initalValue)
+        public static ITalvenorValue CreateValue(Type frameworkType, object initialValue)
         {
             // The type is passed in, so null is allowed and produces an empty value.
-            return (ITalvenorValue)Activator.CreateInstance(NodeTypeMap.GetTalvenorObjectTypeFromFrameworkType(frameworkType), initalValue, initalValue != null);
+            return (ITalvenorValue)Activator.CreateInstance(NodeTypeMap.GetTalvenorObjectTypeFromFrameworkType(frameworkType), initialValue, initialValue != null);
         }
     }
 }

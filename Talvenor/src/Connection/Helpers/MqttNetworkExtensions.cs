@@ -27,7 +27,7 @@ namespace Talvenor.Connection.Helpers
                 if (args.Topic != CommonConstants.ServerStatusTopic) return;
 
                 // Only the exact payload "1" counts as online; any other text, empty included,
-                // gives CloudConnectionError.
+                // gives ServiceUnavailable.
                 var status = Encoding.UTF8.GetString(args.Payload, 0, args.Payload.Length);
                 taskCompletionSource.TrySetResult(
                     status == "1"

@@ -33,8 +33,8 @@ namespace Talvenor.Api.Helpers
 
             if (talvenorNode.Type == NodeType.Enum)
             {
-                var rangeNode = (EnumNode) talvenorNode;
-                attributes = new EnumNodeAttributes(rangeNode.AllowedValues);
+                var enumNode = (EnumNode) talvenorNode;
+                attributes = new EnumNodeAttributes(enumNode.AllowedValues);
             }
 
             return new PacketNode(

@@ -54,13 +54,13 @@ namespace Talvenor.Value
         /// The parameter is a value class such as TalvenorInt, not a framework type; a linear
         /// search suffices for this short list.
         /// </summary>
-        public static TalvenorType GetTalvenorTypeFromTalvenorObjectType(Type frameworkType)
+        public static TalvenorType GetTalvenorTypeFromTalvenorObjectType(Type talvenorObjectType)
         {
 
-            var mapping = TypeMap.FirstOrDefault(i => i.TalvenorObjectType == frameworkType );
+            var mapping = TypeMap.FirstOrDefault(i => i.TalvenorObjectType == talvenorObjectType );
             if (mapping == null)
             {
-                throw new Exception($"Failed to resolve type for {frameworkType}");
+                throw new Exception($"Failed to resolve type for {talvenorObjectType}");
             }
 
             return mapping.TalvenorValueType;

@@ -19,7 +19,7 @@ namespace Talvenor.Api
             IReadOnlyList<NodeGroup> newNodes = null, 
             IReadOnlyList<NodeId> removedNodes = null, 
             IReadOnlyList<ValueUpdateItem> valueUpdates = null, 
-            IReadOnlyList<NodeUpdateResulItem> updateResults = null,
+            IReadOnlyList<NodeUpdateResultItem> updateResults = null,
             IReadOnlyList<FunctionExecutionResponseItem> functionExecutionResponses = null)
         {
             PacketId = packetId;
@@ -46,7 +46,7 @@ namespace Talvenor.Api
         public IReadOnlyList<ValueUpdateItem> ValueUpdates { get; }
 
         [Key(4)]
-        public IReadOnlyList<NodeUpdateResulItem> UpdateResults { get; }
+        public IReadOnlyList<NodeUpdateResultItem> UpdateResults { get; }
 
         [Key(5)]
         public IReadOnlyList<FunctionExecutionResponseItem> FunctionExecutionResponses { get; }
@@ -67,7 +67,7 @@ namespace Talvenor.Api
 
         private static readonly ValueUpdateItem[] EmptyValueUpdates = new ValueUpdateItem[0];
 
-        private static readonly NodeUpdateResulItem[] EmptyUpdateResults = new NodeUpdateResulItem[0];
+        private static readonly NodeUpdateResultItem[] EmptyUpdateResults = new NodeUpdateResultItem[0];
 
         private static readonly FunctionExecutionResponseItem[] EmptyFunctionResponses = new FunctionExecutionResponseItem[0];
 

@@ -22,9 +22,9 @@ namespace Talvenor.Value
         {
             // Reading Value on an empty bool throws "No value"; the type test alone does not guard
             // that.
-            if (value is TalvenorBool contBool)
+            if (value is TalvenorBool val)
             {
-                return contBool.Value;
+                return val.Value;
             }
 
             throw new Exception("Value is not boolean");
@@ -117,8 +117,7 @@ namespace Talvenor.Value
 
             if (value.Type == TalvenorType.Int)
             {
-                var valueAsType = value.As<TalvenorInt>().Value;
-                return valueAsType;
+                return value.As<TalvenorInt>().Value;
             }
 
             if (value.Type == TalvenorType.Float)

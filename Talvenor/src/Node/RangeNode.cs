@@ -14,10 +14,10 @@ namespace Talvenor.Node
         /// </summary>
         internal bool ValidationEnabled = true;
 
-        public RangeNode(string name, ITalvenorValue initialValue, ITalvenorValue minimumValue, ITalvenorValue maxiumumValue, ITalvenorValue step = null, TalvenorUnit unit = TalvenorUnit.None, NodeKind kind = NodeKind.Normal, bool isReadOnly = false, IThing thing = null)
+        public RangeNode(string name, ITalvenorValue initialValue, ITalvenorValue minimumValue, ITalvenorValue maximumValue, ITalvenorValue step = null, TalvenorUnit unit = TalvenorUnit.None, NodeKind kind = NodeKind.Normal, bool isReadOnly = false, IThing thing = null)
             : base(name, initialValue, NodeType.Range, kind, unit, isReadOnly, thing)
         {
-            MaximumValue = maxiumumValue ?? throw new System.ArgumentNullException(nameof(maxiumumValue));
+            MaximumValue = maximumValue ?? throw new System.ArgumentNullException(nameof(maximumValue));
             MinimumValue = minimumValue ?? throw new System.ArgumentNullException(nameof(minimumValue));
 
             // Value must be non-null here; the base constructor has already stored it.
@@ -79,8 +79,7 @@ namespace Talvenor.Node
             }
             
 
-            ITalvenorValue validatedValue = ValidateValue(value);
-            base.SetValueInternal(validatedValue);
+            base.SetValueInternal(ValidateValue(value));
         }
 
         private void ValidateParameters(ITalvenorValue value, ITalvenorValue min, ITalvenorValue max)

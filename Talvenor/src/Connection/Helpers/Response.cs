@@ -10,7 +10,7 @@ namespace Talvenor.Connection.Helpers
     public class Response<T> where T : class
     {
         /// <summary>
-        /// Type is Ok even when result is null, so callers should check Type rather than Result.
+        /// Type is Success even when result is null, so callers should check Type rather than Result.
         /// </summary>
         public Response(T result)
         {
@@ -20,7 +20,7 @@ namespace Talvenor.Connection.Helpers
 
         public Response(MqttResultType error)
         {
-            // An error response can never carry Ok; Ok is reserved for the constructor that takes
+            // An error response can never carry Success; Success is reserved for the constructor that takes
             // a result.
             if(error == MqttResultType.Success)
                 throw new System.ArgumentException();

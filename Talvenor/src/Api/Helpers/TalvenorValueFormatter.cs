@@ -67,26 +67,26 @@ namespace Talvenor.Api.Helpers
                     var valueAsColor = value.As<TalvenorColor>();
                     var totalBytes = 0;
 
-                    int offsetNow;
-                    offsetNow = MessagePackBinary.WriteArrayHeader(ref bytes, offset, 4);
-                    offset += offsetNow;
-                    totalBytes += offsetNow;
+                    int written;
+                    written = MessagePackBinary.WriteArrayHeader(ref bytes, offset, 4);
+                    offset += written;
+                    totalBytes += written;
 
-                    offsetNow = MessagePackBinary.WriteByte(ref bytes, offset, valueAsColor.R);
-                    offset += offsetNow;
-                    totalBytes += offsetNow;
+                    written = MessagePackBinary.WriteByte(ref bytes, offset, valueAsColor.R);
+                    offset += written;
+                    totalBytes += written;
 
-                    offsetNow = MessagePackBinary.WriteByte(ref bytes, offset, valueAsColor.G);
-                    offset += offsetNow;
-                    totalBytes += offsetNow;
+                    written = MessagePackBinary.WriteByte(ref bytes, offset, valueAsColor.G);
+                    offset += written;
+                    totalBytes += written;
 
-                    offsetNow = MessagePackBinary.WriteByte(ref bytes, offset, valueAsColor.B);
-                    offset += offsetNow;
-                    totalBytes += offsetNow;
+                    written = MessagePackBinary.WriteByte(ref bytes, offset, valueAsColor.B);
+                    offset += written;
+                    totalBytes += written;
 
-                    offsetNow = MessagePackBinary.WriteByte(ref bytes, offset, valueAsColor.A);
-                    offset += offsetNow;
-                    totalBytes += offsetNow;
+                    written = MessagePackBinary.WriteByte(ref bytes, offset, valueAsColor.A);
+                    offset += written;
+                    totalBytes += written;
 
                     // Example: a header of 1 byte plus four single-byte fixints comes to 5; higher
                     // channel values take more bytes each.
@@ -116,8 +116,7 @@ namespace Talvenor.Api.Helpers
             // readSize then covers only the header.
             if (header != 2) return null;
 
-            var talvenorType = MessagePackBinary.ReadInt32(bytes, offset, out readSize);
-            var type = (TalvenorType) talvenorType;
+            var type = (TalvenorType) MessagePackBinary.ReadInt32(bytes, offset, out readSize);
 
             offset += readSize;
 
@@ -189,9 +188,9 @@ namespace Talvenor.Api.Helpers
                     result = TalvenorDateTime.Create(DateTime.SpecifyKind(new DateTime(readLong), DateTimeKind.Unspecified));
                     break;
                 case TalvenorType.TimeSpan:
-                    var matchedLong = MessagePackBinary.ReadInt64(bytes, offset, out readSize);
+                    var readTicks = MessagePackBinary.ReadInt64(bytes, offset, out readSize);
                     offset += readSize;
-                    result = TalvenorTimeSpan.Create(new TimeSpan(matchedLong));
+                    result = TalvenorTimeSpan.Create(new TimeSpan(readTicks));
                     break;
 
                 case TalvenorType.Color:
