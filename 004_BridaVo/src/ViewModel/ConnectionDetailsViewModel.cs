@@ -151,7 +151,7 @@ namespace BridaVo.ViewModel
             OutTopic = statistics.OutTopic;
             ClientId = statistics.ClientId;
             LastConnectingTime = statistics.LastConnectingTime;
-            TotalOfflineTime = statistics.TotalOflineTime;
+            TotalOfflineTime = statistics.TotalOfflineTime;
             TotalOnlineTime = statistics.TotalOnlineTime;
         }
 

@@ -14,16 +14,16 @@ namespace Talvenor.Client.Helpers
         /// <summary>
         /// Lets a cancellation be told apart from a default or null packet completing the wait.
         /// </summary>
-        internal class TPacketResult<TPacket>
+        internal class PacketResult<TPacket>
         {
-            private TPacketResult(TPacket packet, bool isCancelled)
+            private PacketResult(TPacket packet, bool isCancelled)
             {
                 Packet = packet;
                 IsCancelled = isCancelled;
             }
 
-            public static TPacketResult<TPacket> Cancelled => new TPacketResult<TPacket>(default, true);
-            public static TPacketResult<TPacket> Result(TPacket packet)=> new TPacketResult<TPacket>(packet, false);
+            public static PacketResult<TPacket> Cancelled => new PacketResult<TPacket>(default, true);
+            public static PacketResult<TPacket> Result(TPacket packet)=> new PacketResult<TPacket>(packet, false);
             public TPacket Packet { get; }
             public bool IsCancelled { get; }
         }
@@ -39,8 +39,8 @@ namespace Talvenor.Client.Helpers
             timeout ??= TimeSpan.FromSeconds(10);
             // A timeout completes with a Result holding a default packet, so the caller gets null
             // rather than an exception.
-            var tcs = new TimeoutTcs<TPacketResult<TPacket>>(timeout.Value, TPacketResult<TPacket>.Result(default),
-                token, TPacketResult<TPacket>.Cancelled, null, () => logger.Error("SendReceivePacket {0} Timeout", typeof(TPacket).Name), tcsName: "send_receive");
+            var tcs = new TimeoutTcs<PacketResult<TPacket>>(timeout.Value, PacketResult<TPacket>.Result(default),
+                token, PacketResult<TPacket>.Cancelled, null, () => logger.Error("SendReceivePacket {0} Timeout", typeof(TPacket).Name), tcsName: "send_receive");
 
             void OnIncomingPacket(object sender, IPacket e)
             {
@@ -48,13 +48,13 @@ namespace Talvenor.Client.Helpers
                 {
                     if (packetMatchFunc == null)
                     {
-                        tcs.TrySetResult(TPacketResult<TPacket>.Result(packet));
+                        tcs.TrySetResult(PacketResult<TPacket>.Result(packet));
                         return;
                     }
 
                     if (packetMatchFunc(packet))
                     {
-                        tcs.TrySetResult(TPacketResult<TPacket>.Result(packet));
+                        tcs.TrySetResult(PacketResult<TPacket>.Result(packet));
                     }
                 }
             }

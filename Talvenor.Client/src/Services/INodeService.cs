@@ -22,7 +22,7 @@ namespace Talvenor.Client.Services
 		/// <summary>
 		/// Return node by name
 		/// </summary>
-		ClientNode this[string index] { get; }
+		ClientNode this[string name] { get; }
 
 		/// <summary>
 		/// Fires every time node list was changed

@@ -79,13 +79,13 @@ namespace Talvenor.Client.Services
             // Computed before AddOrUpdateNodes so the diff compares against the list as it was
             // before this packet. Example: existing {A,B,C} and packet {B,C,D} gives {A} to
             // remove.
-            var nodesThatNotLogerExist = FindNodesThatNotLogerExist(newNodeList);
+            var nodesThatNoLongerExist = FindNodesThatNoLongerExist(newNodeList);
 
             AddOrUpdateNodes(newNodeList);
-            RemoveNodes(nodesThatNotLogerExist);
+            RemoveNodes(nodesThatNoLongerExist);
         }
 
-        private IReadOnlyList<NodeId> FindNodesThatNotLogerExist(IReadOnlyList<ITalvenorNode> newNodeList)
+        private IReadOnlyList<NodeId> FindNodesThatNoLongerExist(IReadOnlyList<ITalvenorNode> newNodeList)
         {
             IReadOnlyList<NodeId> nodeIdsToRemove;
             lock (_nodesLock)
@@ -336,7 +336,7 @@ namespace Talvenor.Client.Services
             }
         }
 
-        public ClientNode this[string index] => GetByName(index);
+        public ClientNode this[string name] => GetByName(name);
 
         public IReadOnlyList<ClientNode> All
         {

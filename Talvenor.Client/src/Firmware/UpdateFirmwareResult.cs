@@ -6,10 +6,10 @@ namespace Talvenor.Client.Firmware
 	/// </summary>
 	public class UpdateFirmwareResult
 	{
-		private UpdateFirmwareResult(UpdateFirmwareResultType type, string errorDesciption = "")
+		private UpdateFirmwareResult(UpdateFirmwareResultType type, string errorDescription = "")
 		{
 			Type = type;
-			ErrorDescription = errorDesciption;
+			ErrorDescription = errorDescription;
 		}
 		/// <summary>
 		/// A success keeps the constructor's default empty-string ErrorDescription.

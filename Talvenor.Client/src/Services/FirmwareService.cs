@@ -92,7 +92,7 @@ namespace Talvenor.Client.Services
                 var progress = waitForRestart ? 80 : 100;
                 // For example, 400 KB sent of 1 MB with waitForRestart gives 409600 * 80 / 1048576
                 // = 31.
-                updateProgress?.Invoke((int)((long)dataIndex * progress / firmware.Length), FirmwareProgressType.Uploading);
+                updateProgress?.Invoke((int)(dataIndex * progress / firmware.Length), FirmwareProgressType.Uploading);
             }
             var commitPacket = new UpdateFirmwareCommitFromUserPacket
             {

@@ -3,7 +3,7 @@ using AsyncMqtt.Mqtt;
 namespace Talvenor.Client.Services
 {
     /// <summary>
-    /// Holds either a Result with Type Ok or an error Type with a null Result.
+    /// Holds either a Result with Type Success or an error Type with a null Result.
     /// </summary>
     public class Response<T> where T : class
     {
@@ -14,7 +14,7 @@ namespace Talvenor.Client.Services
         }
 
         /// <summary>
-        /// Only non-Ok types are accepted, so an Ok response always goes through the result
+        /// Only non-Success types are accepted, so a Success response always goes through the result
         /// constructor.
         /// </summary>
         public Response(MqttResultType error)

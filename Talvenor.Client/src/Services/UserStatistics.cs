@@ -87,7 +87,7 @@ namespace Talvenor.Client.Services
         /// <summary>
         /// The mirror of TotalOnlineTime: only the current disconnected period is added to the sum.
         /// </summary>
-        public TimeSpan TotalOflineTime
+        public TimeSpan TotalOfflineTime
         {
             get
             {
@@ -164,8 +164,7 @@ namespace Talvenor.Client.Services
             if (clientConnectionStatus.CurrentState == ClientConnectionState.Connected &&
                 clientConnectionStatus.PreviousState == ClientConnectionState.Disconnected)
             {
-                var connectingTime = DateTime.Now - _connectingStart;
-                LastConnectingTime = connectingTime;
+                LastConnectingTime = DateTime.Now - _connectingStart;
             }
 
             if (clientConnectionStatus.CurrentState == ClientConnectionState.Connected)

@@ -61,7 +61,7 @@ namespace Talvenor.Client.Services
 		/// <summary>
 		/// Total amount of time since user started when the user was not yet connected.
 		/// </summary>
-		TimeSpan TotalOflineTime { get; }
+		TimeSpan TotalOfflineTime { get; }
 
 		/// <summary>
 		/// Total connected time

@@ -54,7 +54,7 @@ namespace Talvenor.Client.Services
 
             _nodeService = new NodeService(_clientConnectionHandler);
 
-            // The username starts empty and is filled in once a session-create ack succeeds.
+            // The client id starts empty and is read from the connection handler once statistics start.
             _userStatistics = new UserStatistics(string.Empty);
             _thingManagementService = new ThingManagementService(_clientConnectionHandler);
 
@@ -105,7 +105,7 @@ namespace Talvenor.Client.Services
         private ISessionCreatePacket SessionCreatePacketFactory()
         {
             var loginToken = _randomStringGenerator.GetRandomString(20);
-            var sessionCreatePacket = new UserSessionCreatePacket
+            return new UserSessionCreatePacket
             {
                 ThingToken = string.Empty,
                 LoginToken = loginToken,
@@ -114,7 +114,6 @@ namespace Talvenor.Client.Services
                 HardwareId = _userConfiguration.HardwareId
 
             };
-            return sessionCreatePacket;
         }
 
         private void SubscribeToEvents()
@@ -255,7 +254,7 @@ namespace Talvenor.Client.Services
             State = userState;
             if (State == ClientConnectionState.Connected)
             {
-                // This counts every transition into ConnectedAndAuthenticated, including
+                // This counts every transition into Connected, including
                 // reconnects, in addition to the report made when Start succeeds.
                 _userStatistics.ReportSuccessfulConnect();
             }

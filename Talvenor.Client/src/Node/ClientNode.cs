@@ -203,7 +203,7 @@ namespace Talvenor.Client.Node
 
 		public Task<ITalvenorValue> Execute(IReadOnlyList<ITalvenorValue> args, CancellationToken token, TimeSpan timeout, Action<ClientNodeState> executionStateCallback = null)
 		{
-			// Only Output nodes are executable functions. Any other node type throws before a
+			// Only Function nodes are executable functions. Any other node type throws before a
 			// request is sent.
 			if (Type != NodeType.Function)
 			{

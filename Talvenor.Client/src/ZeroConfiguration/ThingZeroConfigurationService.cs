@@ -77,8 +77,8 @@ namespace Talvenor.Client.ZeroConfiguration
 
                     var responsePacketBytes = new byte[packetResponseLength];
 
-                    var readResult2 = await networkStream.ReadAtLeastAsync(responsePacketBytes, responsePacketBytes.Length, false).AsTask().WaitAsync(StepTimeout);
-                    if (readResult2 != responsePacketBytes.Length)
+                    var packetReadResult = await networkStream.ReadAtLeastAsync(responsePacketBytes, responsePacketBytes.Length, false).AsTask().WaitAsync(StepTimeout);
+                    if (packetReadResult != responsePacketBytes.Length)
                     {
                         return ZeroConfigurationResponse.Failure("Failed to read response packet");
                     }
