@@ -8,19 +8,19 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
 
-[assembly: ExportRenderer(typeof(GoogleSingInButton), typeof(GoogleSignInButtonRenderer))]
+[assembly: ExportRenderer(typeof(GoogleSignInButton), typeof(GoogleSignInButtonRenderer))]
 namespace BridaVo.Droid.ControlRenderers {
     /// <summary>
     /// Shows the shared Google button as a native SignInButton and rewrites its inner caption
     /// whenever the button may have redrawn it.
     /// </summary>
-    public class GoogleSignInButtonRenderer : ViewRenderer<GoogleSingInButton, SignInButton>,
+    public class GoogleSignInButtonRenderer : ViewRenderer<GoogleSignInButton, SignInButton>,
         View.IOnClickListener, View.IOnTouchListener, View.IOnAttachStateChangeListener {
 
         public GoogleSignInButtonRenderer(Context context) : base(context) {
         }
 
-        protected override void OnElementChanged(ElementChangedEventArgs<GoogleSingInButton> e) {
+        protected override void OnElementChanged(ElementChangedEventArgs<GoogleSignInButton> e) {
             base.OnElementChanged(e);
 
             if (Control == null) {

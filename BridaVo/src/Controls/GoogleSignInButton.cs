@@ -1,0 +1,10 @@
+namespace BridaVo.Controls
+{
+    /// <summary>
+    /// Subclass with no members of its own, kept as a distinct type.
+    /// </summary>
+    public class GoogleSignInButton
+        : Xamarin.Forms.Button
+    {
+    }
+}
