@@ -43,13 +43,11 @@ namespace BridaVo.Droid.ControlRenderers
             {
                 Control.SetOnSeekBarChangeListener(this);
 
-                var view = e.NewElement;
-                var progressChange = view.StepValue;
+                var slider = e.NewElement;
                 // Whole steps between the bounds, truncated: Minimum 0, Maximum 10, StepValue 3
                 // gives Max 3, so the top reachable value is 9, not 10.
-                var max = (int) ((view.Maximum - view.Minimum) / progressChange);
-                Control.Max = max;
-                SetProgress(Control, view.Value, view.Minimum, view.StepValue);
+                Control.Max = (int) ((slider.Maximum - slider.Minimum) / slider.StepValue);
+                SetProgress(Control, slider.Value, slider.Minimum, slider.StepValue);
             }
         }
         
@@ -78,8 +76,7 @@ namespace BridaVo.Droid.ControlRenderers
         {
             // Truncates toward zero: value 5, minimum 0, step 2 gives progress 2, which reads back
             // as 4.
-            var progressValue = (int) ((value - minimum) / step);
-            seekBar.Progress = progressValue;
+            seekBar.Progress = (int) ((value - minimum) / step);
         }
 
         double GetProgress(SeekBar seekBar)

@@ -27,7 +27,7 @@ namespace BridaVo.Droid.Services
             // Any type not in SupportedDialogs throws, so callers can check that list first.
             if (dialogType == PlatformDialogType.DisableBatteryOptimization)
             {
-                OpenBatteryOptinizationDialog();
+                OpenBatteryOptimizationDialog();
             }
             else
             {
@@ -35,7 +35,7 @@ namespace BridaVo.Droid.Services
             }
         }
 
-        private void OpenBatteryOptinizationDialog()
+        private void OpenBatteryOptimizationDialog()
         {
             try
             {

@@ -46,7 +46,7 @@ namespace BridaVo.Droid.Helpers
                 int baseline = (int)((-paint.Ascent()) + 0.5f); // ascent() is negative
                 // With ascent -18.6 and descent 4.9: baseline 19, height 24.
                 int height = (int)(baseline + paint.Descent() + 0.5f);
-                returnValue = Bitmap.CreateBitmap((int)width, (int)height, Bitmap.Config.Argb8888);
+                returnValue = Bitmap.CreateBitmap(width, height, Bitmap.Config.Argb8888);
                 Canvas canvas = new Canvas(returnValue);
                 canvas.DrawText(glyphsource.Glyph, 0, baseline, paint);
             }

@@ -19,7 +19,7 @@ namespace BridaVo.Droid.Services
         /// carry over.
         /// </summary>
         private const string ChannelId = "com.talvenor.mobile.notifications.big2";
-        private const string ChannelDescription = "Default Channel";
+        private const string ChannelName = "Default Channel";
 
         public NotificationService()
         {
@@ -42,8 +42,7 @@ namespace BridaVo.Droid.Services
 
                 if (channel == null)
                 {
-                    var importanceLevel = NotificationImportance.Default;
-                    channel = new NotificationChannel(ChannelId, ChannelDescription, importanceLevel)
+                    channel = new NotificationChannel(ChannelId, ChannelName, NotificationImportance.Default)
                     {
                         LightColor = (int)Color.LightGreen
                     };

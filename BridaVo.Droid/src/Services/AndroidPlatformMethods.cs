@@ -76,40 +76,40 @@ namespace BridaVo.Droid.Services
         {
             if (authenticatorCompletedEventArgs.IsAuthenticated)
             {
-                var username = await GetUsername(authenticatorCompletedEventArgs.Account);
+                await GetUsername(authenticatorCompletedEventArgs.Account);
 
             }
         }
 
         public string GetAppFingerprint()
         {
-            var mContext = Android.App.Application.Context;
+            var context = Android.App.Application.Context;
 
-            var pm = mContext.PackageManager;
-            var packageName = mContext.PackageName;
+            var pm = context.PackageManager;
+            var packageName = context.PackageName;
 
             // The Signatures flag is needed for the array to be filled. Only the first signing
             // certificate is used.
             var signatures = pm.GetPackageInfo(packageName, Android.Content.PM.PackageInfoFlags.Signatures).Signatures[0].ToByteArray();
-            var i = CertificateFactory.GetInstance("X509");
+            var certificateFactory = CertificateFactory.GetInstance("X509");
             Certificate cert;
             using (var stream = new MemoryStream(signatures))
             {
-                cert = i.GenerateCertificate(stream);
+                cert = certificateFactory.GenerateCertificate(stream);
             }
             // The digest covers the whole encoded certificate, not just its public key.
-            var sha256 = MessageDigest.GetInstance("SHA1");
-            byte[] publicKey = sha256.Digest(cert.GetEncoded());
+            var sha1 = MessageDigest.GetInstance("SHA1");
+            byte[] fingerprint = sha1.Digest(cert.GetEncoded());
 
             // Example: the bytes 0x0A, 0xFF become "0A:FF". A 20-byte SHA-1 digest gives 20 pairs.
-            return ByteToHexArray(publicKey);
+            return ToHexString(fingerprint);
         }
 
         public string GetVersion()
         {
-            var mContext = Android.App.Application.Context;
-            var pm = mContext.PackageManager;
-            var packageName = mContext.PackageName;
+            var context = Android.App.Application.Context;
+            var pm = context.PackageManager;
+            var packageName = context.PackageName;
 
             // VersionCode is the integer build number, not the display version name.
             return pm.GetPackageInfo(packageName, 0).VersionCode.ToString();
@@ -128,16 +128,16 @@ namespace BridaVo.Droid.Services
         {
             var context = Android.App.Application.Context;
             var connManager = (Android.Net.ConnectivityManager)context.GetSystemService(Android.Content.Context.ConnectivityService);
-            var isConnected = connManager.GetNetworkInfo(Android.Net.ConnectivityType.Wifi);
+            var networkInfo = connManager.GetNetworkInfo(Android.Net.ConnectivityType.Wifi);
 
             // Returns null when there is no Wi-Fi network or it is not connected.
-            if (isConnected == null || !isConnected.IsConnected)
+            if (networkInfo == null || !networkInfo.IsConnected)
             {
                 return null;
             }
 
-            var wifi = (Android.Net.Wifi.WifiManager)context.GetSystemService(Android.Content.Context.WifiService);
-            var info = wifi.ConnectionInfo;
+            var wifiManager = (Android.Net.Wifi.WifiManager)context.GetSystemService(Android.Content.Context.WifiService);
+            var info = wifiManager.ConnectionInfo;
             var ssid = info.SSID;
             // Android may report the SSID wrapped in double quotes. For example, "\"Home\""
             // becomes Home.
@@ -147,22 +147,22 @@ namespace BridaVo.Droid.Services
                 ssid = ssid.Substring(0, ssid.Length - 1);
             // Frequency is reported in MHz and converted to GHz. For example, 2437 becomes 2.437
             // and 5180 becomes 5.18.
-            var frequency = ((decimal) info.Frequency)/1000.0M;
+            var frequency = info.Frequency / 1000.0M;
 
             return new WifiNetworkDetails(ssid, info.BSSID, frequency);
         }
 
         public void CopyToClipboard(string text)
         {
-            var mContext = Android.App.Application.Context;
-            var clipboardManager = (Android.Content.ClipboardManager)mContext.GetSystemService("clipboard");
+            var context = Android.App.Application.Context;
+            var clipboardManager = (Android.Content.ClipboardManager)context.GetSystemService("clipboard");
 
             // "Token" is the clip's label, not the copied content.
             var clipData = Android.Content.ClipData.NewPlainText("Token", text);
             clipboardManager.PrimaryClip = clipData;
         }
 
-        private string ByteToHexArray(byte[] array)
+        private string ToHexString(byte[] array)
         {
             return string.Join(":", array.Select(b => b.ToString("X2")).ToArray());
         }

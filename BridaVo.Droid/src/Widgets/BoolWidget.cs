@@ -61,9 +61,9 @@ namespace BridaVo.Droid.Widgets
 
         private void UpdateWidget(Context context, RemoteViews remoteViews)
         {
-            string AppWidgetName = Class.FromType(typeof(BoolWidget)).Name;
-            var ring = new ComponentName(context.PackageName, AppWidgetName);
-            AppWidgetManager.GetInstance(context).UpdateAppWidget(ring, remoteViews);
+            string appWidgetName = Class.FromType(typeof(BoolWidget)).Name;
+            var thisWidget = new ComponentName(context.PackageName, appWidgetName);
+            AppWidgetManager.GetInstance(context).UpdateAppWidget(thisWidget, remoteViews);
         }
 
         public override void OnReceive(Context context, Intent intent)

@@ -19,7 +19,7 @@ namespace BridaVo.Droid
         /// Runs before OnCreate, so log capture starts ahead of every other startup step, including
         /// the first logger call.
         /// </summary>
-        public BridaVoApplication(IntPtr handle, JniHandleOwnership transer) : base(handle, transer)
+        public BridaVoApplication(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
             LogGrabberService.Instance.Start();
             _logger.MethodName();

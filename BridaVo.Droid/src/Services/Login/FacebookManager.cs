@@ -80,11 +80,11 @@ namespace BridaVo.Droid.Services.Login
         }
         #endregion
 
-        public void OnCompleted(Org.Json.JSONObject p0, GraphResponse p1)
+        public void OnCompleted(Org.Json.JSONObject profile, GraphResponse response)
         {
             // A failed profile request gives no JSON object; the login then fails instead of
             // waiting.
-            if (p0 == null)
+            if (profile == null)
             {
                 _tcs.TrySetResult(new OAuthResult(null, "Failed to read the Facebook profile"));
                 return;
@@ -98,21 +98,21 @@ namespace BridaVo.Droid.Services.Login
             string LastName = string.Empty;
             string ImageURL = string.Empty;
 
-            if (p0.Has("id"))
-                FacebookID = p0.GetString("id");
+            if (profile.Has("id"))
+                FacebookID = profile.GetString("id");
 
-            if (p0.Has("first_name"))
-                FirstName = p0.GetString("first_name");
+            if (profile.Has("first_name"))
+                FirstName = profile.GetString("first_name");
 
-            if (p0.Has("email"))
-                Email = p0.GetString("email");
+            if (profile.Has("email"))
+                Email = profile.GetString("email");
 
-            if (p0.Has("last_name"))
-                LastName = p0.GetString("last_name");
+            if (profile.Has("last_name"))
+                LastName = profile.GetString("last_name");
 
-            if (p0.Has("picture"))
+            if (profile.Has("picture"))
             {
-                Org.Json.JSONObject profilePicture = p0.GetJSONObject("picture");
+                Org.Json.JSONObject profilePicture = profile.GetJSONObject("picture");
                 if (profilePicture.Has("data"))
                 {
                     Org.Json.JSONObject picture = profilePicture.GetJSONObject("data");
