@@ -19,7 +19,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 003's client against the service stand-in, started in-process on loopback for each test.
+    /// The Talvenor.Client services against the service stand-in, started in-process on loopback for each test.
     /// </summary>
     public class ClientTests : IAsyncLifetime
     {

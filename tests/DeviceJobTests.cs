@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 7's jobs (device list, node controls, thing details, firmware update), run from the start program as a user would.</summary>
+    /// <summary>Device jobs (device list, node controls, thing details, firmware update), run from the start program as a user would.</summary>
     [Collection("app")]
     public class DeviceJobTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 9's jobs: side menu pages, settings and logs, about, notifications, the home-screen widget.</summary>
+    /// <summary>Menu jobs: side menu pages, settings and logs, about, notifications, the home-screen widget.</summary>
     [Collection("app")]
     public class MenuJobTests
     {

@@ -19,7 +19,7 @@ namespace Tests
 {
     /// <summary>
     /// Wi-Fi pairing as the app runs it: a new thing token from the service, SmartConfig through the
-    /// EspTouch task the Android head hands out, then 003's zero configuration, against the
+    /// EspTouch task the Android head hands out, then Talvenor.Client's zero configuration, against the
     /// thing side of the service stand-in (free loopback ports).
     /// </summary>
     public class PairingTests : IDisposable

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 6's jobs, run from the start program as a user would.</summary>
+    /// <summary>Sign-in jobs, run from the start program as a user would.</summary>
     [Collection("app")]
     public class SignInJobTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 8's jobs (thing management, adding a thing by token or Wi-Fi pairing), run from the start program as a user would.</summary>
+    /// <summary>Thing jobs (thing management, adding a thing by token or Wi-Fi pairing), run from the start program as a user would.</summary>
     [Collection("app")]
     public class ThingJobTests
     {

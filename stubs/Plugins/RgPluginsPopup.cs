@@ -25,7 +25,7 @@ namespace Rg.Plugins.Popup
 namespace Rg.Plugins.Popup.Enums
 {
     /// <summary>
-    /// 005 only imports this namespace, so it holds this one type and no values.
+    /// BridaVo.Droid only imports this namespace, so it holds this one type and no values.
     /// </summary>
     public enum MoveAnimationOptions
     {

@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Essentials (the served package throws on net10.0): Preferences, kept in preferences.json in the data folder. 004/005 call nothing else of it.
+// Stands in for Xamarin.Essentials (the served package throws on net10.0): Preferences, kept in preferences.json in the data folder. BridaVo and BridaVo.Droid call nothing else of it.
 using System.Collections.Generic;
 using PluginStandIns;
 

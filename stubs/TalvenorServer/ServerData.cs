@@ -28,7 +28,7 @@ namespace Talvenor.Server
     }
 
     /// <summary>
-    /// One simulated device. Its nodes are 002's node classes, so range and enum checks and the
+    /// One simulated device. Its nodes are Talvenor's node classes, so range and enum checks and the
     /// packet conversion are the protocol library's own.
     /// </summary>
     public class ServerThing : IThing

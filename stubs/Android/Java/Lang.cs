@@ -1,4 +1,4 @@
-// Stands in for the Java.Lang bindings of Xamarin.Android (java.lang.Object, Class, Throwable) as 005 uses them.
+// Stands in for the Java.Lang bindings of Xamarin.Android (java.lang.Object, Class, Throwable) as BridaVo.Droid uses them.
 using System;
 
 namespace Java.Lang

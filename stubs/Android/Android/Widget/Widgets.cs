@@ -1,4 +1,4 @@
-// Stands in for the android.widget views 005 uses: TextView, EditText, Button, CompoundButton, Switch, ProgressBar, AbsSeekBar and SeekBar (state only, nothing drawn).
+// Stands in for the android.widget views BridaVo.Droid uses: TextView, EditText, Button, CompoundButton, Switch, ProgressBar, AbsSeekBar and SeekBar (state only, nothing drawn).
 using System;
 using Android.Content;
 using Android.Content.Res;

@@ -1,4 +1,4 @@
-// Stands in for android.content.pm: the package manager's view of the installed app (version from the manifest, signing certificate) and the manifest enums 005 names.
+// Stands in for android.content.pm: the package manager's view of the installed app (version from the manifest, signing certificate) and the manifest enums BridaVo.Droid names.
 using System;
 using System.IO;
 using System.Security.Cryptography;

@@ -1,4 +1,4 @@
-// Stands in for the Android Support Library v4 parts 005 uses: NotificationCompat (builder), ContextCompat.GetDrawable and ViewCompat.SetElevation.
+// Stands in for the Android Support Library v4 parts BridaVo.Droid uses: NotificationCompat (builder), ContextCompat.GetDrawable and ViewCompat.SetElevation.
 using Android.App;
 using Android.Content;
 using Android.Graphics;
