@@ -16,7 +16,7 @@ namespace CommonLib.Tasks
         private readonly string _tcsName;
 
         public TimeoutTcs(TimeSpan timeout, T timeoutResult, CancellationToken ct = default, T cancelledResult = default,
-            Action onTimeout = null, Action onTimeout2 = null, string tcsName = null)
+            Action onTimeoutOrCancel = null, Action onTimedOutOnly = null, string tcsName = null)
         {
             _tcsName = tcsName;
             _timeoutCts = new CancellationTokenSource();
@@ -27,14 +27,14 @@ namespace CommonLib.Tasks
                     : _tcs.TrySetResult(timeoutResult);
                 if (!completed)
                     return;
-                onTimeout?.Invoke();
-                onTimeout2?.Invoke();
+                onTimeoutOrCancel?.Invoke();
+                onTimedOutOnly?.Invoke();
             });
             if (ct.CanBeCanceled)
                 _cancelRegistration = ct.Register(() =>
                 {
                     if (_tcs.TrySetResult(cancelledResult))
-                        onTimeout?.Invoke();
+                        onTimeoutOrCancel?.Invoke();
                 });
             _timeoutCts.CancelAfter(timeout);
             _tcs.Task.ContinueWith(_ =>
